@@ -1,0 +1,8 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class GSAPage : MonoBehaviour{
+
+    public GameObject m_goGSApp;
+
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty raid bullet component with no members.
+/// </summary>
+public class WorldRaidBullet : MonoBehaviour {
+
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty raid effect component with no members.
+/// </summary>
+public class WorldRaidEffect : MonoBehaviour {
+
+}
