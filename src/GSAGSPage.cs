@@ -21,7 +21,7 @@ public class GSAGSPage : MonoBehaviour{
         this.m_gsaPage = this.gameObject.GetComponent<GSAPage> ();
         this.m_uiGSApp = this.m_gsaPage.m_goGSApp.GetComponent<UIGSApp>();
 
-        this.gameObject.AddComponent<UITouchEventListener>().setEventType(UITouchEvent.EventType.Click).addCallback(this.doTouchCallback);
+        this.gameObject.AddComponent<TouchEventListener>().setEventType(TouchEvent.EventType.Click).addCallback(this.doTouchCallback);
     }
 	
 	// Update is called once per frame
@@ -33,7 +33,7 @@ public class GSAGSPage : MonoBehaviour{
         }
     }
 
-    protected void doTouchCallback(GameObject sender, UITouchEvent evt){
+    protected void doTouchCallback(GameObject sender, TouchEvent evt){
         if (evt.Target == this.m_goFBBtn)
         {
             this.doFBLogin();

@@ -17,7 +17,7 @@ public class GSALoginPage : MonoBehaviour{
         this.m_gsaPage = this.gameObject.GetComponent<GSAPage> ();
         this.m_uiGSApp = this.m_gsaPage.m_goGSApp.GetComponent<UIGSApp> ();
 
-        this.gameObject.AddComponent<UITouchEventListener>().setEventType(UITouchEvent.EventType.Click).addCallback(this.doTouchCallback);
+        this.gameObject.AddComponent<TouchEventListener>().setEventType(TouchEvent.EventType.Click).addCallback(this.doTouchCallback);
     }
 	
 	// Update is called once per frame
@@ -30,7 +30,7 @@ public class GSALoginPage : MonoBehaviour{
         goInputText.GetComponent<InputField>().OnPointerClick(new PointerEventData(EventSystem.current));
     }
 
-    protected void doTouchCallback(GameObject sender, UITouchEvent evt){
+    protected void doTouchCallback(GameObject sender, TouchEvent evt){
         if (evt.Target == this.m_goLoginBtn)
         {
             this.chkLogin();

@@ -12,7 +12,7 @@ public class GSARulePage : MonoBehaviour{
         this.m_gsaPage = this.gameObject.GetComponent<GSAPage> ();
         this.m_uiGSApp = this.m_gsaPage.m_goGSApp.GetComponent<UIGSApp> ();
 
-        this.gameObject.AddComponent<UITouchEventListener>().setEventType(UITouchEvent.EventType.Click).addCallback(this.doTouchCallback);
+        this.gameObject.AddComponent<TouchEventListener>().setEventType(TouchEvent.EventType.Click).addCallback(this.doTouchCallback);
     }
 	
 	// Update is called once per frame
@@ -20,7 +20,7 @@ public class GSARulePage : MonoBehaviour{
 	    
 	}
 
-    protected void doTouchCallback(GameObject sender, UITouchEvent evt){
+    protected void doTouchCallback(GameObject sender, TouchEvent evt){
         if (evt.Target == this.m_goEnterBtn)
         {
             this.m_uiGSApp.changePage(UIGSApp.UIPage.Reg);

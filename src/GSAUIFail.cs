@@ -15,10 +15,10 @@ public class GSAUIFail : MonoBehaviour{
     void Start () {
         this.m_goMsgText.GetComponent<Text>().text = this.m_strMsg;
 
-        this.gameObject.AddComponent<UITouchEventListener>().setEventType(UITouchEvent.EventType.Click).addCallback(this.doTouchCallback);
+        this.gameObject.AddComponent<TouchEventListener>().setEventType(TouchEvent.EventType.Click).addCallback(this.doTouchCallback);
     }
 
-    protected void doTouchCallback(GameObject sender, UITouchEvent evt){
+    protected void doTouchCallback(GameObject sender, TouchEvent evt){
         if (evt.Target == this.m_goEnterBtn)
         {
             if (this.m_callback != null)

@@ -26,7 +26,7 @@ public class GSAppGateway : MonoBehaviour{
     List<GSAppRequest> m_listRequest;
     public GSAppGateway.RequestState m_requestState;
 
-    private string m_strGateway = "http://www.gateway.example/apps/";
+    private string m_strGateway = GameConfig.getInstance().m_strGateway;
     private float m_fTimeout = 5;
 
     GSAppRequest m_request;

@@ -31,8 +31,8 @@ public class JSClient
 
         try
         {
-            IPAddress ipAddress = IPAddress.Parse("203.0.113.10");
-            IPEndPoint remoteEP = new IPEndPoint(ipAddress, 7098);
+            IPAddress ipAddress = IPAddress.Parse(GameConfig.getInstance().m_strServerIp);
+            IPEndPoint remoteEP = new IPEndPoint(ipAddress, GameConfig.getInstance().m_iServerPort);
 
             Socket client = new Socket(AddressFamily.InterNetwork,
                 SocketType.Stream, ProtocolType.Tcp);

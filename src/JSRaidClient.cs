@@ -44,8 +44,8 @@ public class JSRaidClient
 		
 		try
 		{
-			IPAddress iPAddress = IPAddress.Parse( "203.0.113.10" );
-			IPEndPoint iPEndPoint = new IPEndPoint( iPAddress, 7099 );
+			IPAddress iPAddress = IPAddress.Parse( GameConfig.getInstance().m_strServerIp );
+			IPEndPoint iPEndPoint = new IPEndPoint( iPAddress, GameConfig.getInstance().m_iRaidServerPort );
 			
 			// UDP socket, so BeginConnect only sets the default remote endpoint and sends no
 			// handshake.

@@ -361,7 +361,7 @@ public class MonsterHandler: MonoBehaviour
 			// then keeps the next effect from being skipped.
 			a_skillData = a_worldEffectScript.m_skillData;
 			updateEffectPos(goEffectSpr);
-			if(a_skillData.m_effectType == SkillData.EffectType.Shot || a_skillData.m_effectType == SkillData.EffectType.ArcShot)
+			if(a_skillData.m_effectType == SkillData.EffectType.LineShot || a_skillData.m_effectType == SkillData.EffectType.ArcShot)
 			{
 				if(!doSkillChaseShot(goEffectSpr)){i--;}
 			}else if(a_skillData.m_effectType == SkillData.EffectType.ChaseShot){
@@ -903,7 +903,7 @@ public class MonsterHandler: MonoBehaviour
 	/// </summary>
 	protected void handleMonsterAI(GameObject goMonsterSpr){
 		WorldMonster a_worldMonsterScript = goMonsterSpr.GetComponent<WorldMonster>();
-		if(a_worldMonsterScript.m_state == WorldMonster.State.None){
+		if(a_worldMonsterScript.m_state == WorldMonster.State.Idle){
 			doNextAction(goMonsterSpr);
 		}else if(a_worldMonsterScript.m_state == WorldMonster.State.Circular){
 			handleActionCircular(goMonsterSpr);
@@ -1079,7 +1079,7 @@ public class MonsterHandler: MonoBehaviour
 			a_curMonsterData.m_skillState = MonsterData.SkillState.Release;
 			changeAction(goMonsterSpr, xmlAction.Attributes["action"].Value);
 			getSkillEffect(a_skillData.m_iEffectId, a_worldMonsterScript.m_goEffect, "cast", new Vector3(0,0,0), true);
-			if(a_skillData.m_effectType == SkillData.EffectType.Shot
+			if(a_skillData.m_effectType == SkillData.EffectType.LineShot
 				|| a_skillData.m_effectType == SkillData.EffectType.Firework
 				|| a_skillData.m_effectType == SkillData.EffectType.ChaseShot)
 			{
@@ -1107,7 +1107,7 @@ public class MonsterHandler: MonoBehaviour
 		}
 		
 		if(a_curMonsterData.m_skillState == MonsterData.SkillState.Release){
-			if(a_skillData.m_effectType == SkillData.EffectType.Shot
+			if(a_skillData.m_effectType == SkillData.EffectType.LineShot
 				|| a_skillData.m_effectType == SkillData.EffectType.Firework)
 			{
 				if(a_skillData.m_iReleaseNum < a_skillData.m_iCastNum){

@@ -1442,7 +1442,7 @@ public class PlayerHandler : MonoBehaviour
 			// order.
 			this.updateEffectPos(goEffectSpr);
 
-			if ((skillData.m_effectType == SkillData.EffectType.Line) || (skillData.m_effectType == SkillData.EffectType.ArcShot))
+			if ((skillData.m_effectType == SkillData.EffectType.LineShot) || (skillData.m_effectType == SkillData.EffectType.ArcShot))
 			{
 				if (this.doSkillChaseShot(goEffectSpr) == false)
 				{
@@ -2790,7 +2790,7 @@ public class PlayerHandler : MonoBehaviour
 		{
 			AccData.getInstance().m_iBattleGetMoney += worldDropItem.m_iMoney;
 		}
-		else if (worldDropItem.m_itemType == WorldDropItem.ItemType.Effect)
+		else if (worldDropItem.m_itemType == WorldDropItem.ItemType.Item)
 		{
 			XmlNode xmlEffect = worldDropItem.m_xmlDrop;
 			string strType = xmlEffect.Attributes["type"].Value.ToUpper();
@@ -4064,7 +4064,7 @@ public class PlayerHandler : MonoBehaviour
 		{
 			curTeamData.m_skillState = TeamData.SkillState.Release;
 
-			if ((skillData.m_effectType == SkillData.EffectType.Line) || (skillData.m_effectType == SkillData.EffectType.Firework))
+			if ((skillData.m_effectType == SkillData.EffectType.LineShot) || (skillData.m_effectType == SkillData.EffectType.Firework))
 			{	
 				this.initLineShotEffect(skillData);
 				skillData.m_iReleaseNum++;
@@ -4106,7 +4106,7 @@ public class PlayerHandler : MonoBehaviour
 
 		if (curTeamData.m_skillState == TeamData.SkillState.Release)
 		{
-			if ((skillData.m_effectType == SkillData.EffectType.Line) || (skillData.m_effectType == SkillData.EffectType.Firework))
+			if ((skillData.m_effectType == SkillData.EffectType.LineShot) || (skillData.m_effectType == SkillData.EffectType.Firework))
 			{
 				// Line and Firework fire m_iCastNum shots, one every m_fPeriod seconds. The first
 				// shot goes out when the release begins. Example: a cast count of 3 with period

@@ -353,7 +353,7 @@ public class RaidMonsterHandler : MonoBehaviour {
             worldEffect = o.GetComponent<WorldEffect>();
             skillData = worldEffect.m_skillData;
             updateEffectPos(o);
-            if(skillData.m_effectType == SkillData.EffectType.Line || skillData.m_effectType == SkillData.EffectType.ArcShot) {
+            if(skillData.m_effectType == SkillData.EffectType.LineShot || skillData.m_effectType == SkillData.EffectType.ArcShot) {
                 if(!doSkillChaseShot(o)) i--;
             } else if(skillData.m_effectType == SkillData.EffectType.ChaseShot) {
                 if(!doSkillChaseChaseShot(o)) i--;
@@ -978,7 +978,7 @@ public class RaidMonsterHandler : MonoBehaviour {
 
     protected void handleMonsterAI(GameObject goMonsterSpr) {
         WorldMonster worldMonster = goMonsterSpr.GetComponent<WorldMonster>();
-        if(worldMonster.m_state == WorldMonster.State.End) {
+        if(worldMonster.m_state == WorldMonster.State.Idle) {
             doNextAction(goMonsterSpr);
         } else if(worldMonster.m_state == WorldMonster.State.Circular) {
              handleActionCircular(goMonsterSpr);
@@ -1142,7 +1142,7 @@ public class RaidMonsterHandler : MonoBehaviour {
             curMonsterData.m_skillState = MonsterData.SkillState.Release;
             changeAction(goMonsterSpr, xmlAction.Attributes["action"].Value);
             getSkillEffect(skillData.m_iEffectId, worldMonster.m_goEffect, "cast", new Vector3(0,0,0), true);
-            if(skillData.m_effectType == SkillData.EffectType.Line || skillData.m_effectType == SkillData.EffectType.Firework || skillData.m_effectType == SkillData.EffectType.ChaseShot) {
+            if(skillData.m_effectType == SkillData.EffectType.LineShot || skillData.m_effectType == SkillData.EffectType.Firework || skillData.m_effectType == SkillData.EffectType.ChaseShot) {
                 initLineShotEffect(goMonsterSpr, skillData);
                 // The first line shot is counted here. The loop below fires the rest every
                 // m_fPeriod seconds until m_iReleaseNum reaches m_iCastNum. For example, a cast
@@ -1167,7 +1167,7 @@ public class RaidMonsterHandler : MonoBehaviour {
             }
         }
         if(curMonsterData.m_skillState == MonsterData.SkillState.Release) {
-            if(skillData.m_effectType == SkillData.EffectType.Line || skillData.m_effectType == SkillData.EffectType.Firework) {
+            if(skillData.m_effectType == SkillData.EffectType.LineShot || skillData.m_effectType == SkillData.EffectType.Firework) {
                 if(skillData.m_iReleaseNum < skillData.m_iCastNum) {
                     // This timer advances with Time.deltaTime, not the elapsed time passed into
                     // doProcess.

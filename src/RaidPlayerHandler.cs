@@ -510,7 +510,7 @@ public class RaidPlayerHandler : MonoBehaviour {
             gCurTeamData = gBaseTeamData.m_curData;
             
             fMoveSpd = gCurTeamData.m_fSpd / m_fFps;
-            if(curRaidPlayerData.m_walkState == RaidPlayerData.WalkState.Get){
+            if(curRaidPlayerData.m_walkState == RaidPlayerData.WalkState.Init){
 
                 // The synced m_fMp field carries whichever resource belongs to the character id:
                 // SP, TP, MP or RP.
@@ -591,7 +591,7 @@ public class RaidPlayerHandler : MonoBehaviour {
             
             // Each sample's buffs, attacks and damage replay once. The Done state stops them
             // repeating while the sample stays at index 0.
-            if(curRaidPlayerData.m_attackState == RaidPlayerData.AttackState.Start){
+            if(curRaidPlayerData.m_attackState == RaidPlayerData.AttackState.Init){
                 showPlayerBuff(gPlayerSpr, curRaidPlayerData.m_listBuffData);
                 showPlayerAttack(gPlayerSpr, curRaidPlayerData.m_listAttackData);
                 doPlayerDamage(gPlayerSpr, curRaidPlayerData);
@@ -1626,7 +1626,7 @@ public class RaidPlayerHandler : MonoBehaviour {
             worldEffect = goEffectSpr.GetComponent<WorldEffect>();
             skillData = worldEffect.m_skillData;
             updateEffectPos(goEffectSpr);
-            if (skillData.m_effectType == SkillData.EffectType.Shot || skillData.m_effectType == SkillData.EffectType.ArcShot) {
+            if (skillData.m_effectType == SkillData.EffectType.LineShot || skillData.m_effectType == SkillData.EffectType.ArcShot) {
                 //체이스 타입 스킬처리
                 if (!doSkillChaseShot(goEffectSpr)) iEffectIndex--;
             }
@@ -2648,7 +2648,7 @@ public class RaidPlayerHandler : MonoBehaviour {
         if (worldDropItem.m_itemType == WorldDropItem.ItemType.Money) { //돈
             AccData.getInstance().m_iBattleGetMoney += worldDropItem.m_iMoney;
         }
-        else if (worldDropItem.m_itemType == WorldDropItem.ItemType.Potion) {
+        else if (worldDropItem.m_itemType == WorldDropItem.ItemType.Item) {
 
             XmlNode xmlDrop = worldDropItem.m_xmlDrop;
             string strType = xmlDrop.Attributes["type"].Value.ToUpper();
@@ -3644,7 +3644,7 @@ public class RaidPlayerHandler : MonoBehaviour {
         
         if (curTeamData.m_skillState != TeamData.SkillState.Release) { //1프레임에 한번만 실행되도록하거나 끝나고나서 다시 실행되도록 함.
             curTeamData.m_skillState = TeamData.SkillState.Release;
-            if (skillData.m_effectType == SkillData.EffectType.Shot || skillData.m_effectType == SkillData.EffectType.Firework) {
+            if (skillData.m_effectType == SkillData.EffectType.LineShot || skillData.m_effectType == SkillData.EffectType.Firework) {
                 initLineShotEffect(goPlayerSpr, skillData);
                 skillData.m_iReleaseNum++;
             }
@@ -3676,7 +3676,7 @@ public class RaidPlayerHandler : MonoBehaviour {
         }
 
         if (curTeamData.m_skillState == TeamData.SkillState.Release) { //스킬 릴리즈 실행!
-            if (skillData.m_effectType == SkillData.EffectType.Shot || skillData.m_effectType == SkillData.EffectType.Firework) {
+            if (skillData.m_effectType == SkillData.EffectType.LineShot || skillData.m_effectType == SkillData.EffectType.Firework) {
                 // Shots and fireworks fire m_iCastNum times, spaced by m_fPeriod. A dash stays in
                 // Release until doSkillChaseDash clears it.
                 if (skillData.m_iReleaseNum < skillData.m_iCastNum) { //반복주기

@@ -469,7 +469,7 @@ public class RaidUIFullMap : MonoBehaviour
 						// Only Normal, the four connect types and Obstacle get a prefab; any other
 						// type would reuse the object from the last pass, or throw on null at the
 						// first.
-						if (wallBounds.m_wallType == WallBounds.WallType.Normal || wallBounds.m_wallType == WallBounds.WallType.TopConnect || wallBounds.m_wallType == WallBounds.WallType.BotConnect || wallBounds.m_wallType == WallBounds.WallType.LeftConnect || wallBounds.m_wallType == WallBounds.WallType.RightConnect) {
+						if (wallBounds.m_wallType == WallBounds.WallType.Wall || wallBounds.m_wallType == WallBounds.WallType.TopConnect || wallBounds.m_wallType == WallBounds.WallType.BotConnect || wallBounds.m_wallType == WallBounds.WallType.LeftConnect || wallBounds.m_wallType == WallBounds.WallType.RightConnect) {
 								gameObject2 = (GameObject)UnityEngine.Object.Instantiate (this.m_goMapWallPrefab, new Vector3 (0f, 0f, 0f), Quaternion.identity);
 						} else if (wallBounds.m_wallType == WallBounds.WallType.Obstacle) {
 								gameObject2 = (GameObject)UnityEngine.Object.Instantiate (this.m_goMapObstaclePrefab, new Vector3 (0f, 0f, 0f), Quaternion.identity);

@@ -383,7 +383,7 @@ public class RaidUIMap : MonoBehaviour {
 				                wBound.m_rcBounds.height * m_iCellSize);
 			}
 
-			if ( wBound.m_wallType == WallBounds.WallType.TopSide || wBound.m_wallType == WallBounds.WallType.TopConnect || wBound.m_wallType == WallBounds.WallType.BotConnect 
+			if ( wBound.m_wallType == WallBounds.WallType.Wall || wBound.m_wallType == WallBounds.WallType.TopConnect || wBound.m_wallType == WallBounds.WallType.BotConnect 
 			    || wBound.m_wallType == WallBounds.WallType.LeftConnect || wBound.m_wallType == WallBounds.WallType.RightConnect ) {
 				goObstacle = (GameObject)GameObject.Instantiate (m_goMapWallPrefab, new Vector3(0.0f, 0.0f, 0.0f), Quaternion.identity) ;
 			}else if ( wBound.m_wallType == WallBounds.WallType.Obstacle) {

@@ -452,7 +452,7 @@ public class UIFullMap : MonoBehaviour {
 
 			// Wall types other than these and Obstacle do not set goWall; the previous object or
 			// null is used instead.
-			if (wall.m_wallType == WallBounds.WallType.DoubleWithGound || wall.m_wallType == WallBounds.WallType.TopConnect ||
+			if (wall.m_wallType == WallBounds.WallType.Wall || wall.m_wallType == WallBounds.WallType.TopConnect ||
 				wall.m_wallType == WallBounds.WallType.BotConnect || wall.m_wallType == WallBounds.WallType.LeftConnect || wall.m_wallType == WallBounds.WallType.RightConnect) {
 				goWall = (GameObject)Instantiate(m_goMapWallPrefab, Vector3.zero, Quaternion.identity);
 			} else if (wall.m_wallType == WallBounds.WallType.Obstacle) {

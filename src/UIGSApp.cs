@@ -38,7 +38,7 @@ public class UIGSApp : MonoBehaviour{
 
         this.changePage(UIGSApp.UIPage.GS);
 
-        this.gameObject.AddComponent<UITouchEventListener>().setEventType(UITouchEvent.EventType.Click).addCallback(this.doTouchCallback);
+        this.gameObject.AddComponent<TouchEventListener>().setEventType(TouchEvent.EventType.Click).addCallback(this.doTouchCallback);
     }
 	
 	// Update is called once per frame
@@ -183,7 +183,7 @@ public class UIGSApp : MonoBehaviour{
     }
     // ================================================
 
-    protected void doTouchCallback(GameObject sender, UITouchEvent evt){
+    protected void doTouchCallback(GameObject sender, TouchEvent evt){
         if (evt.Target == this.m_goBackBtn)
         {
             this.changeLastPage();

@@ -76,9 +76,9 @@ public class UISkillDetail : MonoBehaviour
 		string strDes = null;
 
 		// 角色技能
-		if (pSkillData.m_charType == EquipData.CharType.Normal) {
+		if (pSkillData.m_charType == EquipData.CharType.None) {
 			// 主功能
-			if (pSkillData.m_skillType == SkillData.SkillType.Normal) {
+			if (pSkillData.m_skillType == SkillData.SkillType.Active) {
 				// Normal-type card with normal skill: all four panels are filled, each prefixed
 				// with its own stat from the skill node (fire=SP, water=TP, wind=MP, earth=RP).
 				XmlNode pNodePower = XMLManager.getInstance().getElementById( pNode1, "fire");
@@ -138,7 +138,7 @@ public class UISkillDetail : MonoBehaviour
 			m_goEarth.SetActive (false);
 
 			// 主功能
-			if (pSkillData.m_skillType == SkillData.SkillType.Normal) {
+			if (pSkillData.m_skillType == SkillData.SkillType.Active) {
 				if (pSkillData.m_charType == EquipData.CharType.Fire) {
 					m_goFire.SetActive (true);
 					// The single shown panel is moved to one fixed slot, whichever element it is.
