@@ -67,8 +67,9 @@ public class JSClient
         // Retrieve the socket from the state object.
         Socket client = (Socket)ar.AsyncState;
 
-        // Complete the connection.
-        client.EndConnect(ar);
+        // Complete the connection. A refused connection is only logged, as the engine's thread
+        // pool does with it, and the gateway then times out.
+        try { client.EndConnect(ar); } catch (SocketException e) { Debug.Log(e.Message); return; }
 
         Send(client);
     }

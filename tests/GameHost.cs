@@ -1,6 +1,8 @@
-// Builds the scenes through Player's own code, on a clean engine, with saved prefs in a fresh folder.
+// Builds the scenes through Player's own code, on a clean engine, with saved prefs in a fresh
+// folder, beside the server stand-in on loopback.
 using System;
 using System.IO;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -8,13 +10,43 @@ using Xunit;
 
 public static class GameHost
 {
-    public static void start(string scene)
+    public static GameServer server;
+
+    /// <summary>A fresh server stand-in on this machine (the previous one stopped).</summary>
+    public static GameServer startServer()
+    {
+        stopServer();
+        server = new GameServer();
+        server.start();
+        return server;
+    }
+
+    public static void stopServer()
+    {
+        if (server != null) server.stop();
+        server = null;
+    }
+
+    /// <summary>Loads the scene on a clean engine; a new install unless bKeepPrefs (the same phone again).</summary>
+    public static void start(string scene, bool bKeepPrefs = false)
     {
         Engine.reset();
-        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+        if (!bKeepPrefs)
+            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
         Program.pointAtThisMachine("127.0.0.1", 7100);
         Program.registerScenes();
         Engine.loadScene(scene);
+    }
+
+    /// <summary>Runs frames, a millisecond apart so that the servers' replies come in, until the condition holds.</summary>
+    public static void runUntil(Func<bool> cond, float maxSeconds = 12f)
+    {
+        for (int i = 0; i < maxSeconds * 60 && !cond(); i++)
+        {
+            Engine.step();
+            Thread.Sleep(1);
+        }
+        Assert.True(cond(), "condition not met; screen:\n" + Engine.describe());
     }
 
     public static GameObject find(string path)
@@ -24,7 +56,49 @@ public static class GameHost
         return go;
     }
 
-    public static void tap(string path) { Engine.tap(find(path)); }
+    /// <summary>A tap, then one more frame, so that what it opened has started.</summary>
+    public static void tap(string path)
+    {
+        Engine.tap(find(path));
+        Engine.step();
+    }
 
-    public static string text(string path) { return find(path).GetComponent<TextMesh>().text; }
+    public static void type(string path, string text)
+    {
+        tap(path);
+        Assert.True(Engine.type(text));
+    }
+
+    /// <summary>The text the object shows (a TextMesh, or a uGUI Text), once it shows one.</summary>
+    public static string text(string path)
+    {
+        runUntil(() => Engine.find(path) != null && shown(Engine.find(path)) != "");
+        return shown(find(path));
+    }
+
+    static string shown(GameObject go)
+    {
+        UnityEngine.UI.Text[] arrText = go.GetComponents<UnityEngine.UI.Text>();
+        return arrText.Length > 0 ? arrText[0].text : go.GetComponent<TextMesh>().text;
+    }
+
+    /// <summary>The title, past the expansion-data check and its intro, tapped to log in.</summary>
+    public static void tapTitle()
+    {
+        runUntil(() => find("Stage").GetComponent<GameStart>().m_loginState == GameStart.LoginState.Login);
+        tap("UIStart");
+        tap("UIStart");
+    }
+
+    /// <summary>Opens the sign-up page of the account platform and fills it in.</summary>
+    public static void fillSignUp(string strAcc, string strPwd, string strConfirm)
+    {
+        tapTitle();
+        tap("GSPage/m_goGSBtn");
+        tap("LoginPage/m_goRegBtn");
+        type("RegPage/m_goAccText", strAcc);
+        type("RegPage/m_goPwdText", strPwd);
+        type("RegPage/m_goCPwdText", strConfirm);
+        type("RegPage/m_goEmailText", strAcc + "@example.com");
+    }
 }

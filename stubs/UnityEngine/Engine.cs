@@ -131,6 +131,8 @@ namespace UnityEngine
 
         internal static GameObject find(string path, bool loose)
         {
+            for (int i = s_listObject.Count - 1; i >= 0 && path.Contains("/"); i--)
+                if (s_listObject[i].activeInHierarchy && s_listObject[i].name == path) return s_listObject[i];
             bool rooted = path.StartsWith("/");
             string[] parts = path.Trim('/').Split('/');
             for (int i = s_listObject.Count - 1; i >= 0; i--)
@@ -144,7 +146,6 @@ namespace UnityEngine
                     if (t == null || !nameMatches(t.gameObject.name, parts[p], loose)) { ok = false; break; }
                 }
                 if (ok && rooted && t != null) ok = false;
-                if (ok && !loose && parts.Length > 1 && !rooted && t != null) ok = true;
                 if (ok) return go;
             }
             return null;
