@@ -51,14 +51,19 @@ public static class Program
         });
     }
 
-    /// <summary>The stage script on an inactive object, its public GameObject fields bound to blank objects, then activated.</summary>
+    /// <summary>The stage script on an inactive object, its public GameObject fields bound to blank children, then activated.</summary>
     static T makeStage<T>() where T : MonoBehaviour
     {
         GameObject goStage = new GameObject("Stage");
         goStage.SetActive(false);
         T script = goStage.AddComponent<T>();
         foreach (FieldInfo f in typeof(T).GetFields(BindingFlags.Public | BindingFlags.Instance))
-            if (f.FieldType == typeof(GameObject)) f.SetValue(script, new GameObject(f.Name.Replace("m_go", "")));
+        {
+            if (f.FieldType != typeof(GameObject)) continue;
+            GameObject go = new GameObject(f.Name.Replace("m_go", ""));
+            go.transform.SetParent(goStage.transform, false);
+            f.SetValue(script, go);
+        }
         goStage.SetActive(true);
         return script;
     }

@@ -91,7 +91,17 @@ namespace UnityEngine
             try
             {
                 GameObject go = new GameObject(name, true);
-                build(doc.DocumentElement, go);
+                List<KeyValuePair<GameObject, XmlElement>> refs = new List<KeyValuePair<GameObject, XmlElement>>();
+                build(doc.DocumentElement, go, refs);
+                // <value field="X" object="path"/> binds X to another object of the tree: ".." is
+                // the parent, a name path goes down.
+                foreach (var kv in refs)
+                {
+                    Transform t = kv.Key.transform;
+                    foreach (string part in kv.Value.GetAttribute("object").Split('/'))
+                        t = part == ".." ? t.parent : part == "." ? t : t.Find(part);
+                    bindField(kv.Key, kv.Value.GetAttribute("field"), t.gameObject, false);
+                }
                 return go;
             }
             finally { Engine.s_bBuildingAsset = false; }
@@ -112,7 +122,7 @@ namespace UnityEngine
             return t;
         }
 
-        static void build(XmlElement e, GameObject go)
+        static void build(XmlElement e, GameObject go, List<KeyValuePair<GameObject, XmlElement>> refs)
         {
             if (e.HasAttribute("layer")) go.layer = int.Parse(e.GetAttribute("layer"));
             if (e.HasAttribute("tag")) go.tag = e.GetAttribute("tag");
@@ -123,7 +133,8 @@ namespace UnityEngine
             {
                 if (ce.Name == "value")
                 {
-                    setValue(go, ce.GetAttribute("field"), ce.GetAttribute("value"));
+                    if (ce.HasAttribute("object")) refs.Add(new KeyValuePair<GameObject, XmlElement>(go, ce));
+                    else setValue(go, ce.GetAttribute("field"), ce.GetAttribute("value"));
                     continue;
                 }
                 string field = ce.GetAttribute("field");
@@ -132,15 +143,15 @@ namespace UnityEngine
                 go.transform.m_listChild.Add(child.transform);
                 if (ce.HasAttribute("x") || ce.HasAttribute("y"))
                     child.transform.localPosition = new Vector3(float.Parse(ce.GetAttribute("x") is string x && x != "" ? x : "0"), float.Parse(ce.GetAttribute("y") is string y && y != "" ? y : "0"), 0);
-                build(ce, child);
-                if (field != "") bind(go, field, child);
+                build(ce, child, refs);
+                if (field != "") bindField(go, field, child, true);
             }
         }
 
         /// <summary>Binds the child to the field of that name on the nearest script of the parent or an ancestor.</summary>
-        static void bind(GameObject parent, string field, GameObject child)
+        static void bindField(GameObject parent, string field, GameObject child, bool bUp)
         {
-            for (Transform t = parent.transform; t != null; t = t.parent)
+            for (Transform t = parent.transform; t != null; t = bUp ? t.parent : null)
             {
                 foreach (Component c in t.gameObject.m_listComponent)
                 {
@@ -174,7 +185,11 @@ namespace UnityEngine
                 FieldInfo f = c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                 if (f == null) continue;
                 Type ft = f.FieldType;
+                Func<float[]> nums = () => value.Split(',').Select(x => float.Parse(x.Trim(), System.Globalization.CultureInfo.InvariantCulture)).ToArray();
                 object v = ft == typeof(string) ? value
+                    : ft == typeof(Rect) ? new Rect(nums()[0], nums()[1], nums()[2], nums()[3])
+                    : ft == typeof(Vector3) ? new Vector3(nums()[0], nums()[1], nums()[2])
+                    : ft == typeof(Vector2) ? new Vector2(nums()[0], nums()[1])
                     : ft.IsEnum ? Enum.Parse(ft, value)
                     : Convert.ChangeType(value, ft, System.Globalization.CultureInfo.InvariantCulture);
                 f.SetValue(c, v);
