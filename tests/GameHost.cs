@@ -56,12 +56,7 @@ public static class GameHost
         return go;
     }
 
-    /// <summary>A tap, then one more frame, so that what it opened has started.</summary>
-    public static void tap(string path)
-    {
-        Engine.tap(find(path));
-        Engine.step();
-    }
+    public static void tap(string path) { Engine.tap(find(path)); }
 
     public static void type(string path, string text)
     {

@@ -90,7 +90,7 @@ namespace UnityEngine
             return cond();
         }
 
-        /// <summary>A touch Began on the object, then Ended the next frame.</summary>
+        /// <summary>A touch Began on the object, then Ended the next frame, then one frame more.</summary>
         public static void tap(GameObject go)
         {
             int id = Input.beginTouch(go, go.transform.position);
@@ -100,6 +100,8 @@ namespace UnityEngine
             foreach (Component c in go.m_listComponent.ToArray())
                 if (c is UnityEngine.EventSystems.IPointerClickHandler)
                     ((UnityEngine.EventSystems.IPointerClickHandler)c).OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+            step();
+            // One more frame, so that what the tap opened has started.
             step();
         }
 
