@@ -13,7 +13,7 @@ public static class Program
 {
     public static void Main(string[] args)
     {
-        pointAtThisMachine("127.0.0.1", 7100);
+        pointAtThisMachine("127.0.0.1", 7098, 7099, 7100);
         registerScenes();
         Engine.loadScene("Start");
 
@@ -28,9 +28,11 @@ public static class Program
     }
 
     /// <summary>The game server, raid relay and account gateway of the stand-in on this machine.</summary>
-    public static void pointAtThisMachine(string strIp, int iGatewayPort)
+    public static void pointAtThisMachine(string strIp, int iServerPort, int iRaidServerPort, int iGatewayPort)
     {
         GameConfig.getInstance().m_strServerIp = strIp;
+        GameConfig.getInstance().m_iServerPort = iServerPort;
+        GameConfig.getInstance().m_iRaidServerPort = iRaidServerPort;
         GameConfig.getInstance().m_strGateway = "http://" + strIp + ":" + iGatewayPort + "/apps/";
     }
 

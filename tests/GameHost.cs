@@ -16,7 +16,7 @@ public static class GameHost
     public static GameServer startServer()
     {
         stopServer();
-        server = new GameServer();
+        server = new GameServer { m_iTcpPort = 0, m_iUdpPort = 0, m_iHttpPort = 0 };
         server.start();
         return server;
     }
@@ -33,7 +33,7 @@ public static class GameHost
         Engine.reset();
         if (!bKeepPrefs)
             Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-        Program.pointAtThisMachine("127.0.0.1", 7100);
+        if (server != null) Program.pointAtThisMachine("127.0.0.1", server.m_iTcpPort, server.m_iUdpPort, server.m_iHttpPort);
         Program.registerScenes();
         Engine.loadScene(scene);
     }

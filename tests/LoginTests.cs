@@ -25,7 +25,7 @@ public class LoginTests : IDisposable
         Assert.Equal(1, GameHost.server.accountCount);
         Assert.Equal(1, PlayerPrefs.GetInt("acc_id"));
         Assert.Equal(AccData.getInstance().m_strToken, PlayerPrefs.GetString("token"));
-        Assert.Equal("http://127.0.0.1:7100/apps/news", AccData.getInstance().m_strNewsLink);
+        Assert.Equal(GameHost.server.gatewayUrl + "news", AccData.getInstance().m_strNewsLink);
     }
 
     [Fact]
@@ -112,7 +112,7 @@ public class LoginTests : IDisposable
         Assert.Equal("請更新新版本", GameHost.text("UIFail/m_goMsgText"));
         Assert.Equal(GameStart.LoginState.Outdate, GameHost.find("Stage").GetComponent<GameStart>().m_loginState);
         GameHost.tap("UIFail/EnterBtn");
-        Assert.Equal("http://127.0.0.1:7100/apps/store", Application.openedURL);
+        Assert.Equal(GameHost.server.gatewayUrl + "store", Application.openedURL);
         Assert.Equal("Start", Engine.loadedScene);
         Assert.Equal(1, PlayerPrefs.GetInt("acc_id"));
     }

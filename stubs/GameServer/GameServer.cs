@@ -54,10 +54,20 @@ public partial class GameServer
     public void start()
     {
         m_bRunning = true;
+        // Port 0 takes a free one (tests), kept for a restart.
+        if (m_iHttpPort == 0)
+        {
+            TcpListener probe = new TcpListener(IPAddress.Parse(m_strIp), 0);
+            probe.Start();
+            m_iHttpPort = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+        }
         m_tcp = new TcpListener(IPAddress.Parse(m_strIp), m_iTcpPort);
         m_tcp.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
         m_tcp.Start();
+        m_iTcpPort = ((IPEndPoint)m_tcp.LocalEndpoint).Port;
         m_udp = new UdpClient(new IPEndPoint(IPAddress.Parse(m_strIp), m_iUdpPort));
+        m_iUdpPort = ((IPEndPoint)m_udp.Client.LocalEndPoint).Port;
         m_http = new HttpListener();
         m_http.Prefixes.Add(gatewayUrl);
         m_http.Start();
