@@ -31,6 +31,12 @@ public static class GameHost
     public static void start(string scene, bool bKeepPrefs = false)
     {
         Engine.reset();
+        // A new launch: the game's singletons start over.
+        foreach (Type t in typeof(GameMain).Assembly.GetTypes())
+        {
+            System.Reflection.FieldInfo f = t.GetField("s_oInstance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+            if (f != null && !t.IsGenericTypeDefinition) f.SetValue(null, null);
+        }
         if (!bKeepPrefs)
             Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
         if (server != null) Program.pointAtThisMachine("127.0.0.1", server.m_iTcpPort, server.m_iUdpPort, server.m_iHttpPort);
@@ -83,6 +89,50 @@ public static class GameHost
         runUntil(() => find("Stage").GetComponent<GameStart>().m_loginState == GameStart.LoginState.Login);
         tap("UIStart");
         tap("UIStart");
+    }
+
+    /// <summary>
+    /// A new account signed up from the title, in the "Game" scene; with bClearTeach its tutorial
+    /// is marked cleared on the server before the main page asks. Returns the server's account.
+    /// </summary>
+    public static Account signUpToGame(string strAcc, bool bClearTeach)
+    {
+        start("Start");
+        fillSignUp(strAcc, "secret123", "secret123");
+        tap("RegPage/m_goRegBtn");
+        runUntil(() => Engine.loadedScene == "Game");
+        Account acc = server.findAccount(AccData.getInstance().m_iAccId);
+        if (bClearTeach) acc.m_iTeach = 1;
+        return acc;
+    }
+
+    /// <summary>Runs until the main page has entered (its loading page gone).</summary>
+    public static void waitMainPage()
+    {
+        runUntil(() => Engine.find("MainPage") != null && Engine.find("LoadingPage") == null && Engine.find("UILoading") == null);
+    }
+
+    /// <summary>Taps the daily reward away, if it shows, once its reward has been shown.</summary>
+    public static void closeDaily()
+    {
+        for (int i = 0; i < 200 && Engine.find("UIDaily") != null; i++) Engine.tap(Engine.find("UIDaily"));
+        Assert.Null(Engine.find("UIDaily"));
+    }
+
+    /// <summary>Taps a button of the bottom bar or a page and waits for the page it opens, past its teach popup.</summary>
+    public static void openPage(string strBtn, string strPage)
+    {
+        tap(strBtn);
+        runUntil(() => Engine.find(strPage) != null && Engine.find("LoadingPage") == null);
+        Engine.run(30);
+        closeTeach();
+    }
+
+    /// <summary>Taps through the teach popup, if one shows.</summary>
+    public static void closeTeach()
+    {
+        for (int i = 0; i < 50 && Engine.find("UITeach") != null; i++) Engine.tap(Engine.find("UITeach/m_goTouchMask"));
+        Assert.Null(Engine.find("UITeach"));
     }
 
     /// <summary>Opens the sign-up page of the account platform and fills it in.</summary>

@@ -126,8 +126,9 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// An active object by name or by the end of its path ("UIStart/StartTouch"); a name may
-        /// leave out "(Clone)". The most recently made one wins.
+        /// An active object by name, or by names down its path ("UIMain/m_goCharBtn": an object
+        /// m_goCharBtn below one named UIMain); a name may leave out "(Clone)". The most recently
+        /// made one wins.
         /// </summary>
         public static GameObject find(string path) { return find(path, true); }
 
@@ -141,14 +142,17 @@ namespace UnityEngine
             {
                 GameObject go = s_listObject[i];
                 if (!go.activeInHierarchy) continue;
-                Transform t = go.transform;
-                bool ok = true;
-                for (int p = parts.Length - 1; p >= 0; p--, t = t.parent)
+                if (!nameMatches(go.name, parts[parts.Length - 1], loose)) continue;
+                // The other names are ancestors in that order, not necessarily the direct ones
+                // (only with a leading "/" the path is whole, from the root).
+                Transform t = go.transform.parent;
+                int p = parts.Length - 2;
+                for (; p >= 0 && t != null; t = t.parent)
                 {
-                    if (t == null || !nameMatches(t.gameObject.name, parts[p], loose)) { ok = false; break; }
+                    if (nameMatches(t.gameObject.name, parts[p], loose)) p--;
+                    else if (rooted) break;
                 }
-                if (ok && rooted && t != null) ok = false;
-                if (ok) return go;
+                if (p < 0 && (!rooted || t == null)) return go;
             }
             return null;
         }

@@ -165,7 +165,7 @@ namespace UnityEngine
         public static string persistentDataPath = Path.Combine(Directory.GetCurrentDirectory(), "PlayerData");
         public static string dataPath { get { return Directory.GetCurrentDirectory(); } }
         public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
-        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+        public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
         public static bool isEditor { get { return false; } }
         public static bool isMobilePlatform { get { return true; } }
         public static string loadedLevelName { get { return Engine.loadedScene; } }
