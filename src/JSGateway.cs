@@ -56,10 +56,12 @@ public class JSGateway : MonoBehaviour
                 JSRequest request = (JSRequest)m_listRequest[0];
                 m_listRequest.RemoveAt(0);
 
-                JSClient jsClient = new JSClient(request, doClientSuccessCallback, doClientFailCallback);
+                // Start is set before the client exists: its reply can come back on a socket thread
+                // before the constructor returns, and End must not be overwritten.
                 m_request = request;
-
                 m_requestState = RequestState.Start;
+
+                JSClient jsClient = new JSClient(request, doClientSuccessCallback, doClientFailCallback);
             }
         }
         else if (m_requestState == RequestState.Start)
@@ -139,8 +141,8 @@ public class JSGateway : MonoBehaviour
     {
         if (m_request != null)
         {
-            JSClient jsClient = new JSClient(m_request, doClientSuccessCallback, doClientFailCallback);
             m_requestState = RequestState.Start;
+            JSClient jsClient = new JSClient(m_request, doClientSuccessCallback, doClientFailCallback);
         }
         else
         {

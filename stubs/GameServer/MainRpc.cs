@@ -192,6 +192,7 @@ public partial class GameServer
         ItemRecord item = ONLINE_BOX_ITEM[iBox];
         acc.give(item, now);
         acc.m_iOnlineBoxNum++;
+        acc.did("ONLINE_BOX");
         if (acc.m_iOnlineBoxNum < ONLINE_BOX_MINUTES.Length) acc.m_dtOnlineBox = now.AddMinutes(ONLINE_BOX_MINUTES[acc.m_iOnlineBoxNum]);
         return reply("is_onlinebox", true, "point", acc.m_iPoint, "money", acc.m_iMoney, "bag_item_num", acc.bagItemNum,
             "item", item.toJson(), "is_mail", acc.hasMail);
