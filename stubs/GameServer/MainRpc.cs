@@ -73,7 +73,7 @@ public partial class GameServer
             "bag_item_num", acc.bagItemNum, "bag_size", acc.m_iBagSize, "max_cost", acc.m_iMaxCost,
             "rank_score", acc.m_iRankScore, "exp", acc.m_iExp, "rank", acc.m_iRank, "battle_id", acc.m_iBattleId,
             "chapter_id", acc.m_iChapterId, "team_id", acc.m_iTeamId, "is_teach", acc.m_iTeach,
-            "exchange_num", acc.m_iExchangeNum, "is_mail", acc.hasMail, "cg_book", array(acc.m_listCG.Cast<object>()),
+            "exchange_num", acc.m_dtExchangeDay == dtNow.Date ? acc.m_iExchangeNum : 0, "is_mail", acc.hasMail, "cg_book", array(acc.m_listCG.Cast<object>()),
             "draw_money_num", acc.m_iDrawMoneyNum,
             "is_char1", acc.m_arrChar[0], "is_char2", acc.m_arrChar[1], "is_char3", acc.m_arrChar[2], "is_char4", acc.m_arrChar[3],
             "is_name", acc.m_iName, "login_time", sqlDate(acc.m_dtLogin), "energy_time", sqlDate(acc.m_dtEnergy),
