@@ -267,6 +267,7 @@ namespace UnityEngine
         {
             MonoBehaviour mb = c as MonoBehaviour;
             if (mb == null) return;
+            serializedDefaults(mb);
             if (c.m_gameObject.m_bAsset) return;
             s_listBehaviour.Add(mb);
             if (s_iSuspend > 0) return;
@@ -434,6 +435,25 @@ namespace UnityEngine
                 }
             }
             src.copyTo(dst);
+        }
+
+        /// <summary>
+        /// As Unity's serialisation does for a script, a serialised string, list or array field left
+        /// null starts empty.
+        /// </summary>
+        static void serializedDefaults(MonoBehaviour mb)
+        {
+            for (Type t = mb.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if ((!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || f.GetValue(mb) != null || !serializable(f.FieldType)) continue;
+                    Type ft = f.FieldType;
+                    if (ft == typeof(string)) f.SetValue(mb, "");
+                    else if (ft.IsArray) f.SetValue(mb, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if (ft.IsGenericType) f.SetValue(mb, Activator.CreateInstance(ft));
+                }
+            }
         }
 
         static bool serializable(Type t)

@@ -143,6 +143,9 @@ namespace UnityEngine
             foreach (Component c in m_listComponent)
                 if (!c.m_bDestroyed && type.IsInstanceOfType(c)) return c;
             if (m_bDestroyed || !Engine.isEngineType(type)) return null;
+            // As in Unity, an object that draws a sprite has no text mesh (a TextMesh needs the
+            // object's one renderer); scripts test for one to skip text (GeneralManager.setColor).
+            if (type == typeof(TextMesh) && m_listComponent.Any(c => !c.m_bDestroyed && c is SpriteRenderer)) return null;
             // The visual and physical parts of every prefab are blank, so an engine component is
             // made the first time a script asks for it.
             return AddComponent(Engine.concreteType(type));
