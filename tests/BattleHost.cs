@@ -139,15 +139,21 @@ public static class BattleHost
         return false;
     }
 
-    /// <summary>Runs frames (a millisecond apart) until the condition holds, answering overlays on the way.</summary>
-    public static void run(Func<bool> cond, float fMaxSeconds = 20f)
+    /// <summary>Runs frames (a millisecond apart) until the condition holds, answering overlays on the way; false if it never did.</summary>
+    public static bool runFor(Func<bool> cond, float fMaxSeconds)
     {
         for (int i = 0; i < fMaxSeconds * 60 && !cond(); i++)
         {
             if (!dismiss()) Engine.step();
             Thread.Sleep(1);
         }
-        Assert.True(cond(), "condition not met; screen:\n" + Engine.describe());
+        return cond();
+    }
+
+    /// <summary>runFor, failing with the screen when the condition never held.</summary>
+    public static void run(Func<bool> cond, float fMaxSeconds = 20f)
+    {
+        Assert.True(runFor(cond, fMaxSeconds), "condition not met; screen:\n" + Engine.describe());
     }
 
     /// <summary>
@@ -159,11 +165,10 @@ public static class BattleHost
     {
         GameObject goJoystick = battle.GetComponentInChildren<UIBattle>().m_goJoystick;
         Vector2 vDown = goJoystick.transform.position;
+        Func<bool> done = () => (until != null && until()) || (new Vector2(fCellX, fCellY) - playerCell).magnitude < 0.3f;
         int iTouch = -1;
-        for (int i = 0; i < fMaxSeconds * 60; i++)
+        for (int i = 0; i < fMaxSeconds * 60 && !done(); i++)
         {
-            Vector2 vDelta = new Vector2(fCellX, fCellY) - playerCell;
-            if (vDelta.magnitude < 0.3f || (until != null && until())) break;
             if (overlay())
             {
                 if (iTouch >= 0) { Input.endTouch(iTouch); Engine.step(); iTouch = -1; }
@@ -172,18 +177,39 @@ public static class BattleHost
             }
             if (iTouch < 0) { iTouch = Input.beginTouch(goJoystick, vDown); Engine.step(); }
             // Screen y is up, cells count down.
+            Vector2 vDelta = new Vector2(fCellX, fCellY) - playerCell;
             Input.moveTouch(iTouch, vDown + new Vector2(vDelta.x, -vDelta.y).normalized * 40f);
             Engine.step();
         }
         if (iTouch >= 0) { Input.endTouch(iTouch); Engine.step(); Engine.step(); }
-        return (new Vector2(fCellX, fCellY) - playerCell).magnitude < 0.3f || (until != null && until());
+        return done();
     }
 
-    /// <summary>Walks into the monsters' room and stays until every monster is dead.</summary>
+    static bool monsterLeft() { return AccData.getInstance().m_iMonsterNum > 0 && battle != null; }
+
+    /// <summary>The cell of a monster (x, y with y down).</summary>
+    public static Vector2 cellOf(GameObject go)
+    {
+        Vector3 v = go.transform.localPosition;
+        return new Vector2(v.x / 64f, -v.y / 64f);
+    }
+
+    /// <summary>
+    /// Walks into the monsters' room, then closes in on the nearest monster alive until every
+    /// monster is dead; the attacks fall by themselves.
+    /// </summary>
     public static void clearMonsters(float fCellX, float fCellY)
     {
-        walkTo(fCellX, fCellY, 15f, () => AccData.getInstance().m_iMonsterNum <= 0);
-        run(() => AccData.getInstance().m_iMonsterNum <= 0, 30f);
+        walkTo(fCellX, fCellY, 15f, () => !monsterLeft());
+        for (int i = 0; i < 30 && monsterLeft(); i++)
+        {
+            GameObject goMonster = battle.GetComponent<MonsterMap>().m_listMonster.Where(go => go != null && !go.GetComponent<WorldMonster>().m_bDead)
+                .OrderBy(go => (cellOf(go) - playerCell).magnitude).FirstOrDefault();
+            if (goMonster == null) break;
+            walkTo(cellOf(goMonster).x, cellOf(goMonster).y, 3f, () => !monsterLeft() || goMonster == null || (cellOf(goMonster) - playerCell).magnitude < 2f);
+            runFor(() => !monsterLeft() || goMonster == null || goMonster.GetComponent<WorldMonster>().m_bDead, 3f);
+        }
+        run(() => AccData.getInstance().m_iMonsterNum <= 0, 10f);
     }
 
     /// <summary>The card draw after the win screen, past its tutorial step, with the free first box open.</summary>

@@ -21,6 +21,10 @@ public class BattleTests : IDisposable
 
     public void Dispose()
     {
+        // No new request starts once the scene is gone; the ones on the wire get their answer
+        // before the server stops (a reset connection would throw on JSClient's socket thread).
+        Engine.reset();
+        System.Threading.Thread.Sleep(100);
         GameHost.stopServer();
         Console.SetError(m_errOld);
         m_errOld.Write(m_err.ToString());
@@ -41,7 +45,17 @@ public class BattleTests : IDisposable
     {
         BattleHost.signUp();
         BattleHost.account.m_dictLocation["1-1-2"] = new[] { true, false, true };
+        BattleHost.account.m_dictLocation["1-2-1"] = new bool[3];
         BattleHost.openStagePage();
+
+        // The page opens on the last open section; locked sections are greyed.
+        SectionSelectBtn[] arrSection = GameHost.find("StagePage").GetComponentsInChildren<SectionSelectBtn>();
+        Assert.Equal(new[] { true, true, false }, arrSection.Select(b => b.m_bOpen));
+        Assert.True(isGrey(arrSection[2].gameObject) && !isGrey(arrSection[1].gameObject));
+        Assert.Equal("古老遺跡", GameHost.find("Stage/StageBtn1").GetComponent<StageBtn>().m_goNameText.GetComponent<TextMesh>().text);
+        Assert.False(GameHost.find("Stage/StageBtn2").GetComponent<StageBtn>().m_bOpen);
+        Engine.tap(arrSection[0].gameObject);
+        GameHost.runUntil(() => GameHost.find("Stage/StageBtn1").GetComponent<StageBtn>().m_iSectionId == 1);
 
         StageBtn stage1 = GameHost.find("Stage/StageBtn1").GetComponent<StageBtn>();
         StageBtn stage2 = GameHost.find("Stage/StageBtn2").GetComponent<StageBtn>();
@@ -127,6 +141,24 @@ public class BattleTests : IDisposable
         JSONObject jBattle = server.call("Battle.getBattleData", BattleHost.request("type", "STAGE"));
         Assert.Equal(3, jBattle.optJSONArray("item").Count);
         Assert.Equal(100, jBattle.optInt("drop_money"));
+    }
+
+    [Fact]
+    public void AnEventBattleOpensInItsWindowAndRecordsItsGoals()
+    {
+        GameServer server = GameHost.server;
+        BattleHost.signUp();
+        Account acc = BattleHost.account;
+        DateTime dtNow = server.now;
+        // Event 1 is open on Saturdays and Sundays.
+        server.m_clockOffset = TimeSpan.FromDays((6 - (int)dtNow.DayOfWeek + 7) % 7 + 3);
+        Assert.True(server.call("Battle.initBattle", BattleHost.request("type", "EVENT", "event_id", 1)).optBoolean("is_fail"));
+        server.m_clockOffset = TimeSpan.FromDays((6 - (int)dtNow.DayOfWeek + 7) % 7);
+        Assert.True(server.call("Battle.initBattle", BattleHost.request("type", "EVENT", "event_id", 1)).optBoolean("is_battle"));
+        Assert.Equal(1, server.call("Battle.getBattleData", BattleHost.request("type", "EVENT")).optInt("event_id"));
+        server.call("Battle.endBattle", BattleHost.request("type", "EVENT", "drop_id", new JSONArray(), "drop_money", 0, "is_clear1", 1, "is_clear2", 0, "is_clear3", 1));
+        Assert.Equal(new[] { true, false, true }, acc.m_dictEventRule[1]);
+        Assert.Equal(new[] { "1-1-1" }, acc.m_dictLocation.Keys);
     }
 
     // ---------------- support buffs ----------------
@@ -262,7 +294,10 @@ public class BattleTests : IDisposable
         // The first monster to die carries every drop: the money, the map's RECOVER_HP and a card.
         WorldMonster[] arrMonster = BattleHost.battle.GetComponent<MonsterMap>().m_listMonster.Select(go => go.GetComponent<WorldMonster>()).ToArray();
         WorldMonster weak = arrMonster[0], strong = arrMonster[1];
+        // The other one stays in the far corner, out of the fight.
         strong.m_baseMonsterData.m_curData.m_fHp = strong.m_baseMonsterData.m_fHp = 100000;
+        strong.m_baseMonsterData.m_fViewDis = 0;
+        strong.GetComponent<WorldCollider>().m_goColliderSpr.transform.localPosition = new Vector3(16.5f * 64, -5.5f * 64, 0);
         weak.m_listDropItem = (weak.m_listDropItem ?? new System.Collections.Generic.List<GameObject>()).Concat(strong.m_listDropItem ?? new System.Collections.Generic.List<GameObject>()).ToList();
         strong.m_listDropItem = null;
         if (weak.m_jDropItem == null) { weak.m_jDropItem = strong.m_jDropItem; weak.m_iDropId = strong.m_iDropId; }
@@ -271,7 +306,8 @@ public class BattleTests : IDisposable
         BattleHost.curTeam.m_fHp = 100;
 
         BattleHost.walkTo(11, 3.5f, 10f, () => weak.m_bDead);
-        BattleHost.run(() => weak.m_bDead, 20f);
+        BattleHost.walkTo(BattleHost.cellOf(weak.gameObject).x, BattleHost.cellOf(weak.gameObject).y, 5f, () => weak.m_bDead || (BattleHost.cellOf(weak.gameObject) - BattleHost.playerCell).magnitude < 2f);
+        BattleHost.run(() => weak.m_bDead, 10f);
         Assert.Equal(1, AccData.getInstance().m_iMonsterNum);
         Assert.Equal(1, AccData.getInstance().m_jArrBattleDropId.Count);
         BattleHost.run(() => AccData.getInstance().m_iBattleGetMoney == 100 && AccData.getInstance().m_iCopperNum + AccData.getInstance().m_iSilverNum + AccData.getInstance().m_iGoldNum == 1, 5f);
@@ -381,7 +417,8 @@ public class BattleTests : IDisposable
         int iBag = acc.bagItemNum + acc.m_listMail.Count, iMoney = acc.m_iMoney;
         Assert.Equal(1, acc.m_battle.m_iDrawNum);
         GameHost.tap("UIBattleDraw/m_goItemBtn2");
-        GameHost.runUntil(() => acc.m_battle.m_iDrawNum == 2);
+        GameHost.runUntil(() => GameHost.find("UIBattleDraw/m_goItemBtn2").GetComponent<BattleDrawItem>().m_goGetIcon.activeSelf);
+        Assert.Equal(2, acc.m_battle.m_iDrawNum);
         // The second box costs money and gives its item.
         ItemRecord drawn = acc.m_battle.m_listDraw[1];
         Assert.Equal(iMoney - GameServer.DRAW_PRICE + (drawn.m_strType == "MONEY" ? drawn.m_iNum : 0), acc.m_iMoney);
@@ -492,6 +529,11 @@ public class BattleTests : IDisposable
         Assert.Equal(1, jEnd.optInt("is_char2"));
         Assert.True(server.call("Battle.endBattle", BattleHost.request("type", "STAGE", "is_clear1", 1)).optBoolean("is_fail"));
         Assert.True(server.call("Battle.continueBattle", BattleHost.request("type", 3)).optBoolean("is_fail"));
+
+        JSONArray jCG = new JSONArray { 3, 3, 5 };
+        Assert.True(server.call("Login.saveCG", BattleHost.request("cg_id", jCG)).optBoolean("is_save"));
+        server.call("Login.saveCG", BattleHost.request("cg_id", jCG));
+        Assert.Equal(new[] { 3, 5 }, acc.m_listCG);
     }
 
     // ---------------- the first run ----------------

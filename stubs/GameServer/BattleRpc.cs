@@ -121,7 +121,7 @@ public partial class GameServer
 
     // ---------------- Battle ----------------
 
-    /// <summary>STAGE (an unlocked stage) or EVENT: spends the energy, makes the drop list and keeps the battle on the account.</summary>
+    /// <summary>STAGE (an unlocked stage) or EVENT (while its window is open): spends the energy, makes the drop list and keeps the battle on the account.</summary>
     [Rpc("Battle.initBattle")]
     JSONObject initBattle(JSONObject jData)
     {
@@ -142,6 +142,7 @@ public partial class GameServer
             battle.m_iEventId = jData.optInt("event_id");
             battle.m_xmlStage = child(table("event"), battle.m_iEventId.ToString());
             if (battle.m_xmlStage == null) return fail("is_battle", "活動不存在");
+            if (eventRemain(battle.m_iEventId, now) <= 0) return fail("is_battle", "活動尚未開放");
         }
         else return fail("is_battle", "不支援的戰鬥");
         if (acc.bagItemNum > acc.m_iBagSize) return fail("is_battle", "背包空間不足");
@@ -164,7 +165,7 @@ public partial class GameServer
         JSONArray jItem = new JSONArray();
         foreach (ItemRecord item in battle.m_listDrop) jItem.Add(item.toJson());
         bool[] arrClear;
-        if (!acc.m_dictLocation.TryGetValue(battle.key, out arrClear)) arrClear = new bool[3];
+        if (!(battle.m_strType == "EVENT" ? acc.m_dictEventRule.TryGetValue(battle.m_iEventId, out arrClear) : acc.m_dictLocation.TryGetValue(battle.key, out arrClear))) arrClear = new bool[3];
         return reply("is_battle", true, "drop_money", battle.m_iDropMoney, "item", jItem,
             "chapter_id", battle.m_iChapterId, "section_id", battle.m_iSectionId, "stage_id", battle.m_iStageId,
             "event_id", battle.m_iEventId, "raid_id", 0,
@@ -173,8 +174,9 @@ public partial class GameServer
 
     /// <summary>
     /// is_clear1 is the win. A win grants the items at the picked-up drop positions, the drop
-    /// money (up to what the battle held), exp by the stage's energy with level-ups, the goals
-    /// reached, the next stage and the character the stage unlocks. A loss grants nothing.
+    /// money (up to what the battle held), exp by the stage's energy with level-ups and the goals
+    /// reached (of the stage, or the event); a stage also unlocks the next stage and the character
+    /// it unlocks. A loss grants nothing.
     /// </summary>
     [Rpc("Battle.endBattle")]
     JSONObject endBattle(JSONObject jData)
@@ -203,6 +205,12 @@ public partial class GameServer
             acc.m_iMoney += iDropMoney;
             gainExp(acc, 20 * attrInt(battle.m_xmlStage, "ep"));
             acc.did("CLEAR_BATTLE");
+            if (battle.m_strType == "EVENT")
+            {
+                bool[] arrRule;
+                if (!acc.m_dictEventRule.TryGetValue(battle.m_iEventId, out arrRule)) acc.m_dictEventRule[battle.m_iEventId] = arrRule = new bool[3];
+                for (int i = 0; i < 3; i++) arrRule[i] |= jData.optInt("is_clear" + (i + 1)) == 1;
+            }
             if (battle.m_strType == "STAGE")
             {
                 bool[] arrClear = acc.m_dictLocation[battle.key];
