@@ -1,8 +1,8 @@
 // The start: does the host's part of a Unity player. It points GameConfig's servers at this
 // machine, registers the two scenes the code loads by name, loads "Start" and runs the engine loop
 // until Application.Quit. The phone's screen and touchscreen are stood in for in text: commands on
-// standard input, one a line: tap <object name or path>, key <KeyCode>, type <text>,
-// wait <seconds>, screen.
+// standard input, one a line: tap <object name or path>, hold <object> <seconds>,
+// drag <object> <dx> <dy> <seconds>, key <KeyCode>, type <text>, wait <seconds>, screen.
 using System;
 using System.Collections.Concurrent;
 using System.Reflection;
@@ -86,6 +86,17 @@ public static class Program
             if (go == null) Console.WriteLine("no such object: " + arg);
             else Engine.tap(go);
         }
+        else if (cmd == "hold" || cmd == "drag")
+        {
+            // hold <object> <seconds>; drag <object> <dx> <dy> <seconds>
+            string[] a = arg.Split(' ');
+            GameObject go = a.Length > 1 ? Engine.find(a[0]) : null;
+            float[] f = Array.ConvertAll(a, x => { float v; return float.TryParse(x, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out v) ? v : 0f; });
+            if (go == null) Console.WriteLine("no such object: " + (a.Length > 0 ? a[0] : ""));
+            else if (cmd == "hold") Engine.press(go, Vector2.zero, f[1]);
+            else if (a.Length == 4) Engine.press(go, new Vector2(f[1], f[2]), f[3]);
+            else Console.WriteLine("drag <object> <dx> <dy> <seconds>");
+        }
         else if (cmd == "key")
         {
             KeyCode k;
@@ -102,6 +113,6 @@ public static class Program
             for (int i = 0; i < n && !Engine.quitRequested; i++) frame();
         }
         else if (cmd == "screen") Console.Write(Engine.describe());
-        else if (cmd != "") Console.WriteLine("commands: tap <object>, key <KeyCode>, type <text>, wait <seconds>, screen");
+        else if (cmd != "") Console.WriteLine("commands: tap <object>, hold <object> <seconds>, drag <object> <dx> <dy> <seconds>, key <KeyCode>, type <text>, wait <seconds>, screen");
     }
 }

@@ -16,14 +16,22 @@ public static class GameHost
     public static GameServer startServer()
     {
         stopServer();
-        server = new GameServer { m_iTcpPort = 0, m_iUdpPort = 0, m_iHttpPort = 0 };
-        server.start();
-        return server;
+        // A free port can be taken by another process between the look-up and the bind: try again.
+        for (int i = 0; ; i++)
+        {
+            server = new GameServer { m_iTcpPort = 0, m_iUdpPort = 0, m_iHttpPort = 0 };
+            try { server.start(); return server; }
+            catch (Exception) when (i < 3) { server.stop(); }
+        }
     }
 
+    /// <summary>Stops the server once the game is gone and its last request has had its answer.</summary>
     public static void stopServer()
     {
-        if (server != null) server.stop();
+        if (server == null) return;
+        Engine.reset();
+        Thread.Sleep(100);
+        server.stop();
         server = null;
     }
 

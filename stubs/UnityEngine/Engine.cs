@@ -105,6 +105,23 @@ namespace UnityEngine
             step();
         }
 
+        /// <summary>
+        /// A finger put on the object, moved by delta (screen units, y up) in the next frame, held
+        /// there for the given seconds, then lifted: a long press with no delta, a drag or a
+        /// joystick push with one.
+        /// </summary>
+        public static void press(GameObject go, Vector2 delta, float seconds)
+        {
+            Vector2 pos = go.transform.position;
+            int id = Input.beginTouch(go, pos);
+            step();
+            Input.moveTouch(id, pos + delta);
+            run(Mathf.Max(1, Mathf.CeilToInt(seconds * 60f)));
+            Input.endTouch(id);
+            step();
+            step();
+        }
+
         /// <summary>A key pressed for one frame and released the next.</summary>
         public static void key(KeyCode k)
         {
