@@ -53,6 +53,10 @@ public class GameMap : MonoBehaviour
 	public RoomData m_firstRoomData;
 	public RoomData m_lastRoomData;
 
+	// The map table and its bundle: "World/map" + id, "Map" + id + "Asset" (RaidGameMap has its own).
+	protected string m_strMapXml = "World/map";
+	protected string m_strMapAsset = "Map";
+
 	// Story shown before and after the stage; 0 = none.
 	public int m_iStartStoryId;
 	public int m_iEndStoryId;
@@ -81,7 +85,7 @@ public class GameMap : MonoBehaviour
 
 		//マップとバトル素材のバンドル
 		m_arrAsset = new string[] {
-			"Map" + AccData.getInstance().m_iMapId + "Asset",
+			m_strMapAsset + AccData.getInstance().m_iMapId + "Asset",
 			"CharAsset",
 			"BulletAsset",
 			"EffectAsset",
@@ -105,7 +109,7 @@ public class GameMap : MonoBehaviour
 		}
 
 		//マップデータ
-		m_xmlMap = getXml("World/map" + AccData.getInstance().m_iMapId);
+		m_xmlMap = getXml(m_strMapXml + AccData.getInstance().m_iMapId);
 		//スプライトデータ
 		m_xmlCharRoot = getXml("World/char");
 		m_xmlBulletRoot = getXml("World/bullet");

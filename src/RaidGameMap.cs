@@ -1,53 +1,17 @@
-using System.Collections.Generic;
-using System.Xml;
-using UnityEngine;
-
 /// <summary>
-/// Map of a co-op raid battle, on the raid battle prefab.
+/// Map of a co-op raid battle, on the raid battle prefab: GameMap's building, from the raid map
+/// ("World/raid_map" + AccData.m_iMapId, bundle "RaidMap" + id + "Asset").
+/// Every client of the team builds the same layout: rooms, zones and traps come in the order the
+/// map lists them and nothing is random, since RaidMonsterMap numbers the monsters (m_iRaidKey)
+/// in the order of m_dictWeightRoom and the relay matches them by that number.
 /// The handlers and map views on the same object wait for m_state == Ready, then copy what they
 /// need from here.
 /// </summary>
-public class RaidGameMap : MonoBehaviour
+public class RaidGameMap : GameMap
 {
-	public enum State
+	public RaidGameMap()
 	{
-		Init,
-		Ready
+		m_strMapXml = "World/raid_map";
+		m_strMapAsset = "RaidMap";
 	}
-
-	public State m_state = State.Init;
-
-	public float m_fCellSize;
-
-	public GameObject m_goWorldScene;
-	public GameObject m_goColliderScene;
-	public GameObject m_goEffectScene;
-	public GameObject m_goFloorScene;
-	// Set by UIMain when the battle page is created.
-	public GameObject m_goWorldCamera;
-	public GameObject m_goExitSpr;
-
-	public XmlNode m_xmlMap;
-	public XmlNode m_xmlBulletRoot;
-	public XmlNode m_xmlDropRoot;
-	public XmlNode m_xmlCharRoot;
-	public XmlNode m_xmlBuffRoot;
-	public XmlNode m_xmlDoorRoot;
-	public XmlNode m_xmlEffectRoot;
-	public XmlNode m_xmlTrapRoot;
-
-	public List<RoomData> m_listRoom;
-	// Rooms and traps near the player, refreshed by the map view.
-	public List<RoomData> m_listCurRoom;
-	public List<RoomData> m_listVisitedRoom;
-	public List<GameObject> m_listTrap;
-	public List<GameObject> m_listCurTrap;
-	// Rooms by monster weight.
-	public Dictionary<int, List<RoomData>> m_dictWeightRoom;
-
-	public RoomData m_firstRoomData;
-	public RoomData m_lastRoomData;
-
-	// Asset bundles of this map, unloaded by GameMain.clearBattle.
-	public string[] m_arrAsset;
 }

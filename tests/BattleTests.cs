@@ -8,34 +8,8 @@ using Xunit;
 /// Stage select, the dungeon battle and its ends, played through the game's own code beside the
 /// server stand-in. Every test also checks that no script threw on the way.
 /// </summary>
-public class BattleTests : IDisposable
+public class BattleTests : ScriptLogTest
 {
-    readonly TextWriter m_errOld = Console.Error;
-    readonly StringWriter m_err = new StringWriter();
-
-    public BattleTests()
-    {
-        Console.SetError(m_err);
-        GameHost.startServer();
-    }
-
-    public void Dispose()
-    {
-        // No new request starts once the scene is gone; the ones on the wire get their answer
-        // before the server stops (a reset connection would throw on JSClient's socket thread).
-        Engine.reset();
-        System.Threading.Thread.Sleep(100);
-        GameHost.stopServer();
-        Console.SetError(m_errOld);
-        m_errOld.Write(m_err.ToString());
-    }
-
-    void noScriptErrors()
-    {
-        string strLog = m_err.ToString();
-        Assert.False(strLog.Contains("Exception:"), strLog);
-    }
-
     static bool isGrey(GameObject go) { return go.GetComponentInChildren<SpriteRenderer>().material.color.r < 1f; }
 
     // ---------------- stage select ----------------

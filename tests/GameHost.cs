@@ -155,3 +155,32 @@ public static class GameHost
         type("RegPage/m_goEmailText", strAcc + "@example.com");
     }
 }
+
+/// <summary>
+/// A test beside the server stand-in that also checks that no script threw: the engine logs a
+/// script's exception to standard error, which is kept here and passed on at the end.
+/// </summary>
+public abstract class ScriptLogTest : IDisposable
+{
+    readonly TextWriter m_errOld = Console.Error;
+    readonly StringWriter m_err = new StringWriter();
+
+    protected ScriptLogTest()
+    {
+        Console.SetError(m_err);
+        GameHost.startServer();
+    }
+
+    public void Dispose()
+    {
+        GameHost.stopServer();
+        Console.SetError(m_errOld);
+        m_errOld.Write(m_err.ToString());
+    }
+
+    protected void noScriptErrors()
+    {
+        string strLog = m_err.ToString();
+        Assert.False(strLog.Contains("Exception:"), strLog);
+    }
+}

@@ -47,7 +47,7 @@ namespace UnityEngine
             s_listObject.Clear(); s_listBehaviour.Clear(); s_listCoroutine.Clear();
             s_listDestroy.Clear(); s_listInvoke.Clear(); s_dictScene.Clear();
             s_strPendingScene = null; loadedScene = null; quitRequested = false;
-            Time.reset(); Input.reset(); TouchScreenKeyboard.reset();
+            Time.reset(); Input.reset(); TouchScreenKeyboard.reset(); Random.InitState(1);
             UnityEngine.EventSystems.EventSystem.current = new UnityEngine.EventSystems.EventSystem();
         }
 

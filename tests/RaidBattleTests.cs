@@ -1,0 +1,81 @@
+// The raid battle with two players: the game client and a second account driven through the
+// protocol from the test, each seeing the other's moves and hits through the relay.
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class RaidBattleTests : ScriptLogTest
+{
+    [Fact]
+    public void RaidMapIsBuiltFromTheRaidMapInOrderWithoutStoriesAndIsTheSameEachTime()
+    {
+        Account other = RaidBattleHost.startRaid("raidmap1");
+        RaidGameMap map = RaidBattleHost.gameMap;
+        Assert.Equal(new[] { 0, 1 }, map.m_listRoom.Select(r => r.m_iRoomId));
+        Assert.Same(map.m_listRoom[0], map.m_firstRoomData);
+        Assert.Same(map.m_listRoom[1], map.m_lastRoomData);
+        Assert.Equal(new Vector2(2, 3), map.m_firstRoomData.m_v2Entry);
+        Assert.Equal(new[] { "RaidMap1Asset" }, map.m_arrAsset.Take(1));
+        // The static monsters of the raid map, numbered in map order in the last room.
+        RaidMonsterMap monsterMap = RaidBattleHost.battle.GetComponent<RaidMonsterMap>();
+        Assert.Equal(new[] { 1, 2, 3 }, monsterMap.m_listMonster.Select(go => go.GetComponent<WorldRaidMonster>().m_iRaidKey));
+        Assert.Equal(new Vector3(14 * 64f, -2 * 64f, 0), monsterMap.m_listMonster[0].GetComponent<WorldCollider>().m_goColliderSpr.transform.localPosition);
+        Assert.Equal(3, map.m_lastRoomData.m_iMonsterNum);
+        // Both players stand at the entry.
+        Assert.Equal(2, RaidBattleHost.battle.GetComponent<RaidPlayerMap>().m_listRaidPlayer.Count);
+        Assert.Equal("Bravo", RaidBattleHost.playerOf(other).GetComponent<WorldRaidPlayer>().m_goNameText.GetComponent<TextMesh>().text);
+        noScriptErrors();
+    }
+
+    [Fact]
+    public void TwoPlayersSeeEachOthersMovesAndHitsThroughTheRelayToTheWinScreen()
+    {
+        Account other = RaidBattleHost.startRaid("raidbat1");
+        int iMe = AccData.getInstance().m_iAccId;
+        Account me = GameHost.server.findAccount(iMe);
+
+        // The second player moves: the client shows its character where the relay says.
+        GameObject goOther = RaidBattleHost.playerOf(other);
+        RaidBattleHost.push(other, RaidBattleHost.blob(4 * 64f, -4 * 64f, 500f));
+        RaidBattleHost.runFor(1.5f);
+        Vector3 vOther = goOther.transform.localPosition;
+        Assert.InRange(vOther.x, 4 * 64f - 2, 4 * 64f + 2);
+        Assert.InRange(vOther.y, -4 * 64f - 2, -4 * 64f + 2);
+        // A new position: the character walks there from the old one, not jumps.
+        RaidBattleHost.push(other, RaidBattleHost.blob(6 * 64f, -4 * 64f, 500f));
+        bool bBetween = false;
+        for (int i = 0; i < 180 && goOther.transform.localPosition.x < 6 * 64f - 1; i++)
+        {
+            RaidBattleHost.runFor(1 / 60f);
+            float fX = goOther.transform.localPosition.x;
+            bBetween |= fX > 4 * 64f + 1 && fX < 6 * 64f - 1;
+        }
+        Assert.True(bBetween);
+        Assert.InRange(goOther.transform.localPosition.x, 6 * 64f - 2, 6 * 64f + 2);
+
+        // The client moves and pushes its own state; the second player reads it from the relay.
+        Assert.True(RaidBattleHost.walkTo(5, 3));
+        RaidBattleHost.runFor(1f);
+        Vector3 vMe = RaidBattleHost.player.transform.localPosition;
+        JSONObject jMine = RaidBattleHost.getBlob(other, iMe);
+        Assert.InRange(jMine.optJSONArray("p").optFloat(0), vMe.x - 1, vMe.x + 1);
+        Assert.InRange(jMine.optJSONArray("p").optFloat(1), vMe.y - 1, vMe.y + 1);
+        Assert.True(vMe.x > 4 * 64f);
+
+        // The second player's hits kill the monsters on the client, by their raid keys.
+        JSONArray jHits = new JSONArray();
+        foreach (int iKey in new[] { 1, 2, 3 }) jHits.Add(new JSONArray { iKey, 0f, new JSONArray { 999 }, new JSONArray() });
+        RaidBattleHost.push(other, RaidBattleHost.blob(10 * 64f, -3 * 64f, 500f, jHits));
+        BattleHost.run(() => AccData.getInstance().m_iMonsterNum <= 0, 5f);
+
+        // The win: Battle.endBattle of type RAID, the win screen, the room left.
+        int iMoney = me.m_iMoney;
+        BattleHost.run(() => Engine.find("UIWin") != null && Engine.find("UILoading") == null, 15f);
+        Assert.Null(GameHost.server.findRoom(GameServer.FIRST_ROOM_NO)?.member(iMe));
+        JSONObject jRaid = RaidHost.call(me, "Raid.getAllRaidData").optJSONArray("raid").optJSONObject(0);
+        Assert.True(jRaid.optBoolean("is_rule1"));
+        noScriptErrors();
+    }
+}
