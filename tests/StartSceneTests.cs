@@ -11,11 +11,11 @@ public class StartSceneTests
         GameStart gameStart = GameHost.find("Stage").GetComponent<GameStart>();
 
         List<string> shown = new List<string>();
-        Engine.runUntil(delegate {
+        GameHost.runUntil(delegate {
             GameObject goText = Engine.find("UIObb/m_goUpdateText");
             if (goText != null) shown.Add(goText.GetComponent<TextMesh>().text);
             return ObbManager.getInstance().m_obbState == ObbManager.ObbState.Done;
-        }, 5f);
+        });
         int iTotal = ObbManager.getInstance().getTotalNum();
         Assert.True(iTotal > 0);
         Assert.Contains("資料載入中..." + (iTotal - 1) + "/" + iTotal, shown);

@@ -78,18 +78,6 @@ namespace UnityEngine
         public static void run(int frames) { for (int i = 0; i < frames && !quitRequested; i++) step(); }
         public static void runSeconds(float seconds) { run(Mathf.CeilToInt(seconds * 60f)); }
 
-        /// <summary>Runs frames until the condition holds; false if it never did within the limit.</summary>
-        public static bool runUntil(Func<bool> cond, float maxSeconds)
-        {
-            int n = Mathf.CeilToInt(maxSeconds * 60f);
-            for (int i = 0; i < n && !quitRequested; i++)
-            {
-                if (cond()) return true;
-                step();
-            }
-            return cond();
-        }
-
         /// <summary>A touch Began on the object, then Ended the next frame, then one frame more.</summary>
         public static void tap(GameObject go)
         {

@@ -6,9 +6,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum RigidbodyType2D { Dynamic, Kinematic, Static }
-    public enum ForceMode2D { Force, Impulse }
-
     public class Rigidbody2D : Component
     {
         internal static readonly List<Rigidbody2D> s_list = new List<Rigidbody2D>();
@@ -19,14 +16,9 @@ namespace UnityEngine
         public float mass = 1f;
         public float drag, angularDrag;
         public bool fixedAngle, isKinematic, freezeRotation;
-        public RigidbodyType2D bodyType;
         public bool simulated = true;
         public Vector2 position { get { return transform.position; } set { transform.position = new Vector3(value.x, value.y, transform.position.z); } }
-        public void MovePosition(Vector2 p) { position = p; }
-        public void AddForce(Vector2 f) { velocity += f / mass; }
-        public void AddForce(Vector2 f, ForceMode2D m) { velocity += f / mass; }
         public void Sleep() { velocity = Vector2.zero; }
-        public void WakeUp() { }
     }
 
     public class Collider2D : Component
@@ -43,7 +35,6 @@ namespace UnityEngine
         internal virtual bool isCircle { get { return false; } }
         internal float radius2 { get { return half.x; } }
         public Bounds bounds { get { return new Bounds(worldCenter, half * 2); } }
-        public bool OverlapPoint(Vector2 p) { return Physics2D.overlapsPoint(this, worldCenter, p); }
     }
 
     public class BoxCollider2D : Collider2D
@@ -92,21 +83,9 @@ namespace UnityEngine
             "", "", "", "", "", "WorldWall", "WorldPlayer", "WorldMonster",
             "WorldPBullet", "WorldMBullet", "WorldPEffect", "WorldMEffect", "Teach" };
         static readonly HashSet<long> s_setContact = new HashSet<long>();
-        static readonly HashSet<long> s_setIgnore = new HashSet<long>();
         public static Vector2 gravity = Vector2.zero;
 
         internal static int layerOf(string name) { return System.Array.IndexOf(s_arrLayer, name); }
-
-        public static void IgnoreLayerCollision(int a, int b, bool ignore = true)
-        {
-            long k = a < b ? ((long)a << 32) | (uint)b : ((long)b << 32) | (uint)a;
-            if (ignore) s_setIgnore.Add(k); else s_setIgnore.Remove(k);
-        }
-
-        public static bool GetIgnoreLayerCollision(int a, int b)
-        {
-            return s_setIgnore.Contains(a < b ? ((long)a << 32) | (uint)b : ((long)b << 32) | (uint)a);
-        }
 
         static bool live(Component c) { return !c.m_bDestroyed && c.gameObject.activeInHierarchy; }
 
@@ -114,13 +93,6 @@ namespace UnityEngine
         {
             Collider2D.s_list.RemoveAll(c => c.m_bDestroyed);
             return Collider2D.s_list.Where(c => c.enabled && live(c)).ToList();
-        }
-
-        internal static bool overlapsPoint(Collider2D c, Vector2 at, Vector2 p)
-        {
-            Vector2 h = c.half;
-            if (c.isCircle) return (p - at).sqrMagnitude <= h.x * h.x;
-            return Mathf.Abs(p.x - at.x) <= h.x && Mathf.Abs(p.y - at.y) <= h.y;
         }
 
         static bool overlaps(Collider2D a, Vector2 pa, Collider2D b, Vector2 pb)
@@ -139,7 +111,7 @@ namespace UnityEngine
 
         static bool collides(Collider2D a, Collider2D b)
         {
-            return a.gameObject != b.gameObject && !GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer);
+            return a.gameObject != b.gameObject;
         }
 
         static bool blocks(Collider2D other)
@@ -258,9 +230,6 @@ namespace UnityEngine
             return best;
         }
 
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance) { return Raycast(origin, direction, distance, -5); }
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) { return Raycast(origin, direction, float.MaxValue, -5); }
-
         static float rayHit(Collider2D c, Vector2 o, Vector2 d)
         {
             Vector2 p = c.worldCenter, h = c.half;
@@ -284,11 +253,6 @@ namespace UnityEngine
                 if (tmin > tmax) return -1;
             }
             return tmin;
-        }
-
-        public static Collider2D OverlapPoint(Vector2 p, int layerMask = -5)
-        {
-            return colliders().FirstOrDefault(c => (layerMask & (1 << c.gameObject.layer)) != 0 && overlapsPoint(c, c.worldCenter, p));
         }
     }
 }
