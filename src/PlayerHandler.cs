@@ -4108,7 +4108,7 @@ public class PlayerHandler : MonoBehaviour
 		{
 			if ((skillData.m_effectType == SkillData.EffectType.LineShot) || (skillData.m_effectType == SkillData.EffectType.Firework))
 			{
-				// Line and Firework fire m_iCastNum shots, one every m_fPeriod seconds. The first
+				// LineShot and Firework fire m_iCastNum shots, one every m_fPeriod seconds. The first
 				// shot goes out when the release begins. Example: a cast count of 3 with period
 				// 0.2 fires at 0, 0.2 and 0.4 seconds.
 				if (skillData.m_iReleaseNum < skillData.m_iCastNum)

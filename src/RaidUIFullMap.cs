@@ -466,9 +466,6 @@ public class RaidUIFullMap : MonoBehaviour
 								// cells to units.
 								rect = new Rect (wallBounds.m_rcBounds.xMin * (float)this.m_iCellSize, wallBounds.m_rcBounds.yMin * (float)this.m_iCellSize, wallBounds.m_rcBounds.width * (float)this.m_iCellSize, wallBounds.m_rcBounds.height * (float)this.m_iCellSize);
 						}
-						// Only Normal, the four connect types and Obstacle get a prefab; any other
-						// type would reuse the object from the last pass, or throw on null at the
-						// first.
 						if (wallBounds.m_wallType == WallBounds.WallType.Wall || wallBounds.m_wallType == WallBounds.WallType.TopConnect || wallBounds.m_wallType == WallBounds.WallType.BotConnect || wallBounds.m_wallType == WallBounds.WallType.LeftConnect || wallBounds.m_wallType == WallBounds.WallType.RightConnect) {
 								gameObject2 = (GameObject)UnityEngine.Object.Instantiate (this.m_goMapWallPrefab, new Vector3 (0f, 0f, 0f), Quaternion.identity);
 						} else if (wallBounds.m_wallType == WallBounds.WallType.Obstacle) {

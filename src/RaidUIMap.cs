@@ -390,8 +390,6 @@ public class RaidUIMap : MonoBehaviour {
 				goObstacle = (GameObject)GameObject.Instantiate (m_goMapObstaclePrefab, new Vector3(0.0f, 0.0f, 0.0f), Quaternion.identity) ;
 			}
 
-			// goObstacle is only assigned for wall-type and Obstacle bounds; any other type reuses
-			// the previous object or is null on the first pass.
 			goObstacle.transform.parent = m_goContain.transform;
 			if ( wBound.m_wallType == WallBounds.WallType.Obstacle) {
 				// Obstacles sit at z -2 in front of walls at -1; rows are negated to match the

@@ -450,8 +450,6 @@ public class UIFullMap : MonoBehaviour {
 				rcWall = new Rect(wall.m_rcBounds.xMin * m_iCellSize, wall.m_rcBounds.yMin * m_iCellSize, wall.m_rcBounds.width * m_iCellSize, wall.m_rcBounds.height * m_iCellSize);
 			}
 
-			// Wall types other than these and Obstacle do not set goWall; the previous object or
-			// null is used instead.
 			if (wall.m_wallType == WallBounds.WallType.Wall || wall.m_wallType == WallBounds.WallType.TopConnect ||
 				wall.m_wallType == WallBounds.WallType.BotConnect || wall.m_wallType == WallBounds.WallType.LeftConnect || wall.m_wallType == WallBounds.WallType.RightConnect) {
 				goWall = (GameObject)Instantiate(m_goMapWallPrefab, Vector3.zero, Quaternion.identity);

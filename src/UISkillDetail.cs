@@ -79,7 +79,7 @@ public class UISkillDetail : MonoBehaviour
 		if (pSkillData.m_charType == EquipData.CharType.None) {
 			// 主功能
 			if (pSkillData.m_skillType == SkillData.SkillType.Active) {
-				// Normal-type card with normal skill: all four panels are filled, each prefixed
+				// None-type card with Active skill: all four panels are filled, each prefixed
 				// with its own stat from the skill node (fire=SP, water=TP, wind=MP, earth=RP).
 				XmlNode pNodePower = XMLManager.getInstance().getElementById( pNode1, "fire");
 				strDes = "SP:" + pNode1.Attributes ["sp"].Value + "\n" + pNodePower.Attributes ["des"].Value;
