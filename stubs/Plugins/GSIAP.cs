@@ -3,7 +3,7 @@
 // object named "GSIAP" and is reached as GameObject.Find("GSIAP").GetComponent<GSIAP>()
 // (GameMain.cs, PurchasePage.cs, MyCardPage.cs).
 // There is no store here, so nothing is ever paid: setup succeeds with no pending purchases,
-// a purchase answers unpaid and a MyCard purchase is only recorded. A test's own call to
+// a purchase answers unpaid and a MyCard purchase does nothing. A test's own call to
 // setTestPurchase(true) lets purchases through: then a purchase answers paid with a signed_data
 // JSON text (orderId, productId = the SKU, purchaseToken, ...) and a signature over it, and
 // only such an issued, unconsumed purchase can be consumed.
@@ -45,11 +45,6 @@ public class GSIAP : MonoBehaviour
 
     private bool m_bTestPurchase;
     private readonly Dictionary<string, IssuedPurchase> m_dicIssued = new Dictionary<string, IssuedPurchase>();
-
-    private int m_iMyCardCount;
-    private int m_iMyCardAmount;
-    private string m_strMyCardCPTransId;
-    private string m_strMyCardItemName;
 
     /**
      * GIABセットアップ: {"is_setup":true}, no pending purchases.
@@ -142,15 +137,10 @@ public class GSIAP : MonoBehaviour
     }
 
     /**
-     * マイカード購入: would open MyCard's payment screen. The stand-in records the request and
-     * pays nothing.
+     * マイカード購入: would open MyCard's payment screen. The stand-in pays nothing.
      */
     public void startMyCardPurchase(int iAmount, string strCPTransId, string strItemName)
     {
-        this.m_iMyCardCount++;
-        this.m_iMyCardAmount = iAmount;
-        this.m_strMyCardCPTransId = strCPTransId;
-        this.m_strMyCardItemName = strItemName;
     }
 
     /// <summary>
@@ -159,30 +149,6 @@ public class GSIAP : MonoBehaviour
     public void setTestPurchase(bool bPurchase)
     {
         this.m_bTestPurchase = bPurchase;
-    }
-
-    /// <summary>Number of startMyCardPurchase calls.</summary>
-    public int MyCardRequestCount
-    {
-        get { return this.m_iMyCardCount; }
-    }
-
-    /// <summary>Amount of the last startMyCardPurchase call.</summary>
-    public int MyCardAmount
-    {
-        get { return this.m_iMyCardAmount; }
-    }
-
-    /// <summary>cp_trans_id of the last startMyCardPurchase call, or null.</summary>
-    public string MyCardCPTransId
-    {
-        get { return this.m_strMyCardCPTransId; }
-    }
-
-    /// <summary>Item name of the last startMyCardPurchase call (e.g. "DIA8"), or null.</summary>
-    public string MyCardItemName
-    {
-        get { return this.m_strMyCardItemName; }
     }
 
     /// <summary>
