@@ -66,20 +66,4 @@ public static class BagHost
     {
         return GameHost.find("BagPage").GetComponentsInChildren<BagItemBtn>().First(b => b.m_itemData.m_iBagId == iBagId).gameObject;
     }
-
-    /// <summary>An RPC straight to the server stand-in, as the account, with the given key/value pairs.</summary>
-    public static JSONObject call(Account acc, string strMethod, params object[] arrKeyValue)
-    {
-        JSONObject jData = GameServer.reply(arrKeyValue);
-        jData.Add("acc_id", acc.m_iAccId);
-        jData.Add("token", acc.m_strToken);
-        return GameHost.server.call(strMethod, jData);
-    }
-
-    public static JSONArray ids(params int[] arrId)
-    {
-        JSONArray j = new JSONArray();
-        foreach (int i in arrId) j.Add(i);
-        return j;
-    }
 }

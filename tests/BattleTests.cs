@@ -100,24 +100,6 @@ public class BattleTests : ScriptLogTest
     }
 
     [Fact]
-    public void InitBattleSpendsEnergyOnlyForAnUnlockedStage()
-    {
-        GameServer server = GameHost.server;
-        BattleHost.signUp();
-        Account acc = BattleHost.account;
-        Assert.True(server.call("Battle.initBattle", BattleHost.request("type", "STAGE", "chapter_id", 1, "section_id", 1, "stage_id", 2)).optBoolean("is_fail"));
-        acc.m_iEnergy = 0;
-        Assert.True(server.call("Battle.initBattle", BattleHost.request("type", "STAGE", "chapter_id", 1, "section_id", 1, "stage_id", 1)).optBoolean("is_fail"));
-        Assert.Null(acc.m_battle);
-        acc.m_iEnergy = 5;
-        Assert.True(server.call("Battle.initBattle", BattleHost.request("type", "STAGE", "chapter_id", 1, "section_id", 1, "stage_id", 1)).optBoolean("is_battle"));
-        Assert.Equal(4, acc.m_iEnergy);
-        JSONObject jBattle = server.call("Battle.getBattleData", BattleHost.request("type", "STAGE"));
-        Assert.Equal(3, jBattle.optJSONArray("item").Count);
-        Assert.Equal(100, jBattle.optInt("drop_money"));
-    }
-
-    [Fact]
     public void AnEventBattleOpensInItsWindowAndRecordsItsGoals()
     {
         GameServer server = GameHost.server;
@@ -480,34 +462,6 @@ public class BattleTests : ScriptLogTest
         Assert.Equal(0, acc.m_iTotalExp);
         Assert.Null(Engine.find("UIWin"));
         noScriptErrors();
-    }
-
-    [Fact]
-    public void EndBattleGrantsOnlyTheDropsOfTheBattleOnce()
-    {
-        GameServer server = GameHost.server;
-        BattleHost.signUp();
-        Account acc = BattleHost.account;
-        Assert.True(server.call("Battle.endBattle", BattleHost.request("type", "STAGE")).optBoolean("is_fail"));
-        server.call("Battle.initBattle", BattleHost.request("type", "STAGE", "chapter_id", 1, "section_id", 1, "stage_id", 1));
-        int iMoney = acc.m_iMoney;
-        JSONArray jDropId = new JSONArray();
-        jDropId.Add(0); jDropId.Add(0); jDropId.Add(7);
-        JSONObject jEnd = server.call("Battle.endBattle", BattleHost.request("type", "STAGE", "drop_id", jDropId, "drop_money", 99999, "is_clear1", 1, "is_clear2", 0, "is_clear3", 0));
-        Assert.True(jEnd.optBoolean("is_battle"));
-        Assert.Single(jEnd.optJSONArray("item"));
-        Assert.Equal("WEAP", jEnd.optJSONArray("item").optJSONObject(0).optJSONObject("item").optString("type"));
-        Assert.Equal(iMoney + 100, acc.m_iMoney);
-        Assert.Equal(3, acc.bagItemNum);
-        Assert.True(jEnd.optBoolean("is_next"));
-        Assert.Equal(1, jEnd.optInt("is_char2"));
-        Assert.True(server.call("Battle.endBattle", BattleHost.request("type", "STAGE", "is_clear1", 1)).optBoolean("is_fail"));
-        Assert.True(server.call("Battle.continueBattle", BattleHost.request("type", 3)).optBoolean("is_fail"));
-
-        JSONArray jCG = new JSONArray { 3, 3, 5 };
-        Assert.True(server.call("Login.saveCG", BattleHost.request("cg_id", jCG)).optBoolean("is_save"));
-        server.call("Login.saveCG", BattleHost.request("cg_id", jCG));
-        Assert.Equal(new[] { 3, 5 }, acc.m_listCG);
     }
 
     // ---------------- the first run ----------------

@@ -1,5 +1,5 @@
 // Helpers of the raid tests: the game client brought to the raid pages, other players driven
-// through the same protocol straight on the server stand-in, and the game's own UDP relay client.
+// through the same protocol straight on the server stand-in.
 using System;
 using UnityEngine;
 using Xunit;
@@ -68,17 +68,5 @@ public static class RaidHost
     {
         GameObject go = Engine.find("RaidRoomPage/m_goPlayerBtn" + iSlot + "/PlayerBar");
         return go == null ? null : go.GetComponent<PlayerBar>();
-    }
-
-    /// <summary>Sends a request through the game's own UDP relay client and runs frames until its answer.</summary>
-    public static JSONObject relay(Account acc, string strMethod, params object[] arrKeyValue)
-    {
-        JSONObject jData = GameServer.reply(arrKeyValue);
-        jData.Add("acc_id", acc.m_iAccId);
-        jData.Add("token", acc.m_strToken);
-        JSONObject jAnswer = null;
-        JSRaidGateway.getInstance().addRequest(strMethod, jData, j => jAnswer = j);
-        GameHost.runUntil(() => jAnswer != null, 3f);
-        return jAnswer;
     }
 }

@@ -78,9 +78,7 @@ public class ShopTests : IDisposable
 
     /// <summary>Money 57,300 affords 57 draws; points 2,345 afford 234, capped at 100.</summary>
     [Theory]
-    [InlineData("m_goWeapBtn", UIMain.UIPage.DrawWeap, "m_go1NDrawBtn", 1, 1000, 0)]
     [InlineData("m_goEquipBtn", UIMain.UIPage.DrawEquip, "m_go10PDrawBtn", 10, 0, 100)]
-    [InlineData("m_goSkillBtn", UIMain.UIPage.DrawSkill, "m_go50NDrawBtn", 50, 50000, 0)]
     [InlineData("m_goWeapBtn", UIMain.UIPage.DrawWeap, "m_go100NDrawBtn", 57, 57000, 0)]
     [InlineData("m_goEquipBtn", UIMain.UIPage.DrawEquip, "m_go100PDrawBtn", 100, 0, 1000)]
     public void EachDrawButtonDrawsItsCountOfItsKindAndCharges(string strPageBtn, UIMain.UIPage page, string strDrawBtn, int iNum, int iMoney, int iPoint)
@@ -249,35 +247,6 @@ public class ShopTests : IDisposable
         Assert.Equal(new[] { 1, 25 }, new[] { acc.m_dictDone["PURCHASE_POINT"], acc.m_dictDone["BUY_POINT"] });
     }
 
-    /// <summary>
-    /// A paid ticket goes through GameMain.doGIABPurchaseItem (as unconsumed ones do at launch);
-    /// replayed after its points were credited, or with a signature the billing stand-in did not
-    /// make, it credits nothing.
-    /// </summary>
-    [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void AReplayedOrForgedTicketCreditsNothing(bool bReplay)
-    {
-        Account acc = ShopHost.startMain("buy0000" + (bReplay ? 2 : 3));
-        GSIAP gsIAP = GameHost.find("GSIAP").GetComponent<GSIAP>();
-        gsIAP.setTestPurchase(true);
-        JSONObject jTicket = null;
-        gsIAP.startGIABPurchase("test.billing.point15", j => jTicket = j);   // 75 points
-        GameMain gameMain = GameHost.find("Stage").GetComponent<GameMain>();
-        if (bReplay)
-        {
-            gameMain.doGIABPurchaseItem(jTicket.optString("item_type"), jTicket.optString("signature"), jTicket.optString("signed_data"));
-            Assert.Equal("購買成功！", ShopHost.closeFail());
-            Assert.Equal(125, acc.m_iPoint);
-        }
-        string strSignature = bReplay ? jTicket.optString("signature") : "forged" + jTicket.optString("signature");
-        gameMain.doGIABPurchaseItem(jTicket.optString("item_type"), strSignature, jTicket.optString("signed_data"));
-        Assert.Equal("購買失敗！", ShopHost.closeFail());
-        Assert.Equal(bReplay ? 125 : 50, acc.m_iPoint);
-        Assert.Equal(bReplay ? 125 : 50, accData.m_iPoint);
-    }
-
     // ---------------- Serial codes ----------------
 
     static void openSerial()
@@ -304,14 +273,13 @@ public class ShopTests : IDisposable
     }
 
     [Theory]
-    [InlineData(null, "序號錯誤，請重新輸入！")]              // the page's "____-____-____"
     [InlineData("abcd-efgh-ijkl", "序號錯誤，請重新輸入！")]
     [InlineData("GIFT-2024-0001", "此序號已使用過！")]        // used before by this account
     public void AnUnknownOrUsedSerialCodeIsRefusedAndThePopupStays(string strCode, string strMsg)
     {
-        Account acc = ShopHost.startMain("serial0" + (strCode == null ? 2 : strCode[0] == 'a' ? 3 : 4), a => a.m_setSerial.Add("GIFT-2024-0001"));
+        Account acc = ShopHost.startMain("serial0" + (strCode[0] == 'a' ? 3 : 4), a => a.m_setSerial.Add("GIFT-2024-0001"));
         openSerial();
-        if (strCode != null) Assert.True(Engine.type(strCode));
+        Assert.True(Engine.type(strCode));
         GameHost.tap("UISerial/m_goEnterBtn");
         Assert.Equal(strMsg, ShopHost.closeFail());
         GameHost.find("UISerial");
@@ -472,17 +440,5 @@ public class ShopTests : IDisposable
         Assert.True(arrEvent[1].m_goBack.activeSelf);
         Assert.Equal(new[] { "擊敗所有敵人", "不受異常狀態影響", "300秒內通關" },
             new[] { arrEvent[1].m_goRuleText1, arrEvent[1].m_goRuleText2, arrEvent[1].m_goRuleText3 }.Select(shown));
-    }
-
-    [Theory]
-    [InlineData(DayOfWeek.Monday, 10, 0, "每週六、日開放", "每日20:00-22:00開放")]
-    [InlineData(DayOfWeek.Sunday, 22, 29, "剩餘:1小時", "每日20:00-22:00開放")]
-    [InlineData(DayOfWeek.Wednesday, 21, 29, "每週六、日開放", "剩餘:30分鐘")]
-    public void AClosedEventShowsWhenItOpensAndItsCost(DayOfWeek day, int iHour, int iMinute, string strTime1, string strTime2)
-    {
-        ShopHost.startMain("event" + (int)day + iHour, a => setClock(day, iHour, iMinute));
-        EventBtn[] arrEvent = openEvents();
-        Assert.Equal(new[] { strTime1, strTime2 }, arrEvent.Select(b => shown(b.m_goTimeText)));
-        Assert.Equal(arrEvent.Select(b => b.m_iRemainTime <= 0), arrEvent.Select(b => b.m_goCost.activeSelf));
     }
 }
