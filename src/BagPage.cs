@@ -2,10 +2,11 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// 背包頁類別。 The bag list under UIMain, from Bag.getBagData. Opened by another page, it picks
-/// items: for a character's slot (AccData.m_equipState, from EquipPage), for an upgrade
-/// (m_upgradeState; m_mSelectState for several materials, from UpgradePage) or for an exchange
-/// (m_exchangeState, from ExchangePage). A long press shows the item's detail.
+/// 背包頁類別。
+/// The bag list under UIMain, from Bag.getBagData. Opened by another page, it picks items: for a
+/// character's slot (AccData.m_equipState, from EquipPage), for an upgrade (m_upgradeState;
+/// m_mSelectState for several materials, from UpgradePage) or for an exchange (m_exchangeState,
+/// from ExchangePage). A long press shows the item's detail.
 /// </summary>
 public class BagPage : MonoBehaviour
 {
@@ -32,7 +33,8 @@ public class BagPage : MonoBehaviour
 	}
 
 	/// <summary>
-	/// 頁進入前呼叫。 The loading page stays until the bag data arrives.
+	/// 頁進入前呼叫。
+	/// The loading page stays until the bag data arrives.
 	/// </summary>
 	public bool doPageIn(bool bMain)
 	{
@@ -75,7 +77,8 @@ public class BagPage : MonoBehaviour
 	}
 
 	/// <summary>
-	/// 取得背包物品資料。 m_bEquip: worn in the team; m_bSelect: already picked for this upgrade or exchange.
+	/// 取得背包物品資料。
+	/// m_bEquip: worn in the team; m_bSelect: already picked for this upgrade or exchange.
 	/// </summary>
 	protected BagItemData getBagItemData(JSONObject jItem)
 	{
@@ -122,8 +125,9 @@ public class BagPage : MonoBehaviour
 	}
 
 	/// <summary>
-	/// 是否列出。 A slot lists the unworn items of its kind; an upgrade's main item is anything but
-	/// a material (Res); its materials and an exchange's items are unworn, never the main item.
+	/// 是否列出。
+	/// A slot lists the unworn items of its kind; an upgrade's main item is anything but a
+	/// material (Res); its materials and an exchange's items are unworn, never the main item.
 	/// </summary>
 	protected bool isShow(BagItemData bagItemData)
 	{
@@ -146,7 +150,8 @@ public class BagPage : MonoBehaviour
 	}
 
 	/// <summary>
-	/// 顯示物品。 Four a row from the view's top edge; worn and picked items are dimmed.
+	/// 顯示物品。
+	/// Four a row from the view's top edge; worn and picked items are dimmed.
 	/// </summary>
 	protected void showItem()
 	{
@@ -180,7 +185,8 @@ public class BagPage : MonoBehaviour
 	}
 
 	/// <summary>
-	/// 觸擊事件處理。 A tap picks the item in the page's mode; holding an item 1 s shows its detail.
+	/// 觸擊事件處理。
+	/// A tap picks the item in the page's mode; holding an item 1 s shows its detail.
 	/// </summary>
 	protected void doScrollTouchCallback(GameObject sender, TouchEvent evt)
 	{
@@ -209,8 +215,9 @@ public class BagPage : MonoBehaviour
 	}
 
 	/// <summary>
-	/// 選擇物品。 One pick goes back to the page that asked; several (m_mSelectState) toggle here
-	/// until the player goes back.
+	/// 選擇物品。
+	/// One pick goes back to the page that asked; several (m_mSelectState) toggle here until the
+	/// player goes back.
 	/// </summary>
 	protected void selectItem(BagItemBtn bagItemBtn)
 	{
@@ -241,7 +248,8 @@ public class BagPage : MonoBehaviour
 	}
 
 	/// <summary>
-	/// 裝備物品。 Into the slot of the character shown; the team is saved when the team pages are left.
+	/// 裝備物品。
+	/// Into the slot of the character shown; the team is saved when the team pages are left.
 	/// </summary>
 	protected void equipItem(BagItemData bagItemData)
 	{
