@@ -924,9 +924,6 @@ public class RaidPlayerHandler : MonoBehaviour {
         worldBullet.m_fTotalDis = fTotalDis;
         worldBullet.m_fRotate = getAngle(vDirect);
         worldBullet.GetComponent<Transform>().rotation = Quaternion.AngleAxis(-worldBullet.m_fRotate, Vector3.forward);
-        // Bullets made here carry WorldRaidBullet. On a hit, only bullets carrying it call
-        // doNormalAttackDamage (see doBulletChaseAction).
-        goBulletSpr.AddComponent<WorldRaidBullet>();
         m_listBullet.Add(goBulletSpr);
         
         goBulletSpr.AddComponent<WorldCollider>().m_goColliderSpr = createBulletCollider(goBulletSpr, new Vector3(vEntryPos.x, vEntryPos.y, 0), worldBullet.m_fAtkDis);
@@ -2393,6 +2390,9 @@ public class RaidPlayerHandler : MonoBehaviour {
         worldBullet.m_fTotalDis = fTotalDis;
         worldBullet.m_fRotate = getAngle(vDeltaPos);
         worldBullet.GetComponent<Transform>().rotation = Quaternion.AngleAxis(-worldBullet.m_fRotate, Vector3.forward);
+        // The player's own bullets carry WorldRaidBullet. On a hit, only bullets carrying it call
+        // doNormalAttackDamage (see doBulletChaseAction); bullets replayed from other players do not.
+        goBulletSpr.AddComponent<WorldRaidBullet>();
         m_listBullet.Add(goBulletSpr);
         goBulletSpr.AddComponent<WorldCollider>().m_goColliderSpr = createBulletCollider(goBulletSpr, new Vector3(vEntryPos.x, vEntryPos.y, 0), worldBullet.m_fAtkDis);
     }
