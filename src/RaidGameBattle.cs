@@ -34,8 +34,6 @@ public class RaidGameBattle : MonoBehaviour
     private float m_fPushElapseTime;
     private float m_fGetElapseTime;
 
-    private int m_iFps;
-
     private float m_fPushPeriod = 0.33333334f;
     private float m_fGetPeriod = 0.33333334f;
 
@@ -133,11 +131,6 @@ public class RaidGameBattle : MonoBehaviour
         this.m_fElapseTime = Time.deltaTime;
         this.calcRuleTime();
 
-        // Refreshes the map view every 20th stepped frame. At 60 fps that is about three times a
-        // second.
-        if (++this.m_iFps % 20 == 0)
-            this.m_mapView.doProcess();
-
         // m_jRaidData is filled by the getRaidData callback. It is applied once on the next
         // stepped frame, then cleared so the same snapshot is never queued twice.
         if (this.m_jRaidData != null)
@@ -164,6 +157,9 @@ public class RaidGameBattle : MonoBehaviour
         {
             this.m_fPushElapseTime = 0.0f;
             this.pushRaidData();
+            // The map view drops dead monsters from the list pushRaidData serialises, so it is
+            // refreshed right after a push, once the killing blow has been sent.
+            this.m_mapView.doProcess();
         }
 
         this.m_fGetElapseTime += this.m_fElapseTime;
