@@ -360,8 +360,8 @@ public partial class GameServer
 
     /// <summary>
     /// Battle.endBattle for type RAID: grants the picked drops (distinct indices into the drop list)
-    /// and up to the raid's drop money; a win (is_clear1) adds exp and the stars earned. The
-    /// member then leaves the room.
+    /// and up to the raid's drop money; a win (is_clear1) adds exp with level-ups and the stars
+    /// earned. is_next is true as for any battle but a stage. The member then leaves the room.
     /// </summary>
     public JSONObject raidEndBattle(Account acc, JSONObject jData)
     {
@@ -381,7 +381,7 @@ public partial class GameServer
         acc.m_iMoney += iDropMoney;
         if (jData.optInt("is_clear1") == 1)
         {
-            acc.m_iExp += RAID[acc.m_iRaidBattleId].m_iEp * RAID_EXP_PER_EP;
+            gainExp(acc, RAID[acc.m_iRaidBattleId].m_iEp * RAID_EXP_PER_EP);
             bool[] arrRule;
             if (!acc.m_dictRaidRule.TryGetValue(acc.m_iRaidBattleId, out arrRule)) acc.m_dictRaidRule[acc.m_iRaidBattleId] = arrRule = new bool[3];
             for (int i = 0; i < 3; i++) arrRule[i] |= jData.optInt("is_clear" + (i + 1)) == 1;
@@ -392,7 +392,7 @@ public partial class GameServer
         acc.m_iRaidDropMoney = 0;
         leaveRoom(acc);
         return reply("is_battle", true, "item", jItem, "money", acc.m_iMoney, "drop_money", iDropMoney,
-            "total_exp", acc.m_iExp, "max_energy", acc.m_iMaxEnergy, "max_cost", acc.m_iMaxCost, "is_next", false,
+            "total_exp", acc.m_iTotalExp, "max_energy", acc.m_iMaxEnergy, "max_cost", acc.m_iMaxCost, "is_next", true,
             "bag_item_num", acc.bagItemNum, "is_mail", acc.hasMail);
     }
 }
