@@ -1,6 +1,7 @@
 // The raid battle with two players: the game client and a second account driven through the
 // protocol from the test, each seeing the other's moves and hits through the relay.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -64,18 +65,39 @@ public class RaidBattleTests : ScriptLogTest
         Assert.InRange(jMine.optJSONArray("p").optFloat(1), vMe.y - 1, vMe.y + 1);
         Assert.True(vMe.x > 4 * 64f);
 
-        // The second player's hits kill the monsters on the client, by their raid keys.
-        JSONArray jHits = new JSONArray();
-        foreach (int iKey in new[] { 1, 2, 3 }) jHits.Add(new JSONArray { iKey, 0f, new JSONArray { 999 }, new JSONArray() });
+        // The client's own shots (character 1 fires bullets) kill the two nearer monsters on its
+        // screen, and each killing blow reaches the second player through the relay.
+        Assert.True(RaidBattleHost.walkTo(12, 3));
+        List<int> listKill = new List<int>();
+        for (int i = 0; i < 600 && listKill.Count < 2; i++)
+        {
+            RaidBattleHost.runFor(1 / 60f);
+            JSONArray jArrMonster = RaidBattleHost.getBlob(other, iMe).optJSONArray("m");
+            listKill.AddRange(jArrMonster.Cast<JSONArray>().Where(j => j.optFloat(1) <= 0).Select(j => j.optInt(0)).Except(listKill).ToList());
+        }
+        Assert.Equal(1, AccData.getInstance().m_iMonsterNum);
+        Assert.Equal(new[] { 1, 2 }, listKill.OrderBy(k => k));
+
+        // The second player's hit kills the last monster on the client, by its raid key.
+        JSONArray jHits = new JSONArray { new JSONArray { 3, 0f, new JSONArray { 999 }, new JSONArray() } };
+        // 60 exp short of level 2: the raid's 100 exp raises the level as a stage win does.
+        me.m_iExp = AccData.getInstance().m_iExp = 100;
         RaidBattleHost.push(other, RaidBattleHost.blob(10 * 64f, -3 * 64f, 500f, jHits));
         BattleHost.run(() => AccData.getInstance().m_iMonsterNum <= 0, 5f);
 
         // The win: Battle.endBattle of type RAID, the win screen, the room left.
-        int iMoney = me.m_iMoney;
-        BattleHost.run(() => Engine.find("UIWin") != null && Engine.find("UILoading") == null, 15f);
+        BattleHost.waitWin();
         Assert.Null(GameHost.server.findRoom(GameServer.FIRST_ROOM_NO)?.member(iMe));
         JSONObject jRaid = RaidHost.call(me, "Raid.getAllRaidData").optJSONArray("raid").optJSONObject(0);
         Assert.True(jRaid.optBoolean("is_rule1"));
+        Assert.Equal("+100", GameHost.text("UIWin/m_goExpText"));
+        Assert.Equal("等級 2", GameHost.text("UIWin/m_goLvText"));
+        Assert.Equal(2, me.m_iRank);
+        Assert.Equal(40, me.m_iExp);
+        // Back to the main page with no "chapter finished" message.
+        GameHost.tap("UIWin/m_goEnterBtn");
+        GameHost.runUntil(() => BattleHost.mainPageShown());
+        Assert.Null(Engine.find("UIFail"));
         noScriptErrors();
     }
 }
