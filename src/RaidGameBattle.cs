@@ -151,9 +151,10 @@ public class RaidGameBattle : MonoBehaviour
         this.chkBattleEnd();
 
         // The timer is reset to zero rather than reduced by the period, so leftover time is
-        // dropped. With a 1/3 s period at 60 fps a push goes out about every 20 to 21 frames.
+        // dropped. With a 1/3 s period at 60 fps a push goes out about every 20 to 21 frames. The
+        // frame that ends the battle pushes at once: it may hold the killing blow, and no push follows.
         this.m_fPushElapseTime += this.m_fElapseTime;
-        if ((double)this.m_fPushElapseTime >= (double)this.m_fPushPeriod)
+        if ((double)this.m_fPushElapseTime >= (double)this.m_fPushPeriod || this.m_state == RaidGameBattle.State.End)
         {
             this.m_fPushElapseTime = 0.0f;
             this.pushRaidData();
