@@ -65,25 +65,38 @@ public class RaidBattleTests : ScriptLogTest
         Assert.InRange(jMine.optJSONArray("p").optFloat(1), vMe.y - 1, vMe.y + 1);
         Assert.True(vMe.x > 4 * 64f);
 
-        // The client's own shots (character 1 fires bullets) kill the two nearer monsters on its
-        // screen, and each killing blow reaches the second player through the relay.
-        Assert.True(RaidBattleHost.walkTo(12, 3));
+        // The client's own shots (character 1 fires bullets) kill the monsters on its screen, and
+        // each killing blow reaches the second player through the relay, the last one too.
+        // (Read while the client is in the room: its endBattle after the win takes it out.)
         List<int> listKill = new List<int>();
-        for (int i = 0; i < 600 && listKill.Count < 2; i++)
+        Action<int> seeKills = iKills =>
         {
-            RaidBattleHost.runFor(1 / 60f);
-            JSONArray jArrMonster = RaidBattleHost.getBlob(other, iMe).optJSONArray("m");
-            listKill.AddRange(jArrMonster.Cast<JSONArray>().Where(j => j.optFloat(1) <= 0).Select(j => j.optInt(0)).Except(listKill).ToList());
-        }
+            for (int i = 0; i < 600 && listKill.Count < iKills && GameHost.server.findRoom(GameServer.FIRST_ROOM_NO).member(iMe) != null; i++)
+            {
+                JSONArray jArrMonster = RaidBattleHost.getBlob(other, iMe).optJSONArray("m");
+                listKill.AddRange(jArrMonster.Cast<JSONArray>().Where(j => j.optFloat(1) <= 0).Select(j => j.optInt(0)).Except(listKill).ToList());
+                RaidBattleHost.runFor(1 / 60f);
+            }
+        };
+        Assert.True(RaidBattleHost.walkTo(12, 3));
+        seeKills(2);
         Assert.Equal(1, AccData.getInstance().m_iMonsterNum);
         Assert.Equal(new[] { 1, 2 }, listKill.OrderBy(k => k));
 
-        // The second player's hit kills the last monster on the client, by its raid key.
-        JSONArray jHits = new JSONArray { new JSONArray { 3, 0f, new JSONArray { 999 }, new JSONArray() } };
+        // The second player's hit on the last monster shows on the client, by its raid key; its
+        // next push carries no hit.
+        MonsterData lastMonster = RaidBattleHost.battle.GetComponent<RaidMonsterMap>().m_listMonster.Single().GetComponent<WorldMonster>().m_baseMonsterData.m_curData;
+        JSONArray jHits = new JSONArray { new JSONArray { 3, 100f, new JSONArray { 250 }, new JSONArray() } };
+        RaidBattleHost.push(other, RaidBattleHost.blob(10 * 64f, -3 * 64f, 500f, jHits));
+        BattleHost.run(() => lastMonster.m_fHp == 100f, 5f);
+        Assert.Equal(100f, lastMonster.m_fHp);
+        RaidBattleHost.push(other, RaidBattleHost.blob(10 * 64f, -3 * 64f, 500f));
         // 60 exp short of level 2: the raid's 100 exp raises the level as a stage win does.
         me.m_iExp = AccData.getInstance().m_iExp = 100;
-        RaidBattleHost.push(other, RaidBattleHost.blob(10 * 64f, -3 * 64f, 500f, jHits));
-        BattleHost.run(() => AccData.getInstance().m_iMonsterNum <= 0, 5f);
+        Assert.True(RaidBattleHost.walkTo(14, 3));
+        seeKills(3);
+        Assert.Equal(0, AccData.getInstance().m_iMonsterNum);
+        Assert.Equal(new[] { 1, 2, 3 }, listKill.OrderBy(k => k));
 
         // The win: Battle.endBattle of type RAID, the win screen, the room left.
         BattleHost.waitWin();
