@@ -87,7 +87,7 @@ public class TweenNode : MonoBehaviour
 		int iNum = m_listParam.Count;
 		TweenParam param = null;
 
-		if (fTime >= m_fDuration)
+		if (m_fElapseTime >= m_fDelay + m_fDuration)
 		{
 			// 終了: to の値で止めてから通知
 			for (i = 0; i < iNum; i++)

@@ -262,6 +262,17 @@ public class BattleTests : ScriptLogTest
     }
 
     [Fact]
+    public void ATweenGivenOnlyADelayWaitsItAsTheCannonTrapTimersNeed()
+    {
+        int iCalls = 0;
+        new GameObject("Shell").AddComponent<TweenNode>().setDelay(0.5f).addEndCallback(go => iCalls++);
+        Engine.run(29);
+        Assert.Equal(0, iCalls);
+        Engine.run(2);
+        Assert.Equal(1, iCalls);
+    }
+
+    [Fact]
     public void DropsAndCardsArePickedUpFromKilledMonsters()
     {
         BattleHost.startStage(1);
