@@ -163,6 +163,7 @@ public class BattleTests : ScriptLogTest
         GameHost.tap("UIBattleBuff/m_goEnterBtn");
         BattleHost.waitBattle();
         Assert.False(BattleHost.gameBattle.m_bPause);
+        Assert.Equal(2, BattleHost.battle.GetComponentInChildren<UIBattle>().m_goBuffContain.GetComponentsInChildren<WorldBuffIcon>().Length);
         noScriptErrors();
     }
 
