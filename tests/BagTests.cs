@@ -57,6 +57,7 @@ public class BagTests : IDisposable
         GameHost.runUntil(() => Engine.find("UIDetail/m_goInfo") != null);
         GameHost.closeTeach();
         Assert.Equal("新手之劍", GameHost.text("UIDetail/m_goNameText"));
+        Assert.Equal("戰鬥力:16", GameHost.text("UIDetail/m_goBPText"));
         Assert.Null(Engine.find("BagPage"));
         GameHost.tap("UIDetail/m_goEnterBtn");
         Assert.Null(Engine.find("UIDetail"));
