@@ -394,6 +394,10 @@ public class BattleTests : ScriptLogTest
         Assert.Equal(1, acc.m_arrChar[1]);
         Assert.Equal(1, acc.m_dictDone["CLEAR_BATTLE"]);
         Assert.Equal("+20", GameHost.text("UIWin/m_goExpText"));
+        // A long press on a dropped item shows its detail.
+        BagHost.longPress(uiWin.GetComponentsInChildren<BagItemBtn>().First(b => b.m_itemData.m_itemData.m_itemType == ItemData.ItemType.Weap).transform.parent.gameObject);
+        GameHost.runUntil(() => Engine.find("UIDetail/m_goInfo") != null);
+        GameHost.tap("UIDetail/m_goEnterBtn");
 
         GameHost.tap("UIWin/m_goEnterBtn");
         Assert.Equal("漣", GameHost.text("UINextChar/m_goNameText"));
