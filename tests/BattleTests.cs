@@ -438,7 +438,7 @@ public class BattleTests : ScriptLogTest
     [Fact]
     public void ALostBattleRevivesThroughContinueBattle()
     {
-        BattleHost.startStage(1);
+        BattleHost.startStage(2);
         Account acc = BattleHost.account;
         BattleHost.curTeam.m_fHp = 0;
         GameHost.runUntil(() => Engine.find("LoseEffect") != null);
@@ -471,6 +471,9 @@ public class BattleTests : ScriptLogTest
         BattleHost.waitBattle();
         Assert.Equal(new Vector2(2, 3), BattleHost.playerCell);
         Assert.Equal(BattleHost.curTeam.m_fMaxHp, BattleHost.curTeam.m_fHp);
+        // ... and the supports are drawn again, the first free.
+        Assert.Equal(1, acc.m_battle.m_iBuffNum);
+        Assert.Equal(0, acc.m_iMoney);
         noScriptErrors();
     }
 

@@ -268,6 +268,7 @@ public partial class GameServer
             acc.m_iPoint -= REBORN_POINT;
         }
         else if (iType != 1) return fail("is_continue", "不支援的請求");
+        else acc.m_battle.m_iBuffNum = 0;
         return reply("is_continue", true, "money", acc.m_iMoney, "point", acc.m_iPoint);
     }
 
