@@ -323,7 +323,7 @@ public class GameBattle : MonoBehaviour {
 				// The overall time limit is optional. Past it, the battle is lost even if the
 				// player is alive.
 				if(xmlRoot.Attributes["time"] != null) {
-					float fTime = float.Parse(xmlRoot.Attributes["time"].Value);
+					float fTime = getMaxBattleTime(xmlRoot);
 					if(AccData.getInstance().m_fBattleTime > fTime) {
 						// Lose
 						m_state = State.End;

@@ -376,6 +376,19 @@ public class BattleTests : ScriptLogTest
     // ---------------- the end of a battle ----------------
 
     [Fact]
+    public void TheBattleIsLostPastItsTimeWithTheBattleTimeSupportsAdded()
+    {
+        BattleHost.startStage(2);
+        AccData.getInstance().m_listSupportData = new System.Collections.Generic.List<SupportData> { new SupportData { m_iBuffId = 1, m_strType = "BATTLE_TIME", m_fTime = 30 } };
+        AccData.getInstance().m_fBattleTime = 610;
+        Engine.run(30);
+        Assert.Equal(GameBattle.State.Ready, BattleHost.gameBattle.m_state);
+        AccData.getInstance().m_fBattleTime = 630;
+        GameHost.runUntil(() => Engine.find("LoseEffect") != null);
+        noScriptErrors();
+    }
+
+    [Fact]
     public void WinShowsRewardsAndExpThenTheNewCharacterAndTheCardDraw()
     {
         BattleHost.startStage(1);
