@@ -62,10 +62,11 @@ public class UIMail : MonoBehaviour
             {
                 m_jArrMail = jResult.optJSONArray("mail");
 
-                // With no mail, the paging buttons are hidden and the account's mail flag is
-                // cleared.
+                // With no mail, the paging buttons are hidden and the ids of the page claimed last
+                // and the account's mail flag are cleared.
                 if (m_jArrMail.Count <= 0)
                 {
+                    m_jArrMailId = new JSONArray();
                     m_goPrevBtn.SetActive(false);
                     m_goNextBtn.SetActive(false);
                     m_goEmpty.SetActive(true);

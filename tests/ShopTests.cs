@@ -368,6 +368,8 @@ public class ShopTests : IDisposable
         Assert.Equal(12800, accData.m_iMoney);
         Assert.False(accData.m_bMail);
         Assert.False(acc.hasMail);
+        GameHost.tap("UIMail/m_goGetAllBtn");
+        Assert.Null(Engine.find("UILoading"));
 
         GameHost.tap("UIMail/m_goCancelBtn");
         Assert.Null(Engine.find("UIMail"));
