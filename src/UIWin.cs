@@ -16,7 +16,6 @@ public class UIWin : MonoBehaviour
 	public int m_iNextChar;
 	public JSONArray m_jArrItem;
 
-	public GameObject m_goWinText;
 	public GameObject m_goMoneyText;
 	public GameObject m_goExpText;
 	public GameObject m_goLvText;
