@@ -145,6 +145,7 @@ public class BattleTests : ScriptLogTest
         GameHost.tap("UIBattleBuff/m_goEnterBtn");
         BattleHost.waitBattle();
         Assert.False(BattleHost.gameBattle.m_bPause);
+        Assert.Equal(2, BattleHost.battle.GetComponentInChildren<UIBattle>().m_goBuffContain.GetComponentsInChildren<WorldBuffIcon>().Length);
         noScriptErrors();
     }
 
@@ -241,6 +242,17 @@ public class BattleTests : ScriptLogTest
         BattleHost.run(() => BattleHost.curTeam.m_fHp < fHp, 2f);
         Assert.Equal(Mathf.FloorToInt(BattleHost.curTeam.m_fMaxHp * 0.05f), fHp - BattleHost.curTeam.m_fHp);
         noScriptErrors();
+    }
+
+    [Fact]
+    public void ATweenGivenOnlyADelayWaitsItAsTheCannonTrapTimersNeed()
+    {
+        int iCalls = 0;
+        new GameObject("Shell").AddComponent<TweenNode>().setDelay(0.5f).addEndCallback(go => iCalls++);
+        Engine.run(29);
+        Assert.Equal(0, iCalls);
+        Engine.run(2);
+        Assert.Equal(1, iCalls);
     }
 
     [Fact]
@@ -346,6 +358,19 @@ public class BattleTests : ScriptLogTest
     // ---------------- the end of a battle ----------------
 
     [Fact]
+    public void TheBattleIsLostPastItsTimeWithTheBattleTimeSupportsAdded()
+    {
+        BattleHost.startStage(2);
+        AccData.getInstance().m_listSupportData = new System.Collections.Generic.List<SupportData> { new SupportData { m_iBuffId = 1, m_strType = "BATTLE_TIME", m_fTime = 30 } };
+        AccData.getInstance().m_fBattleTime = 610;
+        Engine.run(30);
+        Assert.Equal(GameBattle.State.Ready, BattleHost.gameBattle.m_state);
+        AccData.getInstance().m_fBattleTime = 630;
+        GameHost.runUntil(() => Engine.find("LoseEffect") != null);
+        noScriptErrors();
+    }
+
+    [Fact]
     public void WinShowsRewardsAndExpThenTheNewCharacterAndTheCardDraw()
     {
         BattleHost.startStage(1);
@@ -364,6 +389,10 @@ public class BattleTests : ScriptLogTest
         Assert.Equal(1, acc.m_arrChar[1]);
         Assert.Equal(1, acc.m_dictDone["CLEAR_BATTLE"]);
         Assert.Equal("+20", GameHost.text("UIWin/m_goExpText"));
+        // A long press on a dropped item shows its detail.
+        BagHost.longPress(uiWin.GetComponentsInChildren<BagItemBtn>().First(b => b.m_itemData.m_itemData.m_itemType == ItemData.ItemType.Weap).transform.parent.gameObject);
+        GameHost.runUntil(() => Engine.find("UIDetail/m_goInfo") != null);
+        GameHost.tap("UIDetail/m_goEnterBtn");
 
         GameHost.tap("UIWin/m_goEnterBtn");
         Assert.Equal("漣", GameHost.text("UINextChar/m_goNameText"));
@@ -404,7 +433,7 @@ public class BattleTests : ScriptLogTest
     [Fact]
     public void ALostBattleRevivesThroughContinueBattle()
     {
-        BattleHost.startStage(1);
+        BattleHost.startStage(2);
         Account acc = BattleHost.account;
         BattleHost.curTeam.m_fHp = 0;
         GameHost.runUntil(() => Engine.find("LoseEffect") != null);
@@ -437,6 +466,9 @@ public class BattleTests : ScriptLogTest
         BattleHost.waitBattle();
         Assert.Equal(new Vector2(2, 3), BattleHost.playerCell);
         Assert.Equal(BattleHost.curTeam.m_fMaxHp, BattleHost.curTeam.m_fHp);
+        // ... and the supports are drawn again, the first free.
+        Assert.Equal(1, acc.m_battle.m_iBuffNum);
+        Assert.Equal(0, acc.m_iMoney);
         noScriptErrors();
     }
 
