@@ -73,6 +73,7 @@ public class MainTests : IDisposable
         Account acc = GameHost.signUpToGame("main04", true);
         GameHost.runUntil(() => Engine.find("UIDaily") != null);
         Assert.Equal(1, acc.m_iDailyNum);
+        Assert.Equal("1000", GameHost.text("UIDaily/m_goNumText#1"));
         GameHost.closeDaily();
 
         GameHost.start("Start", true);

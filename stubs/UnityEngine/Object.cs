@@ -10,7 +10,7 @@ namespace UnityEngine
 {
     public class Object
     {
-        static int s_iNextId = 1;
+        internal static int s_iNextId = 1;
         internal int m_iId = s_iNextId++;
         internal bool m_bDestroyed;
         string m_strName = "";
@@ -180,11 +180,10 @@ namespace UnityEngine
 
         static void collect<T>(GameObject go, Type type, bool includeInactive, List<T> list)
         {
-            if (!includeInactive && !go.m_bActiveSelf) return;
             foreach (Component c in go.m_listComponent)
                 if (!c.m_bDestroyed && type.IsInstanceOfType(c)) list.Add((T)(object)c);
             foreach (Transform child in go.m_transform.m_listChild.ToArray())
-                collect(child.gameObject, type, includeInactive, list);
+                if (includeInactive || child.gameObject.m_bActiveSelf) collect(child.gameObject, type, includeInactive, list);
         }
 
         public T GetComponentInParent<T>()
