@@ -24,21 +24,16 @@ public static class BagHost
     public static void waitPage(string strPage)
     {
         GameHost.runUntil(() => Engine.find(strPage) != null && Engine.find("LoadingPage") == null && Engine.find("UILoading") == null);
+        Engine.run(30);
         GameHost.closeTeach();
     }
 
-    /// <summary>
-    /// A finger held on the object for a little over a second, then slid off and lifted: the
-    /// stand-in's touch stays on its object when a popup opens in front, so lifting it in place
-    /// would also tap the object.
-    /// </summary>
+    /// <summary>A finger held on the object for a little over a second, then lifted.</summary>
     public static void longPress(GameObject go)
     {
         Vector2 pos = go.transform.position;
         int id = Input.beginTouch(go, pos);
         Engine.run(65);
-        Input.moveTouch(id, pos + new Vector2(0, 30));
-        Engine.step();
         Input.endTouch(id);
         Engine.run(2);
     }

@@ -47,7 +47,7 @@ namespace UnityEngine
     /// </summary>
     public static class Input
     {
-        class TouchData { public int id; public GameObject target; public Vector2 pos, last; public TouchPhase phase; public bool began, moved, ended; }
+        class TouchData { public int id, firstNewId; public GameObject target; public Vector2 pos, last; public TouchPhase phase; public bool began, moved, ended, covered; }
 
         static readonly List<TouchData> s_listTouch = new List<TouchData>();
         static Touch[] s_arrTouch = new Touch[0];
@@ -71,7 +71,7 @@ namespace UnityEngine
         // ---- host side ----
         public static int beginTouch(GameObject target, Vector2 pos)
         {
-            TouchData t = new TouchData { id = s_iNextId++, target = target, pos = pos, last = pos, began = true };
+            TouchData t = new TouchData { id = s_iNextId++, firstNewId = Object.s_iNextId, target = target, pos = pos, last = pos, began = true };
             s_listTouch.Add(t);
             return t.id;
         }
@@ -91,7 +91,14 @@ namespace UnityEngine
                 float d = (new Vector2(pos.x, pos.y) - t.pos).sqrMagnitude;
                 if (d < bestD) { bestD = d; best = t; }
             }
-            return best == null || bestD > 0.01f ? null : best.target;
+            return best == null || bestD > 0.01f || best.covered ? null : best.target;
+        }
+
+        /// <summary>A popup made since the press (an object that takes taps, in front) covers the touched object.</summary>
+        static bool covered(TouchData t)
+        {
+            return Engine.liveObjects().Any(go => go.m_iId >= t.firstNewId && go.activeInHierarchy && go.GetComponent("SimpleBtn") != null
+                && go.transform.position.z < t.target.transform.position.z);
         }
 
         internal static void newFrame()
@@ -103,6 +110,7 @@ namespace UnityEngine
                 else if (t.ended) t.phase = TouchPhase.Ended;
                 else t.phase = t.moved ? TouchPhase.Moved : TouchPhase.Stationary;
                 t.moved = false;
+                t.covered = covered(t);
             }
             s_arrTouch = s_listTouch.Select(t =>
             {
