@@ -1,6 +1,6 @@
 // The start: does the host's part of a Unity player. It points GameConfig's servers at this
 // machine, registers the two scenes the code loads by name, loads "Start" and runs the engine loop
-// until Application.Quit. The phone's screen and touchscreen are stood in for in text: commands on
+// until Application.Quit or, once its input has ended, until the commands read are done. The phone's screen and touchscreen are stood in for in text: commands on
 // standard input, one a line: tap <object name or path>, hold <object> <seconds>,
 // drag <object> <dx> <dy> <seconds>, key <KeyCode>, type <text>, wait <seconds>, screen.
 using System;
@@ -18,8 +18,8 @@ public static class Program
         Engine.loadScene("Start");
 
         BlockingCollection<string> lines = new BlockingCollection<string>();
-        new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); }) { IsBackground = true }.Start();
-        while (!Engine.quitRequested)
+        new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true }.Start();
+        while (!Engine.quitRequested && !lines.IsCompleted)
         {
             string line;
             if (lines.TryTake(out line)) runCommand(line.Trim());
