@@ -132,34 +132,55 @@ namespace UnityEngine
 
         /// <summary>
         /// An active object by name, or by names down its path ("UIMain/m_goCharBtn": an object
-        /// m_goCharBtn below one named UIMain); a name may leave out "(Clone)". The most recently
-        /// made one wins.
+        /// m_goCharBtn below one named UIMain; a name may itself hold "/"); a name may leave out
+        /// "(Clone)". The most recently made one wins; with "#k" at the end, the k-th in the order
+        /// describe lists them (describe shows "#k" on names that several objects share).
         /// </summary>
         public static GameObject find(string path) { return find(path, true); }
 
         internal static GameObject find(string path, bool loose)
         {
-            for (int i = s_listObject.Count - 1; i >= 0 && path.Contains("/"); i--)
-                if (s_listObject[i].activeInHierarchy && s_listObject[i].name == path) return s_listObject[i];
+            int k = 0, hash = path.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(path.Substring(hash + 1), out k)) path = path.Substring(0, hash);
+            IEnumerable<GameObject> found = (k > 0 ? treeOrder() : Enumerable.Reverse(s_listObject.ToArray())).Where(go => go.activeInHierarchy && pathMatches(go, path, loose));
+            return k > 0 ? found.ElementAtOrDefault(k - 1) : found.FirstOrDefault();
+        }
+
+        static bool pathMatches(GameObject go, string path, bool loose)
+        {
             bool rooted = path.StartsWith("/");
             string[] parts = path.Trim('/').Split('/');
-            for (int i = s_listObject.Count - 1; i >= 0; i--)
+            int p = parts.Length - 1 - stepsMatched(go.name, parts, parts.Length - 1, loose);
+            if (p == parts.Length - 1) return false;
+            // The other names are ancestors in that order, not necessarily the direct ones
+            // (only with a leading "/" the path is whole, from the root).
+            Transform t = go.transform.parent;
+            for (; p >= 0 && t != null; t = t.parent)
             {
-                GameObject go = s_listObject[i];
-                if (!go.activeInHierarchy) continue;
-                if (!nameMatches(go.name, parts[parts.Length - 1], loose)) continue;
-                // The other names are ancestors in that order, not necessarily the direct ones
-                // (only with a leading "/" the path is whole, from the root).
-                Transform t = go.transform.parent;
-                int p = parts.Length - 2;
-                for (; p >= 0 && t != null; t = t.parent)
-                {
-                    if (nameMatches(t.gameObject.name, parts[p], loose)) p--;
-                    else if (rooted) break;
-                }
-                if (p < 0 && (!rooted || t == null)) return go;
+                int n = stepsMatched(t.gameObject.name, parts, p, loose);
+                if (n > 0) p -= n;
+                else if (rooted) break;
             }
-            return null;
+            return p < 0 && (!rooted || t == null);
+        }
+
+        /// <summary>How many steps of the path, ending at step p, the name matches (longest first; 0: none).</summary>
+        static int stepsMatched(string name, string[] parts, int p, bool loose)
+        {
+            for (int j = 0; j <= p; j++)
+                if (nameMatches(name, string.Join("/", parts, j, p - j + 1), loose)) return p - j + 1;
+            return 0;
+        }
+
+        /// <summary>Every object, root by root and depth first, as describe walks them.</summary>
+        static IEnumerable<GameObject> treeOrder()
+        {
+            return s_listObject.Where(go => go.transform.parent == null).ToArray().SelectMany(subtree);
+        }
+
+        static IEnumerable<GameObject> subtree(GameObject go)
+        {
+            return new[] { go }.Concat(go.transform.m_listChild.ToArray().SelectMany(c => subtree(c.gameObject)));
         }
 
         static bool nameMatches(string name, string want, bool loose)
@@ -171,12 +192,13 @@ namespace UnityEngine
         public static string describe()
         {
             StringBuilder sb = new StringBuilder();
+            ILookup<string, GameObject> byName = treeOrder().Where(go => go.activeInHierarchy).ToLookup(go => go.name);
             foreach (GameObject go in s_listObject.ToArray())
-                if (go.transform.parent == null && go.activeInHierarchy) describe(go, 0, sb);
+                if (go.transform.parent == null && go.activeInHierarchy) describe(go, 0, sb, byName);
             return sb.ToString();
         }
 
-        static bool describe(GameObject go, int depth, StringBuilder sb)
+        static bool describe(GameObject go, int depth, StringBuilder sb, ILookup<string, GameObject> byName)
         {
             StringBuilder mine = new StringBuilder();
             string text = null;
@@ -191,9 +213,10 @@ namespace UnityEngine
             StringBuilder children = new StringBuilder();
             bool any = false;
             foreach (Transform child in go.transform.m_listChild.ToArray())
-                if (child.gameObject.m_bActiveSelf) any |= describe(child.gameObject, depth + 1, children);
+                if (child.gameObject.m_bActiveSelf) any |= describe(child.gameObject, depth + 1, children, byName);
             if (!any && !btn && string.IsNullOrEmpty(text)) return false;
             sb.Append(new string(' ', depth * 2)).Append(go.name);
+            if (byName[go.name].Count() > 1) sb.Append('#').Append(byName[go.name].ToList().IndexOf(go) + 1);
             if (btn) sb.Append(" [tap]");
             if (!string.IsNullOrEmpty(text)) sb.Append(" \"").Append(text.Replace("\n", "\\n")).Append('"');
             sb.Append('\n').Append(children);
