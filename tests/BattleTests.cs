@@ -28,7 +28,8 @@ public class BattleTests : ScriptLogTest
         Assert.True(isGrey(arrSection[2].gameObject) && !isGrey(arrSection[1].gameObject));
         Assert.Equal("古老遺跡", GameHost.find("Stage/StageBtn1").GetComponent<StageBtn>().m_goNameText.GetComponent<TextMesh>().text);
         Assert.False(GameHost.find("Stage/StageBtn2").GetComponent<StageBtn>().m_bOpen);
-        Engine.tap(arrSection[0].gameObject);
+        // The section strip dragged one button right settles on the first section.
+        Engine.press(arrSection[1].gameObject, new Vector2(140, 0), 0.2f);
         GameHost.runUntil(() => GameHost.find("Stage/StageBtn1").GetComponent<StageBtn>().m_iSectionId == 1);
 
         StageBtn stage1 = GameHost.find("Stage/StageBtn1").GetComponent<StageBtn>();

@@ -81,7 +81,7 @@ namespace UnityEngine
         /// <summary>A touch Began on the object, then Ended the next frame, then one frame more.</summary>
         public static void tap(GameObject go)
         {
-            int id = Input.beginTouch(go, go.transform.position);
+            int id = Input.beginTouch(go, touchPoint(go));
             step();
             Input.endTouch(id);
             // uGUI parts take the click through the event system: a field gets focus, a toggle flips.
@@ -100,7 +100,7 @@ namespace UnityEngine
         /// </summary>
         public static void press(GameObject go, Vector2 delta, float seconds)
         {
-            Vector2 pos = go.transform.position;
+            Vector2 pos = touchPoint(go);
             int id = Input.beginTouch(go, pos);
             step();
             Input.moveTouch(id, pos + delta);
@@ -108,6 +108,13 @@ namespace UnityEngine
             Input.endTouch(id);
             step();
             step();
+        }
+
+        /// <summary>Where a finger on the object lands: the centre of its box collider, which a prefab may set off the pivot.</summary>
+        static Vector2 touchPoint(GameObject go)
+        {
+            BoxCollider c = go.GetComponents<BoxCollider>().FirstOrDefault();
+            return go.transform.TransformPoint(c == null ? Vector3.zero : c.center);
         }
 
         /// <summary>A key pressed for one frame and released the next.</summary>
