@@ -16,7 +16,6 @@ namespace UnityEngine
         public Shader shader;
         public Texture mainTexture;
         public Vector2 mainTextureScale = Vector2.one;
-        public Vector2 mainTextureOffset = Vector2.zero;
         public int renderQueue = 3000;
         public Material() { }
         public Material(Shader s) { shader = s; }
@@ -25,25 +24,18 @@ namespace UnityEngine
         public bool HasProperty(string n) { return n == "_Color" || m_dictColor.ContainsKey(n); }
         public Color GetColor(string n) { Color c; return m_dictColor.TryGetValue(n, out c) ? c : Color.white; }
         public void SetColor(string n, Color c) { m_dictColor[n] = c; }
-        public void SetFloat(string n, float f) { }
     }
 
     public class Texture : Object { public int width = 1, height = 1; }
     public class Texture2D : Texture
     {
-        public Texture2D(int w, int h) { width = w; height = h; }
-        public Texture2D() { }
     }
 
     public class Sprite : Object
     {
-        public Texture2D texture = new Texture2D();
-        public Rect rect = new Rect(0, 0, 1, 1);
-        public Bounds bounds = new Bounds(Vector3.zero, Vector3.one);
-        public static Sprite Create(Texture2D tex, Rect rect, Vector2 pivot) { return new Sprite { texture = tex, rect = rect }; }
     }
 
-    public class AudioClip : Object { public float length; }
+    public class AudioClip : Object { }
     public class Mesh : Object { }
 
     public class TextAsset : Object
@@ -52,20 +44,14 @@ namespace UnityEngine
         public TextAsset(string text) { m_bytes = System.Text.Encoding.UTF8.GetBytes(text); }
         internal TextAsset(byte[] bytes) { m_bytes = bytes; }
         public string text { get { return System.Text.Encoding.UTF8.GetString(m_bytes).TrimStart('\uFEFF'); } }
-        public byte[] bytes { get { return m_bytes; } }
     }
 
     public class Renderer : Component
     {
         public bool enabled = true;
         Material[] m_arrMaterial = new Material[] { new Material() };
-        public int sortingOrder;
-        public string sortingLayerName = "Default";
-        public int sortingLayerID;
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
         public Material material { get { return m_arrMaterial[0]; } set { m_arrMaterial[0] = value; } }
         public Material sharedMaterial { get { return m_arrMaterial[0]; } set { m_arrMaterial[0] = value; } }
-        public Material[] materials { get { return m_arrMaterial; } set { m_arrMaterial = value; } }
         public Material[] sharedMaterials { get { return m_arrMaterial; } set { m_arrMaterial = value; } }
         public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
         internal override void copyTo(Component clone)
@@ -78,29 +64,22 @@ namespace UnityEngine
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite;
-        public Color color = Color.white;
-        public bool flipX, flipY;
     }
 
     public class MeshRenderer : Renderer { }
-    public class MeshFilter : Component { public Mesh mesh = new Mesh(); public Mesh sharedMesh; }
+    public class MeshFilter : Component { public Mesh mesh = new Mesh(); }
 
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
     public enum TextAlignment { Left, Center, Right }
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
 
-    public class Font : Object { }
-
     public class TextMesh : Component
     {
         public string text = "";
         public Color color = Color.white;
-        public int fontSize;
         public float characterSize = 1f;
         public TextAnchor anchor;
         public TextAlignment alignment;
-        public FontStyle fontStyle;
-        public Font font;
     }
 
     public class AudioSource : Behaviour
@@ -108,15 +87,7 @@ namespace UnityEngine
         public AudioClip clip;
         public int priority = 128;
         public bool loop, mute, playOnAwake;
-        public float volume = 1f;
-        public bool isPlaying { get; private set; }
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
-        public void Pause() { isPlaying = false; }
-        public void PlayOneShot(AudioClip c) { }
     }
-
-    public class AudioListener : Behaviour { public static float volume = 1f; }
 
     /// <summary>
     /// A camera that maps screen to world one to one; its rays hit the object the host's touch
@@ -124,16 +95,7 @@ namespace UnityEngine
     /// </summary>
     public class Camera : Behaviour
     {
-        public static Camera main { get { return Object.FindObjectOfType<Camera>(); } }
-        public float orthographicSize = 480f;
-        public bool orthographic = true;
-        public float depth;
-        public int cullingMask = -1;
-        public Color backgroundColor;
-        public Rect rect = new Rect(0, 0, 1, 1);
         public Vector3 ScreenToWorldPoint(Vector3 p) { return p; }
-        public Vector3 WorldToScreenPoint(Vector3 p) { return p; }
-        public Vector3 ScreenToViewportPoint(Vector3 p) { return new Vector3(p.x / Screen.width, p.y / Screen.height, p.z); }
         public Ray ScreenPointToRay(Vector3 p)
         {
             Ray r = new Ray(new Vector3(p.x, p.y, -10000f), Vector3.forward);
@@ -145,17 +107,14 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled = true;
-        public bool isTrigger;
     }
 
-    public class BoxCollider : Collider { public Vector3 size = Vector3.one; public Vector3 center; }
+    public class BoxCollider : Collider { public Vector3 center; }
 
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
         public Vector3 point { get; internal set; }
-        public float distance { get; internal set; }
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
     }
 
     public static class Physics
@@ -172,9 +131,6 @@ namespace UnityEngine
             hit.point = go.transform.position;
             return true;
         }
-
-        public static bool Raycast(Ray ray, out RaycastHit hit, float distance) { return Raycast(ray, out hit, distance, -1); }
-        public static bool Raycast(Ray ray, out RaycastHit hit) { return Raycast(ray, out hit, float.MaxValue, -1); }
     }
 }
 

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (plain; renders nothing): the player loop. The host (Player/, tests)
 // registers scenes, loads one and steps frames of a fixed 1/60 s; each frame runs input, the
-// fixed step, Start/Update, coroutines, invokes, LateUpdate, OnGUI, destruction and scene loads.
+// fixed step, Start/Update, coroutines, LateUpdate, OnGUI, destruction and scene loads.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,7 +17,6 @@ namespace UnityEngine
         static readonly List<MonoBehaviour> s_listBehaviour = new List<MonoBehaviour>();
         static readonly List<Coroutine> s_listCoroutine = new List<Coroutine>();
         static readonly List<KeyValuePair<Object, float>> s_listDestroy = new List<KeyValuePair<Object, float>>();
-        static readonly List<InvokeData> s_listInvoke = new List<InvokeData>();
         static readonly Dictionary<string, Action> s_dictScene = new Dictionary<string, Action>();
         static readonly Dictionary<string, MethodInfo> s_dictMethod = new Dictionary<string, MethodInfo>();
         static string s_strPendingScene;
@@ -25,8 +24,6 @@ namespace UnityEngine
 
         public static string loadedScene { get; private set; }
         public static bool quitRequested { get; internal set; }
-
-        class InvokeData { public MonoBehaviour mb; public string method; public float time, rate; }
 
         // ---------------- host API ----------------
 
@@ -45,7 +42,7 @@ namespace UnityEngine
         {
             foreach (GameObject go in s_listObject.ToArray()) if (go.transform.parent == null) destroyNow(go);
             s_listObject.Clear(); s_listBehaviour.Clear(); s_listCoroutine.Clear();
-            s_listDestroy.Clear(); s_listInvoke.Clear(); s_dictScene.Clear();
+            s_listDestroy.Clear(); s_dictScene.Clear();
             s_strPendingScene = null; loadedScene = null; quitRequested = false;
             Time.reset(); Input.reset(); TouchScreenKeyboard.reset(); Random.InitState(1);
             UnityEngine.EventSystems.EventSystem.current = new UnityEngine.EventSystems.EventSystem();
@@ -67,7 +64,6 @@ namespace UnityEngine
             }
             forEachBehaviour("Update");
             runCoroutines();
-            runInvokes();
             forEachBehaviour("LateUpdate");
             forEachBehaviour("OnGUI");
             runDestroys();
@@ -397,7 +393,6 @@ namespace UnityEngine
             c.m_bDestroyed = true;
             c.m_gameObject.m_listComponent.Remove(c);
             s_listCoroutine.RemoveAll(co => co.m_owner == c);
-            s_listInvoke.RemoveAll(iv => iv.mb == c);
         }
 
         // ---------------- Instantiate ----------------
@@ -527,7 +522,7 @@ namespace UnityEngine
             propagateActive(go);
         }
 
-        // ---------------- coroutines and invokes ----------------
+        // ---------------- coroutines ----------------
 
         internal static Coroutine startCoroutine(MonoBehaviour mb, IEnumerator routine)
         {
@@ -576,36 +571,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void stopCoroutines(MonoBehaviour mb, object which)
-        {
-            s_listCoroutine.RemoveAll(co => co.m_owner == mb && (which == null || co == which || (co.m_stack.Count > 0 && co.m_stack.Last() == which)));
-        }
-
-        internal static void invoke(MonoBehaviour mb, string method, float time, float rate)
-        {
-            s_listInvoke.Add(new InvokeData { mb = mb, method = method, time = Time.time + time, rate = rate });
-        }
-
-        internal static void cancelInvoke(MonoBehaviour mb, string method)
-        {
-            s_listInvoke.RemoveAll(iv => iv.mb == mb && (method == null || iv.method == method));
-        }
-
-        internal static bool isInvoking(MonoBehaviour mb, string method)
-        {
-            return s_listInvoke.Any(iv => iv.mb == mb && iv.method == method);
-        }
-
-        static void runInvokes()
-        {
-            foreach (InvokeData iv in s_listInvoke.ToArray())
-            {
-                if (iv.time > Time.time + 1e-4f) continue;
-                if (iv.rate < 0) s_listInvoke.Remove(iv); else iv.time += iv.rate;
-                if (isRunning(iv.mb)) invokeMessage(iv.mb, iv.method, null);
-            }
-        }
-
         // ---------------- scenes ----------------
 
         internal static AsyncOperation requestLoad(string name)
@@ -635,6 +600,5 @@ namespace UnityEngine
     {
         public bool isDone { get; internal set; }
         public float progress { get; internal set; }
-        public bool allowSceneActivation = true;
     }
 }

@@ -37,27 +37,15 @@ namespace UnityEngine
         /// <summary>As in Unity, the object goes at the end of the frame.</summary>
         public static void Destroy(Object obj) { Destroy(obj, 0f); }
         public static void Destroy(Object obj, float t) { if (!isNull(obj)) Engine.scheduleDestroy(obj, t); }
-        public static void DestroyImmediate(Object obj) { if (!isNull(obj)) Engine.destroyNow(obj); }
         public static void DontDestroyOnLoad(Object obj)
         {
             GameObject go = obj as GameObject ?? (obj as Component)?.gameObject;
             if (go != null) go.transform.root.gameObject.m_bKeep = true;
         }
 
-        public static Object Instantiate(Object original) { return Engine.instantiate(original, null, null, null); }
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Engine.instantiate(original, position, rotation, null); }
-        public static Object Instantiate(Object original, Transform parent) { return Engine.instantiate(original, null, null, parent); }
         public static T Instantiate<T>(T original) where T : Object { return (T)Engine.instantiate(original, null, null, null); }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Engine.instantiate(original, position, rotation, null); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Engine.instantiate(original, null, null, parent); }
-
-        public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-        public static Object FindObjectOfType(Type t)
-        {
-            foreach (GameObject go in Engine.liveObjects())
-                if (go.activeInHierarchy) { Component c = go.GetComponent(t); if (c != null) return c; }
-            return null;
-        }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -68,8 +56,6 @@ namespace UnityEngine
     public class AddComponentMenu : Attribute { public AddComponentMenu(string s) { } }
     [AttributeUsage(AttributeTargets.Field)]
     public class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)]
-    public class HideInInspector : Attribute { }
 
     public class GameObject : Object
     {
@@ -83,12 +69,7 @@ namespace UnityEngine
         public int layer;
         public string tag = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
-        public GameObject(string name, params Type[] components) : this(name, false)
-        {
-            foreach (Type t in components) AddComponent(t);
-        }
 
         internal GameObject(string name, bool bAsset)
         {
@@ -115,16 +96,12 @@ namespace UnityEngine
             }
         }
 
-        public bool active { get { return activeSelf; } set { SetActive(value); } }
-
         public void SetActive(bool value)
         {
             if (m_bActiveSelf == value) return;
             m_bActiveSelf = value;
             Engine.propagateActive(this);
         }
-
-        public bool CompareTag(string t) { return tag == t; }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(Type type)
@@ -163,7 +140,6 @@ namespace UnityEngine
         }
 
         public T GetComponentInChildren<T>() { return GetComponentsInChildren<T>().FirstOrDefault(); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
@@ -186,16 +162,6 @@ namespace UnityEngine
                 if (includeInactive || child.gameObject.m_bActiveSelf) collect(child.gameObject, type, includeInactive, list);
         }
 
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = m_transform; t != null; t = t.parent)
-            {
-                T c = t.gameObject.GetComponents<T>().FirstOrDefault();
-                if (c != null) return c;
-            }
-            return default(T);
-        }
-
         public void SendMessage(string method) { SendMessage(method, null); }
         public void SendMessage(string method, object value)
         {
@@ -205,11 +171,6 @@ namespace UnityEngine
 
         /// <summary>By name or path ("A/B"), active objects of the loaded scene only.</summary>
         public static GameObject Find(string name) { return Engine.find(name, false); }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            return Engine.liveObjects().FirstOrDefault(go => go.activeInHierarchy && go.tag == tag);
-        }
     }
 
     public class Component : Object
@@ -219,18 +180,11 @@ namespace UnityEngine
         public GameObject gameObject { get { return m_gameObject; } }
         public Transform transform { get { return m_gameObject.transform; } }
         public override string name { get { return m_gameObject.name; } set { m_gameObject.name = value; } }
-        public string tag { get { return m_gameObject.tag; } set { m_gameObject.tag = value; } }
-        public bool CompareTag(string t) { return m_gameObject.tag == t; }
 
         public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }
         public T[] GetComponents<T>() { return m_gameObject.GetComponents<T>(); }
-        public T GetComponentInChildren<T>() { return m_gameObject.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>() { return m_gameObject.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_gameObject.GetComponentsInChildren<T>(includeInactive); }
-        public T GetComponentInParent<T>() { return m_gameObject.GetComponentInParent<T>(); }
-        public void SendMessage(string method) { m_gameObject.SendMessage(method); }
-        public void SendMessage(string method, object value) { m_gameObject.SendMessage(method, value); }
 
         /// <summary>Copies the serialised state into a clone; engine parts override it.</summary>
         internal virtual void copyTo(Component clone) { }
@@ -250,8 +204,6 @@ namespace UnityEngine
                 Engine.enabledChanged(this);
             }
         }
-
-        public bool isActiveAndEnabled { get { return m_bEnabled && gameObject.activeInHierarchy; } }
     }
 
     public class YieldInstruction { }
@@ -261,9 +213,6 @@ namespace UnityEngine
         internal float m_fSeconds;
         public WaitForSeconds(float seconds) { m_fSeconds = seconds; }
     }
-
-    public class WaitForEndOfFrame : YieldInstruction { }
-    public class WaitForFixedUpdate : YieldInstruction { }
 
     public class Coroutine : YieldInstruction
     {
@@ -280,17 +229,5 @@ namespace UnityEngine
         internal bool m_bAwoken, m_bStarted;
 
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.startCoroutine(this, routine); }
-        public Coroutine StartCoroutine(string method) { return StartCoroutine((IEnumerator)Engine.invokeMessage(this, method, null)); }
-        public void StopCoroutine(Coroutine routine) { Engine.stopCoroutines(this, routine); }
-        public void StopCoroutine(IEnumerator routine) { Engine.stopCoroutines(this, routine); }
-        public void StopAllCoroutines() { Engine.stopCoroutines(this, null); }
-
-        public void Invoke(string method, float time) { Engine.invoke(this, method, time, -1f); }
-        public void InvokeRepeating(string method, float time, float rate) { Engine.invoke(this, method, time, rate); }
-        public void CancelInvoke() { Engine.cancelInvoke(this, null); }
-        public void CancelInvoke(string method) { Engine.cancelInvoke(this, method); }
-        public bool IsInvoking(string method) { return Engine.isInvoking(this, method); }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 }

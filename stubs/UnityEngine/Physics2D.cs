@@ -11,14 +11,11 @@ namespace UnityEngine
         internal static readonly List<Rigidbody2D> s_list = new List<Rigidbody2D>();
         public Rigidbody2D() { s_list.Add(this); }
         public Vector2 velocity;
-        public float angularVelocity;
         public float gravityScale = 1f;
-        public float mass = 1f;
         public float drag, angularDrag;
         public bool fixedAngle, isKinematic, freezeRotation;
         public bool simulated = true;
         public Vector2 position { get { return transform.position; } set { transform.position = new Vector3(value.x, value.y, transform.position.z); } }
-        public void Sleep() { velocity = Vector2.zero; }
     }
 
     public class Collider2D : Component
@@ -34,7 +31,6 @@ namespace UnityEngine
         internal virtual Vector2 half { get { return Vector2.zero; } }
         internal virtual bool isCircle { get { return false; } }
         internal float radius2 { get { return half.x; } }
-        public Bounds bounds { get { return new Bounds(worldCenter, half * 2); } }
     }
 
     public class BoxCollider2D : Collider2D
@@ -60,20 +56,14 @@ namespace UnityEngine
     {
         public Collider2D collider { get; internal set; }
         public Collider2D otherCollider { get; internal set; }
-        public GameObject gameObject { get { return collider.gameObject; } }
-        public Transform transform { get { return collider.transform; } }
-        public Rigidbody2D rigidbody { get { return collider.attachedRigidbody; } }
     }
 
     public struct RaycastHit2D
     {
         public Collider2D collider { get; internal set; }
         public Vector2 point { get; internal set; }
-        public Vector2 normal { get; internal set; }
         public float distance { get; internal set; }
         public float fraction { get; internal set; }
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
-        public static implicit operator bool(RaycastHit2D h) { return h.collider != null; }
     }
 
     public static class Physics2D
@@ -83,7 +73,6 @@ namespace UnityEngine
             "", "", "", "", "", "WorldWall", "WorldPlayer", "WorldMonster",
             "WorldPBullet", "WorldMBullet", "WorldPEffect", "WorldMEffect", "Teach" };
         static readonly HashSet<long> s_setContact = new HashSet<long>();
-        public static Vector2 gravity = Vector2.zero;
 
         internal static int layerOf(string name) { return System.Array.IndexOf(s_arrLayer, name); }
 

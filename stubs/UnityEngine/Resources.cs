@@ -75,7 +75,6 @@ namespace UnityEngine
         }
 
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { isDone = true, progress = 1f }; }
-        public static void UnloadAsset(Object o) { }
     }
 
     /// <summary>Builds a prefab's object tree from its XML file (the format is in DESIGN.md).</summary>
@@ -203,7 +202,6 @@ namespace UnityEngine
     {
         internal readonly List<KeyValuePair<string, string>> m_listField = new List<KeyValuePair<string, string>>();
         public void AddField(string name, string value) { m_listField.Add(new KeyValuePair<string, string>(name, value)); }
-        public void AddField(string name, int value) { AddField(name, value.ToString()); }
     }
 
     /// <summary>A real HTTP request (GET, or POST of a form); isDone turns true when the reply is in.</summary>
@@ -214,8 +212,6 @@ namespace UnityEngine
         string m_strError;
 
         public string url { get; private set; }
-
-        public WWW(string url) : this(url, (WWWForm)null) { }
 
         public WWW(string url, WWWForm form)
         {
@@ -242,7 +238,6 @@ namespace UnityEngine
         }
 
         public bool isDone { get { return m_task.IsCompleted; } }
-        public float progress { get { return isDone ? 1f : 0f; } }
         public string error { get { return isDone ? m_strError : null; } }
         public byte[] bytes { get { return isDone ? m_task.Result : new byte[0]; } }
         public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }

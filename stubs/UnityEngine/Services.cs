@@ -13,11 +13,7 @@ namespace UnityEngine
         public static float deltaTime { get { return 1f / 60f; } }
         public static float fixedDeltaTime { get { return 1f / 60f; } set { } }
         public static float time { get; private set; }
-        public static float unscaledTime { get { return time; } }
-        public static float realtimeSinceStartup { get { return time; } }
-        public static float timeSinceLevelLoad { get { return time; } }
         public static int frameCount { get; private set; }
-        public static float timeScale = 1f;
         internal static void advance() { frameCount++; time = frameCount / 60f; }
         internal static void reset() { frameCount = 0; time = 0f; }
     }
@@ -30,7 +26,6 @@ namespace UnityEngine
         public Vector2 position { get; internal set; }
         public Vector2 deltaPosition { get; internal set; }
         public TouchPhase phase { get; internal set; }
-        public int tapCount { get { return 1; } }
     }
 
     public enum KeyCode
@@ -51,21 +46,12 @@ namespace UnityEngine
 
         static readonly List<TouchData> s_listTouch = new List<TouchData>();
         static Touch[] s_arrTouch = new Touch[0];
-        static readonly HashSet<KeyCode> s_setHeld = new HashSet<KeyCode>(), s_setDown = new HashSet<KeyCode>(), s_setUp = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> s_setUp = new HashSet<KeyCode>();
         static readonly List<KeyValuePair<KeyCode, bool>> s_listKeyEvent = new List<KeyValuePair<KeyCode, bool>>();
         static int s_iNextId;
 
         public static int touchCount { get { return s_arrTouch.Length; } }
         public static Touch[] touches { get { return (Touch[])s_arrTouch.Clone(); } }
-        public static Touch GetTouch(int i) { return s_arrTouch[i]; }
-        public static bool touchSupported { get { return true; } }
-        public static bool multiTouchEnabled = true;
-        public static Vector3 mousePosition { get { return s_arrTouch.Length > 0 ? (Vector3)s_arrTouch[0].position : Vector3.zero; } }
-        public static bool GetMouseButton(int b) { return false; }
-        public static bool GetMouseButtonDown(int b) { return false; }
-        public static bool GetMouseButtonUp(int b) { return false; }
-        public static bool GetKey(KeyCode k) { return s_setHeld.Contains(k); }
-        public static bool GetKeyDown(KeyCode k) { return s_setDown.Contains(k); }
         public static bool GetKeyUp(KeyCode k) { return s_setUp.Contains(k); }
 
         // ---- host side ----
@@ -118,17 +104,14 @@ namespace UnityEngine
                 t.last = t.pos;
                 return tc;
             }).ToArray();
-            s_setDown.Clear(); s_setUp.Clear();
+            s_setUp.Clear();
             KeyValuePair<KeyCode, bool>[] events = s_listKeyEvent.ToArray();
             s_listKeyEvent.Clear();
             foreach (var e in events)
-            {
-                if (e.Value) { s_setHeld.Add(e.Key); s_setDown.Add(e.Key); }
-                else { s_setHeld.Remove(e.Key); s_setUp.Add(e.Key); }
-            }
+                if (!e.Value) s_setUp.Add(e.Key);
         }
 
-        internal static void reset() { s_listTouch.Clear(); s_arrTouch = new Touch[0]; s_setHeld.Clear(); s_setDown.Clear(); s_setUp.Clear(); s_listKeyEvent.Clear(); }
+        internal static void reset() { s_listTouch.Clear(); s_arrTouch = new Touch[0]; s_setUp.Clear(); s_listKeyEvent.Clear(); }
     }
 
     public enum TouchScreenKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
@@ -140,7 +123,6 @@ namespace UnityEngine
         public string text;
         public bool active;
         public bool done { get; private set; }
-        public bool wasCanceled { get; private set; }
         public TouchScreenKeyboardType type { get; private set; }
 
         public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType type = TouchScreenKeyboardType.Default, bool autocorrection = true, bool multiline = false, bool secure = false, bool alert = false, string placeholder = "")
@@ -169,14 +151,9 @@ namespace UnityEngine
     public static class Application
     {
         public static int targetFrameRate = 60;
-        public static bool runInBackground;
         public static string persistentDataPath = Path.Combine(Directory.GetCurrentDirectory(), "PlayerData");
-        public static string dataPath { get { return Directory.GetCurrentDirectory(); } }
         public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-        public static bool isEditor { get { return false; } }
-        public static bool isMobilePlatform { get { return true; } }
-        public static string loadedLevelName { get { return Engine.loadedScene; } }
 
         /// <summary>The last URL the game asked the phone to open (a store link, say).</summary>
         public static string openedURL { get; private set; }
@@ -191,17 +168,13 @@ namespace UnityEngine
     {
         public static int width { get { return 640; } }
         public static int height { get { return 960; } }
-        public static int sleepTimeout;
     }
-
-    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
     public static class QualitySettings { public static int vSyncCount; }
 
     public static class Debug
     {
         public static void Log(object message) { Console.Error.WriteLine(message); }
-        public static void LogWarning(object message) { Console.Error.WriteLine("Warning: " + message); }
         public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
         public static void LogException(Exception e) { Console.Error.WriteLine("Exception: " + e); }
     }
@@ -233,18 +206,14 @@ namespace UnityEngine
             foreach (XmlElement e in doc.DocumentElement.ChildNodes.OfType<XmlElement>())
             {
                 string k = e.GetAttribute("key"), v = e.GetAttribute("value");
-                s_dict[k] = e.Name == "int" ? (object)int.Parse(v) : e.Name == "float" ? (object)float.Parse(v, System.Globalization.CultureInfo.InvariantCulture) : v;
+                s_dict[k] = e.Name == "int" ? (object)int.Parse(v) : v;
             }
         }
 
         public static bool HasKey(string key) { return prefs.ContainsKey(key); }
-        public static void DeleteKey(string key) { prefs.Remove(key); }
-        public static void DeleteAll() { prefs.Clear(); }
         public static void SetInt(string key, int v) { prefs[key] = v; }
-        public static void SetFloat(string key, float v) { prefs[key] = v; }
         public static void SetString(string key, string v) { prefs[key] = v; }
         public static int GetInt(string key, int def = 0) { object v; return prefs.TryGetValue(key, out v) && v is int ? (int)v : def; }
-        public static float GetFloat(string key, float def = 0f) { object v; return prefs.TryGetValue(key, out v) && v is float ? (float)v : def; }
         public static string GetString(string key, string def = "") { object v; return prefs.TryGetValue(key, out v) && v is string ? (string)v : def; }
 
         public static void Save()
@@ -255,9 +224,9 @@ namespace UnityEngine
             doc.AppendChild(root);
             foreach (var kv in prefs)
             {
-                XmlElement e = doc.CreateElement(kv.Value is int ? "int" : kv.Value is float ? "float" : "string");
+                XmlElement e = doc.CreateElement(kv.Value is int ? "int" : "string");
                 e.SetAttribute("key", kv.Key);
-                e.SetAttribute("value", kv.Value is float ? ((float)kv.Value).ToString(System.Globalization.CultureInfo.InvariantCulture) : kv.Value.ToString());
+                e.SetAttribute("value", kv.Value.ToString());
                 root.AppendChild(e);
             }
             doc.Save(file);

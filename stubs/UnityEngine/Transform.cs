@@ -20,10 +20,7 @@ namespace UnityEngine
 
         public Transform root { get { Transform t = this; while (t.m_parent != null) t = t.m_parent; return t; } }
         public int childCount { get { return m_listChild.Count; } }
-        public Transform GetChild(int i) { return m_listChild[i]; }
         public IEnumerator GetEnumerator() { return m_listChild.ToArray().GetEnumerator(); }
-
-        public void SetParent(Transform p) { SetParent(p, true); }
 
         public void SetParent(Transform p, bool worldPositionStays)
         {
@@ -57,9 +54,6 @@ namespace UnityEngine
             set { localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value; }
         }
 
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-        public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
-
         public Vector3 lossyScale
         {
             get { return m_parent == null ? localScale : Vector3.Scale(m_parent.lossyScale, localScale); }
@@ -71,8 +65,6 @@ namespace UnityEngine
             return m_parent == null ? v : m_parent.TransformPoint(v);
         }
 
-        public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
-
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             Vector3 v = (m_parent == null ? p : m_parent.InverseTransformPoint(p)) - localPosition;
@@ -80,14 +72,6 @@ namespace UnityEngine
             return new Vector3(div(v.x, localScale.x), div(v.y, localScale.y), div(v.z, localScale.z));
         }
 
-        public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
-
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-
-        public void Translate(Vector3 v) { localPosition += localRotation * v; }
-        public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
-        public void Rotate(Vector3 euler) { localRotation = localRotation * Quaternion.Euler(euler); }
-        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
         public void Rotate(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle, axis); }
 
         /// <summary>A child by name, or a path of names ("A/B").</summary>
@@ -103,17 +87,5 @@ namespace UnityEngine
             }
             return t;
         }
-
-        public Transform FindChild(string path) { return Find(path); }
-
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; t != null; t = t.m_parent) if (t == p) return true;
-            return false;
-        }
-
-        public void DetachChildren() { foreach (Transform c in m_listChild.ToArray()) c.SetParent(null); }
-        public void SetAsLastSibling() { if (m_parent != null) { m_parent.m_listChild.Remove(this); m_parent.m_listChild.Add(this); } }
-        public void SetAsFirstSibling() { if (m_parent != null) { m_parent.m_listChild.Remove(this); m_parent.m_listChild.Insert(0, this); } }
     }
 }

@@ -4,21 +4,17 @@ using System;
 
 namespace UnityEngine.UI
 {
-    public class Graphic : Behaviour { public Color color = Color.white; }
-    public class Text : Graphic { public string text = ""; public int fontSize; public TextAnchor alignment; }
-    public class Image : Graphic { public Sprite sprite; public float fillAmount = 1f; }
+    public class Graphic : Behaviour { }
+    public class Text : Graphic { public string text = ""; }
 
     /// <summary>A text field: a tap gives it focus, and the host's typing sets its text.</summary>
     public class InputField : Behaviour, UnityEngine.EventSystems.IPointerClickHandler
     {
         public string text = "";
-        public int characterLimit;
-        public bool isFocused { get { return UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject == gameObject; } }
         public void OnPointerClick(UnityEngine.EventSystems.PointerEventData eventData)
         {
             UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(gameObject, eventData);
         }
-        public void ActivateInputField() { OnPointerClick(null); }
     }
 
     /// <summary>A check box: a tap flips it.</summary>
@@ -38,7 +34,6 @@ namespace UnityEngine.EventSystems
     public class PointerEventData : BaseEventData
     {
         public PointerEventData(EventSystem es) : base(es) { }
-        public Vector2 position;
     }
 
     public class EventSystem
@@ -46,7 +41,6 @@ namespace UnityEngine.EventSystems
         public static EventSystem current = new EventSystem();
         public GameObject currentSelectedGameObject { get; private set; }
         public void SetSelectedGameObject(GameObject go, BaseEventData data) { currentSelectedGameObject = go; }
-        public void SetSelectedGameObject(GameObject go) { currentSelectedGameObject = go; }
     }
 }
 
@@ -54,7 +48,5 @@ namespace UnityEngine.SceneManagement
 {
     public static class SceneManager
     {
-        public static void LoadScene(string name) { Engine.requestLoad(name); }
-        public static AsyncOperation LoadSceneAsync(string name) { return Engine.requestLoad(name); }
     }
 }
