@@ -145,14 +145,14 @@ namespace UnityEngine
         {
             int k = 0, hash = path.LastIndexOf('#');
             if (hash > 0 && int.TryParse(path.Substring(hash + 1), out k)) path = path.Substring(0, hash);
-            IEnumerable<GameObject> found = (k > 0 ? treeOrder() : Enumerable.Reverse(s_listObject.ToArray())).Where(go => go.activeInHierarchy && pathMatches(go, path, loose));
+            bool rooted = path.StartsWith("/");
+            string[] parts = path.Trim('/').Split('/');
+            IEnumerable<GameObject> found = (k > 0 ? treeOrder() : Enumerable.Reverse(s_listObject.ToArray())).Where(go => go.activeInHierarchy && pathMatches(go, parts, rooted, loose));
             return k > 0 ? found.ElementAtOrDefault(k - 1) : found.FirstOrDefault();
         }
 
-        static bool pathMatches(GameObject go, string path, bool loose)
+        static bool pathMatches(GameObject go, string[] parts, bool rooted, bool loose)
         {
-            bool rooted = path.StartsWith("/");
-            string[] parts = path.Trim('/').Split('/');
             int p = parts.Length - 1 - stepsMatched(go.name, parts, parts.Length - 1, loose);
             if (p == parts.Length - 1) return false;
             // The other names are ancestors in that order, not necessarily the direct ones
@@ -170,6 +170,7 @@ namespace UnityEngine
         /// <summary>How many steps of the path, ending at step p, the name matches (longest first; 0: none).</summary>
         static int stepsMatched(string name, string[] parts, int p, bool loose)
         {
+            if (name.IndexOf('/') < 0) return nameMatches(name, parts[p], loose) ? 1 : 0;
             for (int j = 0; j <= p; j++)
                 if (nameMatches(name, string.Join("/", parts, j, p - j + 1), loose)) return p - j + 1;
             return 0;
