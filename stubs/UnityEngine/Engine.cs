@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (plain; renders nothing): the player loop. The host (Player/, tests)
 // registers scenes, loads one and steps frames of a fixed 1/60 s; each frame runs input, the
-// fixed step, Start/Update, coroutines, invokes, LateUpdate, OnGUI, destruction and scene loads.
+// fixed step, Start/Update, coroutines, LateUpdate, OnGUI, destruction and scene loads.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,7 +17,6 @@ namespace UnityEngine
         static readonly List<MonoBehaviour> s_listBehaviour = new List<MonoBehaviour>();
         static readonly List<Coroutine> s_listCoroutine = new List<Coroutine>();
         static readonly List<KeyValuePair<Object, float>> s_listDestroy = new List<KeyValuePair<Object, float>>();
-        static readonly List<InvokeData> s_listInvoke = new List<InvokeData>();
         static readonly Dictionary<string, Action> s_dictScene = new Dictionary<string, Action>();
         static readonly Dictionary<string, MethodInfo> s_dictMethod = new Dictionary<string, MethodInfo>();
         static string s_strPendingScene;
@@ -25,8 +24,6 @@ namespace UnityEngine
 
         public static string loadedScene { get; private set; }
         public static bool quitRequested { get; internal set; }
-
-        class InvokeData { public MonoBehaviour mb; public string method; public float time, rate; }
 
         // ---------------- host API ----------------
 
@@ -45,7 +42,7 @@ namespace UnityEngine
         {
             foreach (GameObject go in s_listObject.ToArray()) if (go.transform.parent == null) destroyNow(go);
             s_listObject.Clear(); s_listBehaviour.Clear(); s_listCoroutine.Clear();
-            s_listDestroy.Clear(); s_listInvoke.Clear(); s_dictScene.Clear();
+            s_listDestroy.Clear(); s_dictScene.Clear();
             s_strPendingScene = null; loadedScene = null; quitRequested = false;
             Time.reset(); Input.reset(); TouchScreenKeyboard.reset(); Random.InitState(1);
             UnityEngine.EventSystems.EventSystem.current = new UnityEngine.EventSystems.EventSystem();
@@ -67,7 +64,6 @@ namespace UnityEngine
             }
             forEachBehaviour("Update");
             runCoroutines();
-            runInvokes();
             forEachBehaviour("LateUpdate");
             forEachBehaviour("OnGUI");
             runDestroys();
@@ -81,7 +77,7 @@ namespace UnityEngine
         /// <summary>A touch Began on the object, then Ended the next frame, then one frame more.</summary>
         public static void tap(GameObject go)
         {
-            int id = Input.beginTouch(go, go.transform.position);
+            int id = Input.beginTouch(go, touchPoint(go));
             step();
             Input.endTouch(id);
             // uGUI parts take the click through the event system: a field gets focus, a toggle flips.
@@ -100,7 +96,7 @@ namespace UnityEngine
         /// </summary>
         public static void press(GameObject go, Vector2 delta, float seconds)
         {
-            Vector2 pos = go.transform.position;
+            Vector2 pos = touchPoint(go);
             int id = Input.beginTouch(go, pos);
             step();
             Input.moveTouch(id, pos + delta);
@@ -108,6 +104,13 @@ namespace UnityEngine
             Input.endTouch(id);
             step();
             step();
+        }
+
+        /// <summary>Where a finger on the object lands: the centre of its box collider, which a prefab may set off the pivot.</summary>
+        static Vector2 touchPoint(GameObject go)
+        {
+            BoxCollider c = go.GetComponents<BoxCollider>().FirstOrDefault();
+            return go.transform.TransformPoint(c == null ? Vector3.zero : c.center);
         }
 
         /// <summary>A key pressed for one frame and released the next.</summary>
@@ -132,34 +135,56 @@ namespace UnityEngine
 
         /// <summary>
         /// An active object by name, or by names down its path ("UIMain/m_goCharBtn": an object
-        /// m_goCharBtn below one named UIMain); a name may leave out "(Clone)". The most recently
-        /// made one wins.
+        /// m_goCharBtn below one named UIMain; a name may itself hold "/"); a name may leave out
+        /// "(Clone)". The most recently made one wins; with "#k" at the end, the k-th in the order
+        /// describe lists them (describe shows "#k" on names that several objects share).
         /// </summary>
         public static GameObject find(string path) { return find(path, true); }
 
         internal static GameObject find(string path, bool loose)
         {
-            for (int i = s_listObject.Count - 1; i >= 0 && path.Contains("/"); i--)
-                if (s_listObject[i].activeInHierarchy && s_listObject[i].name == path) return s_listObject[i];
+            int k = 0, hash = path.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(path.Substring(hash + 1), out k)) path = path.Substring(0, hash);
             bool rooted = path.StartsWith("/");
             string[] parts = path.Trim('/').Split('/');
-            for (int i = s_listObject.Count - 1; i >= 0; i--)
+            IEnumerable<GameObject> found = (k > 0 ? treeOrder() : Enumerable.Reverse(s_listObject.ToArray())).Where(go => go.activeInHierarchy && pathMatches(go, parts, rooted, loose));
+            return k > 0 ? found.ElementAtOrDefault(k - 1) : found.FirstOrDefault();
+        }
+
+        static bool pathMatches(GameObject go, string[] parts, bool rooted, bool loose)
+        {
+            int p = parts.Length - 1 - stepsMatched(go.name, parts, parts.Length - 1, loose);
+            if (p == parts.Length - 1) return false;
+            // The other names are ancestors in that order, not necessarily the direct ones
+            // (only with a leading "/" the path is whole, from the root).
+            Transform t = go.transform.parent;
+            for (; p >= 0 && t != null; t = t.parent)
             {
-                GameObject go = s_listObject[i];
-                if (!go.activeInHierarchy) continue;
-                if (!nameMatches(go.name, parts[parts.Length - 1], loose)) continue;
-                // The other names are ancestors in that order, not necessarily the direct ones
-                // (only with a leading "/" the path is whole, from the root).
-                Transform t = go.transform.parent;
-                int p = parts.Length - 2;
-                for (; p >= 0 && t != null; t = t.parent)
-                {
-                    if (nameMatches(t.gameObject.name, parts[p], loose)) p--;
-                    else if (rooted) break;
-                }
-                if (p < 0 && (!rooted || t == null)) return go;
+                int n = stepsMatched(t.gameObject.name, parts, p, loose);
+                if (n > 0) p -= n;
+                else if (rooted) break;
             }
-            return null;
+            return p < 0 && (!rooted || t == null);
+        }
+
+        /// <summary>How many steps of the path, ending at step p, the name matches (longest first; 0: none).</summary>
+        static int stepsMatched(string name, string[] parts, int p, bool loose)
+        {
+            if (name.IndexOf('/') < 0) return nameMatches(name, parts[p], loose) ? 1 : 0;
+            for (int j = 0; j <= p; j++)
+                if (nameMatches(name, string.Join("/", parts, j, p - j + 1), loose)) return p - j + 1;
+            return 0;
+        }
+
+        /// <summary>Every object, root by root and depth first, as describe walks them.</summary>
+        static IEnumerable<GameObject> treeOrder()
+        {
+            return s_listObject.Where(go => go.transform.parent == null).ToArray().SelectMany(subtree);
+        }
+
+        static IEnumerable<GameObject> subtree(GameObject go)
+        {
+            return new[] { go }.Concat(go.transform.m_listChild.ToArray().SelectMany(c => subtree(c.gameObject)));
         }
 
         static bool nameMatches(string name, string want, bool loose)
@@ -171,12 +196,13 @@ namespace UnityEngine
         public static string describe()
         {
             StringBuilder sb = new StringBuilder();
+            ILookup<string, GameObject> byName = treeOrder().Where(go => go.activeInHierarchy).ToLookup(go => go.name);
             foreach (GameObject go in s_listObject.ToArray())
-                if (go.transform.parent == null && go.activeInHierarchy) describe(go, 0, sb);
+                if (go.transform.parent == null && go.activeInHierarchy) describe(go, 0, sb, byName);
             return sb.ToString();
         }
 
-        static bool describe(GameObject go, int depth, StringBuilder sb)
+        static bool describe(GameObject go, int depth, StringBuilder sb, ILookup<string, GameObject> byName)
         {
             StringBuilder mine = new StringBuilder();
             string text = null;
@@ -191,9 +217,10 @@ namespace UnityEngine
             StringBuilder children = new StringBuilder();
             bool any = false;
             foreach (Transform child in go.transform.m_listChild.ToArray())
-                if (child.gameObject.m_bActiveSelf) any |= describe(child.gameObject, depth + 1, children);
+                if (child.gameObject.m_bActiveSelf) any |= describe(child.gameObject, depth + 1, children, byName);
             if (!any && !btn && string.IsNullOrEmpty(text)) return false;
             sb.Append(new string(' ', depth * 2)).Append(go.name);
+            if (byName[go.name].Count() > 1) sb.Append('#').Append(byName[go.name].ToList().IndexOf(go) + 1);
             if (btn) sb.Append(" [tap]");
             if (!string.IsNullOrEmpty(text)) sb.Append(" \"").Append(text.Replace("\n", "\\n")).Append('"');
             sb.Append('\n').Append(children);
@@ -367,7 +394,6 @@ namespace UnityEngine
             c.m_bDestroyed = true;
             c.m_gameObject.m_listComponent.Remove(c);
             s_listCoroutine.RemoveAll(co => co.m_owner == c);
-            s_listInvoke.RemoveAll(iv => iv.mb == c);
         }
 
         // ---------------- Instantiate ----------------
@@ -497,7 +523,7 @@ namespace UnityEngine
             propagateActive(go);
         }
 
-        // ---------------- coroutines and invokes ----------------
+        // ---------------- coroutines ----------------
 
         internal static Coroutine startCoroutine(MonoBehaviour mb, IEnumerator routine)
         {
@@ -546,36 +572,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void stopCoroutines(MonoBehaviour mb, object which)
-        {
-            s_listCoroutine.RemoveAll(co => co.m_owner == mb && (which == null || co == which || (co.m_stack.Count > 0 && co.m_stack.Last() == which)));
-        }
-
-        internal static void invoke(MonoBehaviour mb, string method, float time, float rate)
-        {
-            s_listInvoke.Add(new InvokeData { mb = mb, method = method, time = Time.time + time, rate = rate });
-        }
-
-        internal static void cancelInvoke(MonoBehaviour mb, string method)
-        {
-            s_listInvoke.RemoveAll(iv => iv.mb == mb && (method == null || iv.method == method));
-        }
-
-        internal static bool isInvoking(MonoBehaviour mb, string method)
-        {
-            return s_listInvoke.Any(iv => iv.mb == mb && iv.method == method);
-        }
-
-        static void runInvokes()
-        {
-            foreach (InvokeData iv in s_listInvoke.ToArray())
-            {
-                if (iv.time > Time.time + 1e-4f) continue;
-                if (iv.rate < 0) s_listInvoke.Remove(iv); else iv.time += iv.rate;
-                if (isRunning(iv.mb)) invokeMessage(iv.mb, iv.method, null);
-            }
-        }
-
         // ---------------- scenes ----------------
 
         internal static AsyncOperation requestLoad(string name)
@@ -605,6 +601,5 @@ namespace UnityEngine
     {
         public bool isDone { get; internal set; }
         public float progress { get; internal set; }
-        public bool allowSceneActivation = true;
     }
 }
