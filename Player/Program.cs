@@ -1,8 +1,9 @@
 // The start: does the host's part of a Unity player. It points GameConfig's servers at this
 // machine, registers the two scenes the code loads by name, loads "Start" and runs the engine loop
-// until Application.Quit or, once its input has ended, until the commands read are done. The phone's screen and touchscreen are stood in for in text: commands on
-// standard input, one a line: tap <object name or path>, hold <object> <seconds>,
-// drag <object> <dx> <dy> <seconds>, key <KeyCode>, type <text>, wait <seconds>, screen.
+// until Application.Quit or, once its input has ended, until the commands read are done. The
+// phone's screen and touchscreen are stood in for in text: commands on standard input, one a line:
+// tap <object name or path>, hold <object> <seconds>, drag <object> <dx> <dy> <seconds>,
+// key <KeyCode>, type <text>, wait <seconds>, screen.
 using System;
 using System.Collections.Concurrent;
 using System.Reflection;

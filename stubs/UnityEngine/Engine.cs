@@ -109,7 +109,7 @@ namespace UnityEngine
         /// <summary>Where a finger on the object lands: the centre of its box collider, which a prefab may set off the pivot.</summary>
         static Vector2 touchPoint(GameObject go)
         {
-            BoxCollider c = go.GetComponents<BoxCollider>().FirstOrDefault();
+            BoxCollider c = go.GetComponent<BoxCollider>();
             return go.transform.TransformPoint(c == null ? Vector3.zero : c.center);
         }
 
