@@ -68,6 +68,7 @@ public class GameMap : MonoBehaviour
 	private XmlNode m_xmlFragileRoot;
 	private GameObject m_goItemSprPrefab;
 	private GameObject m_goTrapSprPrefab;
+	private GameObject m_goTrapEffectSprPrefab;
 	// 配置した宝箱の数
 	private int m_iBoxNum;
 
@@ -75,6 +76,7 @@ public class GameMap : MonoBehaviour
 	{
 		m_goItemSprPrefab = Resources.Load<GameObject>("Prefabs/World/ItemSpr");
 		m_goTrapSprPrefab = Resources.Load<GameObject>("Prefabs/World/TrapSpr");
+		m_goTrapEffectSprPrefab = Resources.Load<GameObject>("Prefabs/World/TrapEffectSpr");
 
 		m_listRoom = new List<RoomData>();
 		m_listCurRoom = new List<RoomData>();
@@ -383,12 +385,19 @@ public class GameMap : MonoBehaviour
 		GameObject goItemSpr = (GameObject)Instantiate(m_goItemSprPrefab, new Vector3(0, 0, 0), Quaternion.identity);
 		setCellPos(goItemSpr, roomData.m_iRoomX + getInt(xmlItem, "x", 0), roomData.m_iRoomY + getInt(xmlItem, "y", 0));
 
-		WorldItem worldItem = goItemSpr.GetComponent<WorldItem>();
-		GameSprite gameSprite = worldItem.m_goSpr.AddComponent<GameSprite>();
+		addSprite(goItemSpr.GetComponent<WorldItem>().m_goSpr, xmlSpr, strAction);
+		return goItemSpr;
+	}
+
+	/// <summary>
+	/// A GameSprite of the table entry on the object, playing the action.
+	/// </summary>
+	protected void addSprite(GameObject goSpr, XmlNode xmlSpr, string strAction)
+	{
+		GameSprite gameSprite = goSpr.AddComponent<GameSprite>();
 		gameSprite.m_strAction = strAction;
 		gameSprite.initSprite(xmlSpr, UpdateManager.getInstance().getSpriteAsset(xmlSpr.Attributes["tex_name"].Value));
 		gameSprite.play();
-		return goItemSpr;
 	}
 
 	/// <summary>
@@ -437,16 +446,41 @@ public class GameMap : MonoBehaviour
 		}
 		setCellPos(goTrapSpr, worldTrap.m_iPosX, worldTrap.m_iPosY);
 
-		// 罠のスプライト
+		// 罠のスプライト: 刃 (BLADE, SAW) は回る・動く部分に、発射 (SHOT, NAIL) は m_goReleaseTrap の下の効果に
+		// (TrapHandler がその release を再生する)、他は罠そのものに
 		XmlNode xmlSpr = XMLManager.getInstance().getElementById(m_xmlTrapRoot, getString(xmlTrap, "spr_id", "1"));
-		if (xmlSpr != null)
+		string strType = worldTrap.m_strType;
+		if (strType.Contains("SHOT") || strType.Contains("NAIL"))
 		{
-			GameSprite gameSprite = worldTrap.m_goBotTrap.AddComponent<GameSprite>();
-			gameSprite.m_strAction = "still";
-			gameSprite.initSprite(xmlSpr, UpdateManager.getInstance().getSpriteAsset(xmlSpr.Attributes["tex_name"].Value));
-			gameSprite.play();
+			createTrapEffect(xmlSpr, worldTrap.m_goReleaseTrap, "still");
+		}
+		else
+		{
+			addSprite(strType.Contains("BLADE") || strType.Contains("SAW") ? worldTrap.m_goBladeTrap : worldTrap.m_goBotTrap, xmlSpr, "still");
+		}
+		// 大砲の弾 (CANNON): ワールドに隠しておき、TrapHandler が落ちるマスに出して delay, release, hit を再生する
+		worldTrap.m_listRelease = new List<GameObject>();
+		for (int i = 0; i < worldTrap.m_iReleaseNum; i++)
+		{
+			GameObject goReleaseSpr = createTrapEffect(xmlSpr, m_goWorldScene, "delay");
+			goReleaseSpr.SetActive(false);
+			worldTrap.m_listRelease.Add(goReleaseSpr);
 		}
 
 		m_listTrap.Add(goTrapSpr);
+	}
+
+	/// <summary>
+	/// A TrapEffectSpr (WorldTrapEffect) at the origin of the parent, its sprite from the trap table.
+	/// The map builds these before the trap handlers run, so it does not use their getTrapEffectSpr.
+	/// </summary>
+	protected GameObject createTrapEffect(XmlNode xmlSpr, GameObject goParent, string strAction)
+	{
+		GameObject goEffectSpr = (GameObject)Instantiate(m_goTrapEffectSprPrefab, new Vector3(0, 0, 0), Quaternion.identity);
+		goEffectSpr.transform.parent = goParent.transform;
+		goEffectSpr.transform.localPosition = new Vector3(0, 0, 0);
+		goEffectSpr.transform.localScale = new Vector3(1, 1, 1);
+		addSprite(goEffectSpr.GetComponent<WorldTrapEffect>().m_goSpr, xmlSpr, strAction);
+		return goEffectSpr;
 	}
 }

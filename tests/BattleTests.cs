@@ -233,7 +233,7 @@ public class BattleTests : ScriptLogTest
     }
 
     [Fact]
-    public void APoolTrapHurtsThePlayerStandingInIt()
+    public void EachTrapKindHurtsThePlayerWalkingIntoItAndThePoisonNailLosesTheNoHarmBuffGoal()
     {
         BattleHost.startStage(2);
         float fHp = BattleHost.curTeam.m_fHp;
@@ -242,6 +242,24 @@ public class BattleTests : ScriptLogTest
         BattleHost.walkTo(6, 3);
         BattleHost.run(() => BattleHost.curTeam.m_fHp < fHp, 2f);
         Assert.Equal(Mathf.FloorToInt(BattleHost.curTeam.m_fMaxHp * 0.05f), fHp - BattleHost.curTeam.m_fHp);
+        System.Xml.XmlNode xmlRule = XMLManager.getInstance().getElementById(XMLManager.getInstance().getElementById(AccData.getInstance().m_xmlStage, "rule"), "1");
+        Assert.Equal("NO_HARM_BUFF", xmlRule.Attributes["type"].Value);
+        Assert.True(BattleHost.gameBattle.isBattleRule(xmlRule));
+
+        // Down into the trap room: each trap hits where the player stands (its cooldown restarts).
+        BattleHost.walkTo(1.5f, 5);
+        BattleHost.walkTo(1.5f, 8);
+        foreach (var (strType, fX, fY) in new[] { ("NAIL", 2f, 10f), ("SAW", 3f, 13f), ("CANNON", 4f, 12f), ("ROCK", 7f, 12f), ("BLADE", 6f, 10f), ("SHOT", 10f, 10f), ("TREE", 10f, 12f) })
+        {
+            WorldTrap trap = BattleHost.gameMap.m_listTrap.Select(go => go.GetComponent<WorldTrap>()).Single(t => t.m_strType == strType);
+            if (strType == "BLADE" || strType == "SAW") Assert.NotNull(trap.m_goBladeTrap.GetComponent<GameSprite>());
+            fHp = BattleHost.curTeam.m_fHp;
+            Assert.True(BattleHost.walkTo(fX, fY));
+            BattleHost.run(() => trap.m_fAttackElapseTime < 0.1f && BattleHost.curTeam.m_fHp < fHp, 20f);
+        }
+        // The nail's poison is a harmful buff.
+        Assert.True(AccData.getInstance().m_bHarmBuff);
+        Assert.False(BattleHost.gameBattle.isBattleRule(xmlRule));
         noScriptErrors();
     }
 
@@ -297,7 +315,7 @@ public class BattleTests : ScriptLogTest
         BattleHost.walkTo(5, 3.5f);
         Assert.Single(gameMap.m_goFloorScene.GetComponentsInChildren<TextMesh>());
 
-        StoryZoneData story = gameMap.m_listRoom[1].m_listStoryZone[0];
+        StoryZoneData story = gameMap.m_lastRoomData.m_listStoryZone[0];
         for (int i = 0; i < 2; i++)
         {
             Assert.True(BattleHost.walkTo(12, 3.5f, 8f, () => { if (Engine.find("UIStory") != null && !story.m_bShow) iStories = -1; if (Engine.find("UIStory") != null) iStories++; return false; }));

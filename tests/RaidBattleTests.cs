@@ -14,9 +14,9 @@ public class RaidBattleTests : ScriptLogTest
     {
         Account other = RaidBattleHost.startRaid("raidmap1");
         RaidGameMap map = RaidBattleHost.gameMap;
-        Assert.Equal(new[] { 0, 1 }, map.m_listRoom.Select(r => r.m_iRoomId));
+        Assert.Equal(new[] { 0, 2, 1 }, map.m_listRoom.Select(r => r.m_iRoomId));
         Assert.Same(map.m_listRoom[0], map.m_firstRoomData);
-        Assert.Same(map.m_listRoom[1], map.m_lastRoomData);
+        Assert.Same(map.m_listRoom[2], map.m_lastRoomData);
         Assert.Equal(new Vector2(2, 3), map.m_firstRoomData.m_v2Entry);
         Assert.Equal(new[] { "RaidMap1Asset" }, map.m_arrAsset.Take(1));
         // The static monsters of the raid map, numbered in map order in the last room.
@@ -27,6 +27,19 @@ public class RaidBattleTests : ScriptLogTest
         // Both players stand at the entry.
         Assert.Equal(2, RaidBattleHost.battle.GetComponent<RaidPlayerMap>().m_listRaidPlayer.Count);
         Assert.Equal("Bravo", RaidBattleHost.playerOf(other).GetComponent<WorldRaidPlayer>().m_goNameText.GetComponent<TextMesh>().text);
+        noScriptErrors();
+    }
+
+    [Fact]
+    public void ThePoisonNailOfTheRaidsTrapRoomHurtsThePlayerWalkingIntoIt()
+    {
+        RaidBattleHost.startRaid("raidtrap1");
+        TeamData curTeam = RaidBattleHost.player.GetComponent<WorldPlayer>().m_baseTeamData.m_curData;
+        WorldTrap nail = RaidBattleHost.gameMap.m_listTrap.Select(go => go.GetComponent<WorldTrap>()).Single(t => t.m_strType == "NAIL");
+        float fHp = curTeam.m_fHp;
+        Assert.True(RaidBattleHost.walkTo(1.5f, 5) && RaidBattleHost.walkTo(1.5f, 8) && RaidBattleHost.walkTo(2, 10));
+        BattleHost.run(() => nail.m_fAttackElapseTime < 0.1f && curTeam.m_fHp < fHp, 5f);
+        BattleHost.run(() => AccData.getInstance().m_bHarmBuff, 1f);
         noScriptErrors();
     }
 
