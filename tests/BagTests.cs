@@ -48,10 +48,10 @@ public class BagTests : IDisposable
     [Fact]
     public void TheBagListsTheItemsAndALongPressShowsEachKindOfDetail()
     {
-        BagHost.mainPage("bagger03", acc => acc.addBagItem(ItemRecord.create("RES", 1)));
+        BagHost.mainPage("bagger03", acc => { while (acc.bagItemNum < acc.m_iBagSize) acc.addBagItem(ItemRecord.create("RES", 1)); });
         GameHost.openPage("UIMain/m_goBagBtn", "BagPage");
-        Assert.Equal(new[] { 1, 2, 3 }, BagHost.bagIds());
-        Assert.Equal("3/30", GameHost.text("BagPage/m_goNumText"));
+        Assert.Equal(Enumerable.Range(1, 30), BagHost.bagIds());
+        Assert.Equal("30/30", GameHost.text("BagPage/m_goNumText"));
 
         BagHost.longPress(BagHost.bagBtn(1));
         GameHost.runUntil(() => Engine.find("UIDetail/m_goInfo") != null);
@@ -65,7 +65,10 @@ public class BagTests : IDisposable
         BagHost.longPress(BagHost.bagBtn(2));
         Assert.Equal("元素衝擊", GameHost.text("UISkillDetail/m_goNameText"));
         GameHost.tap("UISkillDetail/m_goEnterBtn");
-        BagHost.longPress(BagHost.bagBtn(3));
+        // The last item of the full bag, once the list is dragged to its end.
+        Engine.press(BagHost.bagBtn(13), new Vector2(0, 800), 0.2f);
+        Engine.runSeconds(0.5f);
+        BagHost.longPress(BagHost.bagBtn(30));
         Assert.Equal("強化石", GameHost.text("UIResDetail/m_goNameText"));
         Assert.StartsWith("強化裝備時使用的素材", GameHost.text("UIResDetail/m_goDesText"));
         GameHost.tap("UIResDetail/m_goEnterBtn");

@@ -236,15 +236,20 @@ public class ShopTests : IDisposable
         Engine.tap(pointBtn(5).gameObject);
         Assert.Equal("購買失敗！", ShopHost.closeFail());
         Assert.Null(Engine.find("UILoading"));
+        // Dragged to its end, the list's last row takes a tap too.
+        Engine.press(pointBtn(150).gameObject, new Vector2(0, 800), 0.2f);
+        Engine.runSeconds(0.5f);
+        Engine.tap(pointBtn(700).gameObject);
+        Assert.Equal("購買失敗！", ShopHost.closeFail());
         Assert.Equal(50, acc.m_iPoint);
 
         GameHost.find("GSIAP").GetComponent<GSIAP>().setTestPurchase(true);
-        Engine.tap(pointBtn(25).gameObject);
+        Engine.tap(pointBtn(450).gameObject);
         Assert.Equal("購買成功！", ShopHost.closeFail());
         Assert.Null(Engine.find("UILoading"));
-        Assert.Equal(75, acc.m_iPoint);
-        Assert.Equal(75, accData.m_iPoint);
-        Assert.Equal(new[] { 1, 25 }, new[] { acc.m_dictDone["PURCHASE_POINT"], acc.m_dictDone["BUY_POINT"] });
+        Assert.Equal(500, acc.m_iPoint);
+        Assert.Equal(500, accData.m_iPoint);
+        Assert.Equal(new[] { 1, 450 }, new[] { acc.m_dictDone["PURCHASE_POINT"], acc.m_dictDone["BUY_POINT"] });
     }
 
     // ---------------- Serial codes ----------------

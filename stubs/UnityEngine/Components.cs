@@ -53,7 +53,8 @@ namespace UnityEngine
         public Material material { get { return m_arrMaterial[0]; } set { m_arrMaterial[0] = value; } }
         public Material sharedMaterial { get { return m_arrMaterial[0]; } set { m_arrMaterial[0] = value; } }
         public Material[] sharedMaterials { get { return m_arrMaterial; } set { m_arrMaterial = value; } }
-        public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+        /// <summary>What it draws: the size a sprite renderer names (blank art has no frame of its own), scaled as the object.</summary>
+        public Bounds bounds { get { return new Bounds(transform.position, Vector3.Scale(this is SpriteRenderer ? ((SpriteRenderer)this).size : Vector2.zero, transform.lossyScale)); } }
         internal override void copyTo(Component clone)
         {
             Renderer r = (Renderer)clone;
@@ -64,6 +65,7 @@ namespace UnityEngine
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite;
+        public Vector2 size;
     }
 
     public class MeshRenderer : Renderer { }
