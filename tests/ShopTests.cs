@@ -63,6 +63,9 @@ public class ShopTests : IDisposable
     {
         Account acc = ShopHost.startMain("gacha002");
         openDrawPage("m_goSkillBtn", UIMain.UIPage.DrawSkill);
+        // The list dragged to its end eases back, its buttons still in the view.
+        Engine.press(GameHost.find("m_go1NDrawBtn"), new Vector2(0, 600), 0.2f);
+        Engine.runSeconds(0.5f);
         GameHost.tap("m_go1PDrawBtn");
         GameHost.runUntil(() => Engine.find("UIDraw") != null);
         Assert.Equal(40, acc.m_iPoint);
