@@ -106,12 +106,12 @@ public static class BattleHost
     /// <summary>An overlay is open that pauses the battle until the player answers it.</summary>
     public static bool overlay()
     {
-        return Engine.find("UITeach") != null || Engine.find("UIStory") != null || Engine.find("UIBattleBuff") != null;
+        return Engine.find("UITeach") != null || Engine.find("UIStory") != null || Engine.find("UIBattleBuff") != null || Engine.find("UIBuffDetail") != null;
     }
 
     /// <summary>
     /// Answers the open overlays: each tutorial step, a story (skipped), the support-buff draw
-    /// (entered as it is). True when there was one.
+    /// (entered as it is), a buff's detail (closed). True when there was one.
     /// </summary>
     public static bool dismiss()
     {
@@ -127,6 +127,11 @@ public static class BattleHost
         {
             if (go.GetComponent<UIStory>().m_state == UIStory.State.Ready) GameHost.tap("UIStory/m_goSkipBtn");
             else Engine.step();
+            return true;
+        }
+        if (Engine.find("UIBuffDetail") != null)
+        {
+            GameHost.tap("UIBuffDetail");
             return true;
         }
         if (Engine.find("UIBattleBuff") != null)

@@ -75,7 +75,10 @@ public static class RaidBattleHost
         get { Vector3 v = player.transform.localPosition; return new Vector2(v.x / 64f, -v.y / 64f); }
     }
 
-    /// <summary>Holds the raid battle's joystick toward the cell until the client's player is within 0.3 cells of it; false when the time runs out.</summary>
+    /// <summary>
+    /// Holds the raid battle's joystick toward the cell until the client's player is within 0.3
+    /// cells of it, a story on the way skipped; false when the time runs out.
+    /// </summary>
     public static bool walkTo(float fCellX, float fCellY, float fMaxSeconds = 10f)
     {
         GameObject goJoystick = battle.GetComponentInChildren<RaidUIBattle>().m_goJoystick;
@@ -86,6 +89,15 @@ public static class RaidBattleHost
         {
             Vector2 vDelta = new Vector2(fCellX, fCellY) - playerCell;
             if (vDelta.magnitude < 0.3f) break;
+            if (BattleHost.overlay())
+            {
+                Input.endTouch(iTouch);
+                Engine.step();
+                BattleHost.dismiss();
+                iTouch = Input.beginTouch(goJoystick, vDown);
+                Engine.step();
+                continue;
+            }
             // Screen y is up, cells count down.
             Input.moveTouch(iTouch, vDown + new Vector2(vDelta.x, -vDelta.y).normalized * 40f);
             Engine.step();
