@@ -125,7 +125,10 @@ public static class BattleHost
         }
         if ((go = Engine.find("UIStory")) != null)
         {
-            if (go.GetComponent<UIStory>().m_state == UIStory.State.Ready) GameHost.tap("UIStory/m_goSkipBtn");
+            UIStory uiStory = go.GetComponent<UIStory>();
+            // Skipping stops at a choice: the first option is taken.
+            if (uiStory.m_state == UIStory.State.Ready && uiStory.m_goUISelect.activeSelf) Engine.tap(uiStory.m_goSelectContain.GetComponentInChildren<SelectBtn>().gameObject);
+            else if (uiStory.m_state == UIStory.State.Ready) GameHost.tap("UIStory/m_goSkipBtn");
             else Engine.step();
             return true;
         }
