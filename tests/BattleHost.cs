@@ -106,12 +106,12 @@ public static class BattleHost
     /// <summary>An overlay is open that pauses the battle until the player answers it.</summary>
     public static bool overlay()
     {
-        return Engine.find("UITeach") != null || Engine.find("UIStory") != null || Engine.find("UIBattleBuff") != null;
+        return Engine.find("UITeach") != null || Engine.find("UIStory") != null || Engine.find("UIBattleBuff") != null || Engine.find("UIBuffDetail") != null;
     }
 
     /// <summary>
     /// Answers the open overlays: each tutorial step, a story (skipped), the support-buff draw
-    /// (entered as it is). True when there was one.
+    /// (entered as it is), a buff's detail (closed). True when there was one.
     /// </summary>
     public static bool dismiss()
     {
@@ -125,8 +125,16 @@ public static class BattleHost
         }
         if ((go = Engine.find("UIStory")) != null)
         {
-            if (go.GetComponent<UIStory>().m_state == UIStory.State.Ready) GameHost.tap("UIStory/m_goSkipBtn");
+            UIStory uiStory = go.GetComponent<UIStory>();
+            // Skipping stops at a choice: the first option is taken.
+            if (uiStory.m_state == UIStory.State.Ready && uiStory.m_goUISelect.activeSelf) Engine.tap(uiStory.m_goSelectContain.GetComponentInChildren<SelectBtn>().gameObject);
+            else if (uiStory.m_state == UIStory.State.Ready) GameHost.tap("UIStory/m_goSkipBtn");
             else Engine.step();
+            return true;
+        }
+        if (Engine.find("UIBuffDetail") != null)
+        {
+            GameHost.tap("UIBuffDetail");
             return true;
         }
         if (Engine.find("UIBattleBuff") != null)
