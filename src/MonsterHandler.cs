@@ -1039,6 +1039,7 @@ public class MonsterHandler: MonoBehaviour
 		}else if(a_worldMonsterScript.m_arcState == WorldMonster.ArcState.Arc){
 			a_worldMonsterScript.m_fArcElapseTime += m_fElapseTime;
 			if(a_worldMonsterScript.m_fArcElapseTime >= a_worldMonsterScript.m_fArcTargetTime){
+				a_worldMonsterScript.m_arcState = WorldMonster.ArcState.End;
 				doNextAction(goMonsterSpr);
 			}else if(!a_worldMonsterScript.m_bDaze && !a_worldMonsterScript.m_bFear
 				&& isPlayerInArcView(goMonsterSpr, m_goPlayerSpr, a_worldMonsterScript.m_fRotate,
