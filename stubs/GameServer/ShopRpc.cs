@@ -41,7 +41,7 @@ public partial class GameServer
     };
     static readonly Dictionary<string, int> ITEM_IDS = new Dictionary<string, int>
     {
-        { "WEAP", 5 }, { "HEAD", 3 }, { "HAND", 3 }, { "BODY", 3 }, { "LEG", 3 }, { "ORNAMENT", 3 }, { "SKILL", 5 },
+        { "WEAP", 5 }, { "HEAD", 3 }, { "HAND", 3 }, { "BODY", 3 }, { "LEG", 3 }, { "ORNAMENT", 3 }, { "SKILL", 18 },
     };
     /// <summary>Star odds in percent, 1..5 stars: money draws and point draws.</summary>
     static readonly int[] MONEY_STAR_ODDS = { 70, 25, 5, 0, 0 };
