@@ -184,7 +184,7 @@ public class BattleTests : ScriptLogTest
         BattleHost.curTeam.m_fSp = 100;
         BattleHost.curTeam.m_fCDRemainTime = 0;
         GameHost.tap("UIBattle");
-        Assert.Equal(70, BattleHost.curTeam.m_fSp);
+        Assert.Equal(90, BattleHost.curTeam.m_fSp);
         Assert.True(BattleHost.curTeam.m_fCDRemainTime > 0);
         GameHost.find("PEffectCollider");
         noScriptErrors();
