@@ -99,10 +99,10 @@ public class RaidBattleTests : ScriptLogTest
         // The second player's hit on the last monster shows on the client, by its raid key; its
         // next push carries no hit.
         MonsterData lastMonster = RaidBattleHost.battle.GetComponent<RaidMonsterMap>().m_listMonster.Single().GetComponent<WorldMonster>().m_baseMonsterData.m_curData;
-        JSONArray jHits = new JSONArray { new JSONArray { 3, 100f, new JSONArray { 250 }, new JSONArray() } };
+        JSONArray jHits = new JSONArray { new JSONArray { 3, 50f, new JSONArray { 250 }, new JSONArray() } };
         RaidBattleHost.push(other, RaidBattleHost.blob(10 * 64f, -3 * 64f, 500f, jHits));
-        BattleHost.run(() => lastMonster.m_fHp == 100f, 5f);
-        Assert.Equal(100f, lastMonster.m_fHp);
+        BattleHost.run(() => lastMonster.m_fHp == 50f, 5f);
+        Assert.Equal(50f, lastMonster.m_fHp);
         RaidBattleHost.push(other, RaidBattleHost.blob(10 * 64f, -3 * 64f, 500f));
         // 60 exp short of level 2: the raid's 100 exp raises the level as a stage win does.
         me.m_iExp = AccData.getInstance().m_iExp = 100;

@@ -36,7 +36,10 @@ public class SkillTests : ScriptLogTest
     public void AThrowersStonesAndAGoblinsPoisonSkillHurtThePlayerAndTheBuffLosesTheNoHarmGoal()
     {
         BattleHost.startStage(2);
-        BattleHost.walkTo(12, 3.5f);
+        // The monsters are made tough, so the thrower and the goblins stay to hit.
+        foreach (GameObject go in BattleHost.battle.GetComponent<MonsterMap>().m_listMonster) go.GetComponent<WorldMonster>().m_baseMonsterData.m_curData.m_fHp = 100000;
+        Vector2 vGoblin = BattleHost.cellOf(monster(2).gameObject);
+        BattleHost.walkTo(vGoblin.x - 1.5f, vGoblin.y, 10f);
         WorldMonster thrower = monster(4);
         float fHp = BattleHost.curTeam.m_fHp;
         BattleHost.run(() => Engine.find("MBulletCollider") != null, 10f);
@@ -53,16 +56,9 @@ public class SkillTests : ScriptLogTest
     [Fact]
     public void TheGoblinKingCirclesUntilHitAndTurnsToItsSecondPatternBelowHalfHp()
     {
-        BattleHost.signUp();
-        // The king stands in the slimes' places of stage 1-1-1.
-        XmlNode xmlKing = XMLManager.getInstance().getElementById("monster", "3").Clone();
-        ((XmlElement)xmlKing).SetAttribute("id", "1");
-        XmlNode xmlSlime = XMLManager.getInstance().getElementById("monster", "1");
-        xmlSlime.ParentNode.ReplaceChild(xmlKing, xmlSlime);
-        BattleHost.openStagePage();
-        BattleHost.enterStage(1);
-        BattleHost.walkTo(11, 3.5f);
-        WorldMonster king = monster(1);
+        BattleHost.startStage(4);
+        BattleHost.walkTo(12, 3.5f);
+        WorldMonster king = monster(3);
         Func<int, int, bool> actionIn = (iFrom, iTo) =>
         {
             XmlNode x = king.m_baseMonsterData.m_curData.m_xmlAction;
