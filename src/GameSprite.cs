@@ -89,6 +89,16 @@ public class GameSprite : MonoBehaviour
     private bool m_bFrame;
 
     /// <summary>
+    /// 現在フレームの時間
+    /// </summary>
+    private float m_fCurFrameTime;
+
+    /// <summary>
+    /// 現在フレームの終了
+    /// </summary>
+    private bool m_bCurFrameEnd;
+
+    /// <summary>
     /// コールバック
     /// </summary>
     private doSpriteCallback m_delEndCallback;
@@ -119,14 +129,16 @@ public class GameSprite : MonoBehaviour
     /// </summary>
     protected void chkNextAction()
     {
-        // A new action applies only when it exists and differs from the current one. changeAction
-        // sets m_strNextAction for this check in the next Update.
-        if (!String.IsNullOrEmpty(m_strNextAction) && !m_strAction.Equals(m_strNextAction) && m_dictActionData.ContainsKey(m_strNextAction))
+        // A new action applies only when it exists and differs from the current one, or the current
+        // one has ended. changeAction sets m_strNextAction for this check in the next Update, which
+        // uses it up.
+        if (!String.IsNullOrEmpty(m_strNextAction) && (m_state == State.End || !m_strAction.Equals(m_strNextAction)) && m_dictActionData.ContainsKey(m_strNextAction))
         {
             m_strAction = m_strNextAction;
             initAction();
             play();
         }
+        m_strNextAction = null;
     }
 
     /// <summary>
@@ -138,11 +150,11 @@ public class GameSprite : MonoBehaviour
 
         // The frame's time is compared on the frame when it runs out. The leftover time is reset
         // to zero, not carried over.
-        if (m_fElapseTime >= m_frameData.m_fTime)
+        if (m_fElapseTime >= m_fCurFrameTime)
         {
             m_fElapseTime = 0;
 
-            if (!m_frameData.m_bEnd)
+            if (!m_bCurFrameEnd)
             {
                 // Wraps to the first frame, so an action without an end frame loops.
                 if (++m_iCurFrame >= m_listFrameData.Count)
@@ -296,27 +308,25 @@ public class GameSprite : MonoBehaviour
     protected void setFrame()
     {
         m_frameData = m_listFrameData[m_iCurFrame];
+        m_fCurFrameTime = m_frameData.m_fTime;
 
         if( m_fFrameTime > 0.0f )
         {
             if (!m_bFrame)
             {
-                // This writes into the shared FrameData, so the change stays for later plays of
-                // the action.
-                m_frameData.m_fTime = m_fFrameTime;
+                // This sets the time for the current play only; the shared FrameData stays as
+                // loaded.
+                m_fCurFrameTime = m_fFrameTime;
             }
             else
             {
-                m_frameData.m_fTime = m_frameData.m_iFrameNum * m_fFrameTime;
+                m_fCurFrameTime = m_frameData.m_iFrameNum * m_fFrameTime;
             }
         }
 
         // A frame with no duration marks the end of the action, and playback stops when it is
         // reached.
-        if (m_frameData.m_fTime <= 0.0f)
-        {
-            m_frameData.m_bEnd = true;
-        }
+        m_bCurFrameEnd = m_frameData.m_bEnd || m_fCurFrameTime <= 0.0f;
     }
 
     /// <summary>
