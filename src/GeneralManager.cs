@@ -30,8 +30,8 @@ public class GeneralManager {
     }
     public System.DateTime getNowDate()
     {
-        // A default DateTime is year 1 at midnight, not the current time.
-        System.DateTime now = new System.DateTime(); // Time is Zero
+        // The current local date and time.
+        System.DateTime now = System.DateTime.Now;
         return now;
     }
     /// <summary>
