@@ -69,7 +69,8 @@ public class ItemManager {
 		if ( bagItemData.m_itemData.m_itemType != ItemData.ItemType.Res && 
 			bagItemData.m_itemData.m_itemType != ItemData.ItemType.Skill &&
 			bagItemData.m_itemData.m_itemType != ItemData.ItemType.Point &&
-			bagItemData.m_itemData.m_itemType != ItemData.ItemType.Money ) {
+			bagItemData.m_itemData.m_itemType != ItemData.ItemType.Money &&
+			bagItemData.m_itemData.m_itemType != ItemData.ItemType.Exp ) {
 			EquipData equipData = (EquipData)bagItemData.m_itemData;
 			if ( equipData.m_charType != EquipData.CharType.None ) {
 				bagItemBtn.m_goCharIcon.SetActive( true );
