@@ -125,15 +125,19 @@ public class JSONDeserializer
 			while (nChar != -1 && (nLastChar == '\\' || nChar != '\"'))
 			{
 				sb.Append((char)nChar);	
-				nLastChar = nChar;
+				nLastChar = (nLastChar == '\\' && nChar == '\\') ? 0 : nChar;
 				nChar = this.readChar();
 			}
 			
-			// A colon directly after the closing quote turns the string into a KEY; any other char
-			// is pushed back by stepping the cursor back one.
+			// A colon after the closing quote, with optional blanks between, turns the string into a
+			// KEY; any other char is pushed back by stepping the cursor back one.
 			if (nChar != -1)
 			{
-				nChar = this.readChar();
+				do
+				{
+					nChar = this.readChar();
+				}
+				while (nChar == ' ' || nChar == '\t' || nChar == '\r' || nChar == '\n');
 				
 				if (nChar == ':')
 				{
@@ -269,13 +273,13 @@ public class JSONDeserializer
     protected object readJsonNumber()
     {
         // Any of . E e f F makes the value a double, otherwise Int64; e.g. "12" -> 12L, "12f" ->
-        // 12.0. Parsing uses the current culture.
+        // 12.0. Doubles are parsed with the invariant culture.
         if (this.m_strToken.IndexOfAny(new char[] { '.', 'E', 'e', 'f', 'F' }) != -1)
         {
 			this.m_strToken = this.m_strToken.Replace("f", string.Empty);
 			this.m_strToken = this.m_strToken.Replace("F", string.Empty);
 			
-            return double.Parse(this.m_strToken);
+            return double.Parse(this.m_strToken, CultureInfo.InvariantCulture);
         }
         else
         {
@@ -300,7 +304,7 @@ public class JSONDeserializer
 
             // The END_ARRAY check runs after readJsonData, because the closing bracket is only
             // recognised once it has been read as a token.
-            if (this.m_tokenType == TokenType.END_ARRAY)
+            if (this.m_tokenType == TokenType.END || (this.m_tokenType == TokenType.END_ARRAY && !(val is JSONArray)))
                 break;
 
             if (this.m_tokenType == TokenType.KEY)
@@ -318,15 +322,15 @@ public class JSONDeserializer
     /// <returns>json string</returns>
     protected string readJsonString()
     {
-        // Decodes escapes in sequence. Since "\\\\" is handled last, a text such as \\n is first
-        // turned into a newline rather than a backslash plus n.
-        this.m_strToken = this.m_strToken.Replace("\\/", "/");
-        this.m_strToken = this.m_strToken.Replace("\\b", "\b");
-        this.m_strToken = this.m_strToken.Replace("\\t", "\t");
-        this.m_strToken = this.m_strToken.Replace("\\n", "\n");
-        this.m_strToken = this.m_strToken.Replace("\\f", "\f");
-        this.m_strToken = this.m_strToken.Replace("\\r", "\r");
-        this.m_strToken = this.m_strToken.Replace("\\\"", "\"");
+        // Decodes escapes in sequence. Each escape only matches after an even run of backslashes,
+        // so a text such as \\n stays a backslash plus n once "\\\\" is handled last.
+        this.m_strToken = Regex.Replace(this.m_strToken, @"(?<!\\)((?:\\\\)*)\\/", "$1/");
+        this.m_strToken = Regex.Replace(this.m_strToken, @"(?<!\\)((?:\\\\)*)\\b", "$1\b");
+        this.m_strToken = Regex.Replace(this.m_strToken, @"(?<!\\)((?:\\\\)*)\\t", "$1\t");
+        this.m_strToken = Regex.Replace(this.m_strToken, @"(?<!\\)((?:\\\\)*)\\n", "$1\n");
+        this.m_strToken = Regex.Replace(this.m_strToken, @"(?<!\\)((?:\\\\)*)\\f", "$1\f");
+        this.m_strToken = Regex.Replace(this.m_strToken, @"(?<!\\)((?:\\\\)*)\\r", "$1\r");
+        this.m_strToken = Regex.Replace(this.m_strToken, @"(?<!\\)((?:\\\\)*)\\""", "$1\"");
         this.m_strToken = this.m_strToken.Replace("\\\\", "\\");
         return Regex.Replace(this.m_strToken,
             @"\\u(?<Value>[a-zA-Z0-9]{4})",
