@@ -147,7 +147,7 @@ public class JSONObject : ICollection<KeyValuePair<string, object>>, IDictionary
     /// <returns>string value if successed, otherwise null.</returns>
     public string optString(string strKey)
     {
-        if (!this._values.ContainsKey(strKey))
+        if (!this._values.ContainsKey(strKey) || this._values[strKey] == null)
         {
             return null;
         }
