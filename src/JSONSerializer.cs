@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Globalization;
 
 /// <summary>
 /// Writes JSONObject, JSONArray and strings with escaping; any other value goes out through its
@@ -58,9 +59,8 @@ public class JSONSerializer
         }
         else
         {
-            // Numbers and bools go through ToString, so a bool becomes "True" and a double can
-            // pick up a culture decimal comma; both read back through JSONDeserializer, which
-            // takes true/false case-insensitively.
+            // Numbers and bools go through an invariant-culture ToString, so a bool becomes "True";
+            // it reads back through JSONDeserializer, which takes true/false case-insensitively.
             this.writeOther(oValue);
         }
     }
@@ -112,7 +112,7 @@ public class JSONSerializer
     /// <param name="_other"></param>
     protected void writeOther(object _other)
     {
-        this.m_sb.Append(_other.ToString());
+        this.m_sb.Append(Convert.ToString(_other, CultureInfo.InvariantCulture));
     }
 
     /// <summary>
