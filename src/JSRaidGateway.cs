@@ -102,7 +102,7 @@ public class JSRaidGateway : MonoBehaviour
 				m_fLastTime = Time.time;
 				m_requestState = RequestState.Start;
 				
-				new JSRaidClient( m_request, doJSRaidClientCallback, doJSErrorCallback );
+				sendRequest( m_request );
 			}
 		}
 		
@@ -138,18 +138,30 @@ public class JSRaidGateway : MonoBehaviour
 		if( m_request != null )
 		{
 			m_requestState = RequestState.Start;
-			new JSRaidClient( m_request, doJSRaidClientCallback, doJSErrorCallback );
+			sendRequest( m_request );
 		}
+	}
+
+	private void sendRequest( JSRaidRequest request )
+	{
+		new JSRaidClient( request,
+			jResult => { if( request == m_request ) doJSRaidClientCallback( jResult ); },
+			errorCode => { if( request == m_request ) doJSErrorCallback( errorCode ); } );
 	}
 	
 	/// <summary>
-	/// Clears the current request; registered error listeners are not called here.
+	/// Clears the current request, then notifies registered error listeners.
 	/// </summary>
 	public void doJSErrorCallback( JSRaidClient.ErrorCode errorCode )
 	{
 		m_request = null;
 		m_jResult = null;
 		m_requestState = RequestState.Still;
+
+		if( m_errorCallback != null )
+		{
+			m_errorCallback( errorCode );
+		}
 	}
 		
 	/// <summary>
