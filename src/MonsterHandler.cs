@@ -735,7 +735,7 @@ public class MonsterHandler: MonoBehaviour
 			updateMonsterPos(goMonsterSpr);
 			updateMonsterInfo(goMonsterSpr);
 			if(a_worldMonsterScript.m_bDaze || a_worldMonsterScript.m_bFreeze){
-				Rigidbody2D rBody2D = m_goPlayerSpr.GetComponent<WorldCollider>().m_goColliderSpr.GetComponent<Rigidbody2D>();
+				Rigidbody2D rBody2D = goMonsterSpr.GetComponent<WorldCollider>().m_goColliderSpr.GetComponent<Rigidbody2D>();
 				rBody2D.velocity = Vector2.zero;
 			}
 		}
@@ -867,7 +867,7 @@ public class MonsterHandler: MonoBehaviour
 		}else if(fAngle == 180){
 			bInArc = vNextDeltaPos.y < 0;
 		}else if(fAngle > 180){
-			float fHalfAngle = (1-fAngle)/2;
+			float fHalfAngle = (360-fAngle)/2;
 			bInArc = vNextDeltaPos.y > 0 || (vNextDeltaPos.y < 0 && Mathf.Abs(vNextDeltaPos.x)
 					> Mathf.Abs(vNextDeltaPos.y)*Mathf.Sin(fHalfAngle*m_fDegToRad));
 		}
