@@ -895,7 +895,7 @@ public class PlayerHandler : MonoBehaviour
 
 		for (i = 1; i <= iTeamMemberNum - 1; i++)
 		{
-			iCharId += i;
+			iCharId += 1;
 
 			if (iCharId > iTeamMemberNum)
 			{
@@ -1224,7 +1224,10 @@ public class PlayerHandler : MonoBehaviour
 				doorZoneData.m_goColliderSpr = null;
 			}
 
-			this.doDoorOut(doorZoneData.m_goDoorSpr);
+			if (doorZoneData.m_goDoorSpr != null)
+			{
+				this.doDoorOut(doorZoneData.m_goDoorSpr);
+			}
 		}
 	}
 
@@ -1934,7 +1937,7 @@ public class PlayerHandler : MonoBehaviour
 		}
 		else if (fAngle > 180)
 		{
-			float fCurAngle = (1 - fAngle) / 2;
+			float fCurAngle = (360 - fAngle) / 2;
 			bInView = (vDeltaPPosN.y > 0) || ((vDeltaPPosN.y < 0) && (Mathf.Abs(vDeltaPPosN.x) > Mathf.Abs(vDeltaPPosN.y) * Mathf.Sin(fCurAngle * this.m_fDegToRad)));
 		}
 
