@@ -314,7 +314,9 @@ public class RaidGameBattle : MonoBehaviour
         for (i = 0; i < iCount; ++i)
         {
             goMonster = this.m_listMonster[i];
-            // Unlike the other loops, this one does not skip null or inactive entries.
+            if ((Object)goMonster == (Object)null)
+                continue;
+            // Unlike the other loops, this one does not skip inactive entries.
             monsterData = goMonster.GetComponent<WorldRaidMonster>();
 
             if (monsterData.m_jArrDamage.Count > 0)
