@@ -202,7 +202,7 @@ public class RaidMonsterHandler : MonoBehaviour {
     }
 
     protected void handlePlayerRecoverHpBuff(GameObject goPlayerSpr, XmlNode xmlEffect) {
-        WorldPlayer worldPlayer = m_goPlayerSpr.GetComponent<WorldPlayer>();
+        WorldPlayer worldPlayer = goPlayerSpr.GetComponent<WorldPlayer>();
         TeamData teamData = worldPlayer.m_baseTeamData;
         TeamData curData = teamData.m_curData;
         string strHp = xmlEffect.Attributes["hp"].Value;
@@ -221,7 +221,7 @@ public class RaidMonsterHandler : MonoBehaviour {
     /// id restores nothing.
     /// </summary>
     protected void handlePlayerRecoverApBuff(GameObject goPlayerSpr, XmlNode xmlEffect) {
-        WorldPlayer worldPlayer = m_goPlayerSpr.GetComponent<WorldPlayer>();
+        WorldPlayer worldPlayer = goPlayerSpr.GetComponent<WorldPlayer>();
         TeamData teamData = worldPlayer.m_baseTeamData;
         TeamData curData = teamData.m_curData;
         float fMaxAp = 0;
