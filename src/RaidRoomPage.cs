@@ -373,7 +373,7 @@ public class RaidRoomPage : MonoBehaviour {
 			PlayerBar playerBar = evt.Target.GetComponentInChildren<PlayerBar>();
 			// Only the player's own bar opens the picker; a non-leader who is ready is locked out
 			// of changing avatar.
-			if(playerBar.gameObject == m_goPlayerBar){
+			if(playerBar != null && playerBar.gameObject == m_goPlayerBar){
 				
 				if(playerBar.m_iReady != 1 || m_bLeader){
 					showSelectAvatar(playerBar.gameObject);	
