@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Xml;
 using System;
 using System.Linq;
+using System.Globalization;
 using UnityEngine;
 
 public class RaidTrapHandler : MonoBehaviour 
@@ -710,11 +711,11 @@ public class RaidTrapHandler : MonoBehaviour
         // other value is a flat amount. float.Parse throws on text that is not a number.
         if(worldTrap.m_strHp.IndexOf("%") != -1)
         {
-            fTotalDmg = teamData2.m_fMaxHp * float.Parse(worldTrap.m_strHp.Replace("%", string.Empty)) / 100.0f;
+            fTotalDmg = teamData2.m_fMaxHp * float.Parse(worldTrap.m_strHp.Replace("%", string.Empty), CultureInfo.InvariantCulture) / 100.0f;
         }
         else
         {
-            fTotalDmg = float.Parse(worldTrap.m_strHp);
+            fTotalDmg = float.Parse(worldTrap.m_strHp, CultureInfo.InvariantCulture);
         }
         
         int iTotalDmg = Mathf.FloorToInt(fTotalDmg);
