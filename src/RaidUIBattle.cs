@@ -165,7 +165,7 @@ public class RaidUIBattle : MonoBehaviour
 			m_fCellSize = m_gameMap.m_fCellSize;
 			
 			// The boss arrow takes priority over the exit arrow. Only one of the two tags is ever
-			// created, so the trace method for the other returns early because its target is null.
+			// created, so the exit trace method returns early when its tag was not created.
 			if (m_goBossSpr != null || AccData.getInstance().m_bClearLastRoom)
 			{
 				GameObject goBossTagSpr = (GameObject)GameObject.Instantiate(m_goBossTagSprPrefab, new Vector3(0, 0, 0), Quaternion.identity);
@@ -230,7 +230,7 @@ public class RaidUIBattle : MonoBehaviour
 	protected void doTraceExitTag()
 	{
 		
-		if (m_goExitSpr == null)
+		if (m_goExitSpr == null || m_goExitTagSpr == null)
 		{
 			return;
 		}
