@@ -587,9 +587,9 @@ public class ScrollView : MonoBehaviour
         Transform parent = m_goContain.GetComponent<Transform>().parent;
         Vector3 vLocalPos = parent.InverseTransformPoint(vPos);
 
-        // Y is negated before Contains. This matches the top-edge-and-downward layout of
-        // m_rcBounds only when its y values are stored negated.
-        return m_rcBounds.Contains(new Vector2(vLocalPos.x,-vLocalPos.y));
+        // Y is mirrored about the top edge before Contains, matching the top-edge-and-downward
+        // layout of m_rcBounds.
+        return m_rcBounds.Contains(new Vector2(vLocalPos.x, m_rcBounds.y + (m_rcBounds.y - vLocalPos.y)));
     }
 
     /// <summary>
