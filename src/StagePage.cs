@@ -377,9 +377,9 @@ public class StagePage : MonoBehaviour
 		//關卡容器位置
 		if (goInitPrevBtn != null)
 		{
-			Vector3 goLocalPosOpen = m_goStageView.GetComponent<Transform>().InverseTransformPoint(goInitPrevBtn.GetComponent<Transform>().position);
+			Vector3 goLocalPosOpen = m_goStageContain.GetComponent<Transform>().InverseTransformPoint(goInitPrevBtn.GetComponent<Transform>().position);
 			Vector3 goStageListPos = m_goStageContain.GetComponent<Transform>().localPosition;
-			// Negating the button's local y in the view brings that button to the top.
+			// Negating the button's local y in the container brings that button to the top.
 			goStageListPos.y = -goLocalPosOpen.y;
 			m_goStageView.GetComponent<ScrollView>().setContainPos(goStageListPos);
 		}
