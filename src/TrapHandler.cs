@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using System.Xml;
 using System;
+using System.Globalization;
 
 /// <summary>
 /// Drives every trap in the current map each frame: it moves them, tests them against the player,
@@ -559,9 +560,9 @@ public class TrapHandler : MonoBehaviour {
 		float fTotalDmg = 0;
 		WorldTrap worldTrap = goTrapSpr.GetComponent<WorldTrap>();
 		if(worldTrap.m_strHp.IndexOf("%")!=-1){
-			fTotalDmg = (teamCur.m_fMaxHp*float.Parse(worldTrap.m_strHp.Replace("%",string.Empty))/100);
+			fTotalDmg = (teamCur.m_fMaxHp*float.Parse(worldTrap.m_strHp.Replace("%",string.Empty),CultureInfo.InvariantCulture)/100);
 		} else {
-			fTotalDmg = float.Parse(worldTrap.m_strHp);
+			fTotalDmg = float.Parse(worldTrap.m_strHp,CultureInfo.InvariantCulture);
 		}
 		int iTotalDmg = Mathf.FloorToInt(fTotalDmg);
 		iTotalDmg = Mathf.Max(1,iTotalDmg);
