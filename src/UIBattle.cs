@@ -221,7 +221,7 @@ public class UIBattle : MonoBehaviour {
     }
 
     protected void doTraceExitTag () {
-        if (m_goExitSpr == null) {
+        if (m_goExitSpr == null || m_goExitTagSpr == null) {
             return;
         }
 
