@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using System.Xml.XPath;
 using UnityEngine;
@@ -221,9 +222,9 @@ public class UIBattleBuff : MonoBehaviour
 		supportData.m_iBuffId = iBuffId;
 		if (supportData.m_strType.Equals("BATTLE_TIME") == true)
 		{
-			// float.Parse follows the current culture, so the "time" attribute must use that
-			// culture's decimal format.
-			supportData.m_fTime = float.Parse(xmlSupport.Attributes["time"].Value);
+			// float.Parse uses the invariant culture, so the "time" attribute must use a dot as
+			// its decimal separator.
+			supportData.m_fTime = float.Parse(xmlSupport.Attributes["time"].Value, CultureInfo.InvariantCulture);
 		}
 		else if (supportData.m_strType.Equals("P_STATUS") == true)
 		{
