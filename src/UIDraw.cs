@@ -256,7 +256,7 @@ public class UIDraw : MonoBehaviour
 			doShowItem();
 		} 
 		// 按物品出現
-		else {
+		else if(m_drawState == DrawState.End){
 			// 下個一物品出現
 			if ((m_iItemNum += 1) <= m_jArrItem.Count - 1) {
 				showNextItem ();
