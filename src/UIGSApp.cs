@@ -251,7 +251,7 @@ public class UIGSApp : MonoBehaviour{
 
     public bool isValidEmail(string strEmail)
     {
-        Regex emailRegex = new Regex(EMAIL_PATTERN);
+        Regex emailRegex = new Regex(EMAIL_PATTERN, RegexOptions.IgnoreCase);
         return emailRegex.IsMatch(strEmail);
     }
 
