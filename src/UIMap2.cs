@@ -179,6 +179,7 @@ public class UIMap2 : MonoBehaviour
 				MapRoom mapRoom = goMapRoom.GetComponent<MapRoom>();
 				Vector2 posCur  = new Vector2(mapRoom.m_iCoordX, mapRoom.m_iCoordY);
 				m_goMapChar.transform.localPosition = new Vector3(posCur.x * m_iCellSize, -posCur.y * m_iCellSize, -2);
+				m_lastRoomData = worldPlayer.m_roomData;
 			}
 		}
 	}
