@@ -74,9 +74,12 @@ public class UIRaidJoin : MonoBehaviour
             }
             else
             {
-                // int.Parse throws on text that is empty, non-numeric or too large for an int.
-                int iRoomNo = int.Parse(m_strRoomNo);
-                joinRoom(iRoomNo);
+                // Text that is empty, non-numeric or too large for an int is ignored, like the placeholder.
+                int iRoomNo;
+                if (int.TryParse(m_strRoomNo, out iRoomNo))
+                {
+                    joinRoom(iRoomNo);
+                }
             }
         }
         else if (evt.Target == m_goCancelBtn)
