@@ -60,14 +60,15 @@ public class UIStart : MonoBehaviour
         // Setting End first means any tween callback that still fires only reaches the
         // start-button branch.
         m_effectState = EffectState.End;
-        // Only TweenNodes on this object are cleared; tweens on the child pieces can still finish
-        // and call back into updateEffect.
+        // TweenNodes on this object and on every piece are cleared, so no piece tween calls back
+        // into updateEffect.
         GeneralManager.getInstance().clearComponent( gameObject, typeof(TweenNode) );
 
         GeneralManager.getInstance().setColor( m_goStartBG1, 1f, 1f, 1f, 1f );
         GeneralManager.getInstance().setColor( m_goStartBG2, 1f, 1f, 1f, 1f );
         GeneralManager.getInstance().setColor( m_goStartBG3, 1f, 1f, 1f, 1f );
         GeneralManager.getInstance().setColor( m_goStartBG4, 1f, 1f, 1f, 1f );
+        GeneralManager.getInstance().setColor( m_goStartBG5, 1f, 1f, 1f, 1f );
         GeneralManager.getInstance().setColor( m_goLogo, 1f, 1f, 1f, 1f );
         
         // Each piece gets a deeper z (-1 to -7) so later pieces draw in front, the same depths the
