@@ -488,8 +488,8 @@ public class UIStory : MonoBehaviour{
 		
 		if(m_jArrCGId.Count > 0)
 		{
-			// The end callback and cleanup only run once the server confirms the save. If is_save
-			// is false, the story object stays where it is.
+			// The end callback and cleanup run once the server answers the save, whether or not
+			// is_save is true.
 			saveCG(m_jArrCGId);
 		}
 		else
@@ -534,10 +534,7 @@ public class UIStory : MonoBehaviour{
 		
 		JSGateway.getInstance().addRequest("Login.saveCG", jParam, (JSONObject jResult)=>{
 			
-			if(jResult.optBoolean("is_save") == true)
-			{		
-				clearStory();
-			}
+			clearStory();
 
 		});
 		
