@@ -51,7 +51,6 @@ public class WinEffect : MonoBehaviour
 			createWinEffect();
 			m_iFrame = 0;
 		}
-		createWinEffect();
 		float elapsed = Time.time - m_fDelayTime;
 		// If no callback was added, the object is never destroyed and keeps spawning sprites.
 		if (elapsed >= 3f && m_callback != null) {
