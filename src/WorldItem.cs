@@ -6,15 +6,15 @@ public class WorldItem : MonoBehaviour
     public GameObject m_goDirect;
 	
 	/// <summary>
-	/// Turns the object off when no camera sees it and back on when one does.
+	/// Turns the object's children off when no camera sees it and back on when one does.
 	/// </summary>
 	void OnBecameInvisible()
 	{
-		gameObject.SetActive(false);
+		foreach (Transform child in transform) child.gameObject.SetActive(false);
 	}
 
 	void OnBecameVisible() 
 	{
-		gameObject.SetActive(true);
+		foreach (Transform child in transform) child.gameObject.SetActive(true);
 	}
 }
