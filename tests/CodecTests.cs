@@ -29,6 +29,14 @@ public class CodecTests
     }
 
     [Fact]
+    public void JsonReadsNestedArraysBlanksAndEscapedBackslashes()
+    {
+        JSONObject j = JSONObject.Parse("{\"a\" : [[1,2],3], \"p\":\"C:\\\\new\\\\\"}");
+        Assert.Equal("[[1,2],3]", j.optJSONArray("a").ToString());
+        Assert.Equal("C:\\new\\", j.optString("p"));
+    }
+
+    [Fact]
     public void BinaryRequestMatchesTheWireFormatAndRoundTrips()
     {
         JSONObject jData = new JSONObject();
