@@ -944,7 +944,7 @@ public class RaidMonsterHandler : MonoBehaviour {
         }
         else if(fAngle == 180) performAction = (nv.y < 0);
         else if(fAngle > 180) {
-            float beta = (1-fAngle) / 2; // the angle is reverse, so it becomes 1-angle;
+            float beta = (360-fAngle) / 2; // the angle is reverse, so it becomes 360-angle;
             performAction = (nv.y > 0 || (nv.y < 0 && Mathf.Abs(nv.x) > Mathf.Abs(nv.y) * Mathf.Sin (beta*m_fDegToRad)));
         }
         
