@@ -1451,7 +1451,7 @@ public class RaidPlayerHandler : MonoBehaviour {
                 Destroy(doorData.m_goColliderSpr);
                 doorData.m_goColliderSpr = null;
             }
-            doDoorOut(doorData.m_goDoorSpr);
+            if (doorData.m_goDoorSpr != null) doDoorOut(doorData.m_goDoorSpr);
         }
     }
 
@@ -2005,7 +2005,7 @@ public class RaidPlayerHandler : MonoBehaviour {
             bIsAngle = (vRotate.y < 0);
         }
         else if (fAngle > 180) {
-            float fHalfAngle = (1 - fAngle) / 2;
+            float fHalfAngle = (360 - fAngle) / 2;
             bIsAngle = (vRotate.y > 0) || (vRotate.y < 0) && (Mathf.Abs(vRotate.x) > Mathf.Abs(vRotate.y) * Mathf.Sin(fHalfAngle * m_fDegToRad));
         }
         Vector3 vDirect = VectorMath.getInstance().minus(vTarget2, vTarget1);
