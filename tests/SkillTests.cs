@@ -159,4 +159,26 @@ public class SkillTests : ScriptLogTest
         Assert.Equal(1, curTeam.m_listBuff.Count(b => b.m_iBuffId == 5));
         noScriptErrors();
     }
+
+    [Fact]
+    public void APlayerWhosePrefixDazedAMonsterStillWalks()
+    {
+        // The starter weapon with prefix 5: a monster that hits the player is dazed one time in five.
+        // The player's own attacks are held off, and the slimes made tough.
+        BattleHost.signUp();
+        BattleHost.account.bagItem(1).m_item.m_strPrefix = "5";
+        BattleHost.refreshMainPage();
+        BattleHost.openStagePage();
+        BattleHost.enterStage(1);
+        BattleHost.worldPlayer.m_baseTeamData.m_fAtkSpd = 0.001f;
+        WorldMonster[] arrMonster = BattleHost.battle.GetComponent<MonsterMap>().m_listMonster.Select(go => go.GetComponent<WorldMonster>()).ToArray();
+        foreach (WorldMonster m in arrMonster) m.m_baseMonsterData.m_fHp = m.m_baseMonsterData.m_curData.m_fHp = 100000;
+        BattleHost.walkTo(11, 3.5f, 10f, () => arrMonster.Any(m => m.m_bDaze));
+        BattleHost.run(() => { BattleHost.curTeam.m_fHp = BattleHost.curTeam.m_fMaxHp; return arrMonster.Any(m => m.m_bDaze); }, 30f);
+        WorldMonster dazed = arrMonster.First(m => m.m_bDaze);
+        Vector2 vCell = BattleHost.playerCell;
+        BattleHost.walkTo(1, 3.5f, 0.5f, () => !dazed.m_bDaze);
+        Assert.True((BattleHost.playerCell - vCell).magnitude > 0.5f);
+        noScriptErrors();
+    }
 }
