@@ -42,8 +42,10 @@ public class ShopTests : IDisposable
         Assert.All(acc.m_listBag.Skip(2), b => Assert.Equal("WEAP", b.m_item.m_strType));
         Assert.Equal("2", GameHost.text("m_go100NDrawText"));
 
-        // The hammer, then a card a tap, then the list.
-        int iTaps = 0;
+        // The hammer, then, once the first card has landed, a card a tap, then the list.
+        GameHost.tap("UIDraw");
+        GameHost.runUntil(() => GameHost.find("UIDraw").GetComponent<UIDraw>().m_drawState == UIDraw.DrawState.End);
+        int iTaps = 1;
         for (; Engine.find("UIDraw") != null && iTaps < 20; iTaps++) GameHost.tap("UIDraw");
         Assert.Equal(11, iTaps);
         Engine.run(2);
@@ -56,6 +58,23 @@ public class ShopTests : IDisposable
         GameHost.tap("UIDrawDetail/m_goEnterBtn");
         Assert.Null(Engine.find("UIDrawDetail"));
         GameHost.find("DrawWeapPage");
+    }
+
+    [Fact]
+    public void ATapWhileTheFirstCardComesInStillShowsTheFirstCard()
+    {
+        ShopHost.startMain("gacha004", a => a.m_iMoney = 12345);
+        openDrawPage("m_goWeapBtn", UIMain.UIPage.DrawWeap);
+        GameHost.tap("m_go10NDrawBtn");
+        GameHost.runUntil(() => Engine.find("UIDraw") != null);
+        UIDraw uiDraw = GameHost.find("UIDraw").GetComponent<UIDraw>();
+
+        // The hammer skipped, and a second tap before the first card has landed.
+        GameHost.tap("UIDraw");
+        GameHost.tap("UIDraw");
+        GameHost.runUntil(() => uiDraw.m_drawState == UIDraw.DrawState.End);
+        Engine.runSeconds(0.5f);
+        Assert.Equal(uiDraw.m_jArrItem.optJSONObject(0).optInt("bag_id"), uiDraw.m_goItemBtn.GetComponent<BagItemBtn>().m_itemData.m_iBagId);
     }
 
     [Fact]
