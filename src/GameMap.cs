@@ -151,7 +151,7 @@ public class GameMap : MonoBehaviour
 
 	protected float getFloat(XmlNode xmlNode, string strAttr, float fDefault)
 	{
-		return (xmlNode.Attributes[strAttr] != null) ? float.Parse(xmlNode.Attributes[strAttr].Value) : fDefault;
+		return (xmlNode.Attributes[strAttr] != null) ? float.Parse(xmlNode.Attributes[strAttr].Value, System.Globalization.CultureInfo.InvariantCulture) : fDefault;
 	}
 
 	protected string getString(XmlNode xmlNode, string strAttr, string strDefault)
