@@ -1,5 +1,6 @@
 using System.Xml;
 using System;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -49,8 +50,8 @@ public class SkillManager
 		buffData.m_iBuffId = iBufId;
 		buffData.m_strBuffType = strBuffType;
 		buffData.m_iSprId = int.Parse(xmlBuff.Attributes["spr_id"].Value);
-		buffData.m_fDuration = float.Parse(xmlBuff.Attributes["duration"].Value);
-		buffData.m_fPeriod = float.Parse(xmlBuff.Attributes["period"].Value);
+		buffData.m_fDuration = float.Parse(xmlBuff.Attributes["duration"].Value, CultureInfo.InvariantCulture);
+		buffData.m_fPeriod = float.Parse(xmlBuff.Attributes["period"].Value, CultureInfo.InvariantCulture);
 		// Only the exact value 1 counts as harmful; 0, 2 or any other integer gives false, and
 		// text that isn't an integer makes the parse throw.
 		buffData.m_bHarm = int.Parse(xmlBuff.Attributes["is_harm"].Value) == 1;
@@ -60,12 +61,12 @@ public class SkillManager
 		// 1000, so the buff and the effect must use the same time unit.
 		if (xmlEffect.Attributes["duration"] != null)
 		{
-			buffData.m_fDuration = float.Parse(xmlEffect.Attributes["duration"].Value);
+			buffData.m_fDuration = float.Parse(xmlEffect.Attributes["duration"].Value, CultureInfo.InvariantCulture);
 		}
 
 		if (xmlEffect.Attributes["period"] != null)
 		{
-			buffData.m_fPeriod = float.Parse(xmlEffect.Attributes["period"].Value);
+			buffData.m_fPeriod = float.Parse(xmlEffect.Attributes["period"].Value, CultureInfo.InvariantCulture);
 		}
 
 		buffData.m_xmlEffect = xmlEffect;
