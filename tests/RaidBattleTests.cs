@@ -126,4 +126,27 @@ public class RaidBattleTests : ScriptLogTest
         Assert.Null(Engine.find("UIFail"));
         noScriptErrors();
     }
+
+    [Fact]
+    public void AMonsterKilledJustBeforeTheMenuOpensLeavesTheListAndThePushesGoOnAfterIt()
+    {
+        Account other = RaidBattleHost.startRaid("raidkill1");
+        RaidMonsterMap monsterMap = RaidBattleHost.battle.GetComponent<RaidMonsterMap>();
+        GameObject goMonster = monsterMap.m_listMonster[0];
+        WorldMonster monster = goMonster.GetComponent<WorldMonster>();
+        // The second player's killing blow on monster 1; the client opens the menu before its next
+        // push, and the death animation ends (the monster destroyed) while the battle is paused.
+        JSONArray jHits = new JSONArray { new JSONArray { 1, 0f, new JSONArray { 999 }, new JSONArray() } };
+        RaidBattleHost.push(other, RaidBattleHost.blob(4 * 64f, -4 * 64f, 500f, jHits));
+        BattleHost.run(() => monster.m_bDead, 5f);
+        GameHost.tap("RaidUIBattle/m_goBackBtn");
+        RaidBattleHost.push(other, RaidBattleHost.blob(4 * 64f, -4 * 64f, 500f));
+        Assert.Equal(3, monsterMap.m_listMonster.Count);
+        GameHost.runUntil(() => goMonster == null);
+        Assert.True(goMonster == null);
+        GameHost.tap("UIMenu/m_goContinueBtn");
+        RaidBattleHost.runFor(1f);
+        Assert.Equal(2, monsterMap.m_listMonster.Count);
+        noScriptErrors();
+    }
 }
