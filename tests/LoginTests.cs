@@ -29,6 +29,14 @@ public class LoginTests : IDisposable
     }
 
     [Fact]
+    public void SignUpTakesAnEmailWithCapitals()
+    {
+        GameHost.start("Start");
+        signUp("Player07", "secret123");
+        Assert.Equal(1, GameHost.server.accountCount);
+    }
+
+    [Fact]
     public void SecondStartLogsInWithTheSavedAccount()
     {
         GameHost.start("Start");
