@@ -25,7 +25,7 @@ public class DrawEquipPage : MonoBehaviour
 
 	void Start ()
 	{
-		m_goUIDrawPrefab = (GameObject)Resources.Load<GameObject>("Prefabs/UIDraw/UIDraw");
+		m_goUIDrawPrefab = Resources.Load<GameObject>("Prefabs/UIDraw/UIDraw");
 
 		m_gameMain = GameConfig.getInstance().Stage.GetComponent<GameMain>();
 

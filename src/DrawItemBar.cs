@@ -24,7 +24,7 @@ public class DrawItemBar : MonoBehaviour
 		goItemBtn.GetComponent<Transform>().localPosition = new Vector3 (32, (13f * -1f) , -1);
 		goItemBtn.GetComponent<Transform>().localScale = new Vector3 (0.35f,0.35f,0.35f);
 
-		JSONObject jItem = (JSONObject)m_jItem;
+		JSONObject jItem = m_jItem;
 
 		BagItemData bagItemData = new BagItemData ();
 		bagItemData.m_iBagId = jItem.optInt ("bag_id");

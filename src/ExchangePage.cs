@@ -30,8 +30,8 @@ public class ExchangePage : MonoBehaviour
 		AccData.getInstance().m_upgradeState = AccData.UpgradeState.None;
 		AccData.getInstance().m_equipState = AccData.EquipState.None;
 
-		m_goUIExchangePrefab = (GameObject)Resources.Load<GameObject>("Prefabs/UIExchange/UIExchange");
-		m_goItemBtnPrefab = (GameObject)Resources.Load<GameObject>("Prefabs/UIBag/ItemBtn");
+		m_goUIExchangePrefab = Resources.Load<GameObject>("Prefabs/UIExchange/UIExchange");
+		m_goItemBtnPrefab = Resources.Load<GameObject>("Prefabs/UIBag/ItemBtn");
 		m_gameMain = GameConfig.getInstance().Stage.GetComponent<GameMain>();
 		m_uiMain = m_gameMain.m_goUIMain.GetComponent<UIMain>();
 

@@ -53,7 +53,7 @@ public class JSGateway : MonoBehaviour
             if (m_listRequest.Count > 0)
             {
                 m_fElapseTime = 0;
-                JSRequest request = (JSRequest)m_listRequest[0];
+                JSRequest request = m_listRequest[0];
                 m_listRequest.RemoveAt(0);
 
                 // Start is set before the client exists: its reply can come back on a socket thread

@@ -102,7 +102,7 @@ public class MonsterMap : MonoBehaviour {
 		iLen = listRandMonster.Count;
 		for(i=0;i<iLen;i++)
 		{
-			randMonsterData = listRandMonster[i] as RandMonsterData;
+			randMonsterData = listRandMonster[i];
 			iMonsterId = int.Parse(randMonsterData.m_xmlMonsterNode.Attributes["base_id"].Value);
 			xmlMonsterRoot = XMLManager.getInstance().getElementById("monster",iMonsterId.ToString());
 			iSprId =  int.Parse(xmlMonsterRoot.Attributes ["spr_id"].Value);
@@ -328,7 +328,7 @@ public class MonsterMap : MonoBehaviour {
 			iBulletStateLen = monsterCurData.m_listState.Count;
 			for(j=0;j<iBulletStateLen;j++)
 			{
-				xmlState = monsterCurData.m_listState[j] as XmlNode;
+				xmlState = monsterCurData.m_listState[j];
 				iBulletNodeLen = xmlState.ChildNodes.Count;
 				//追击射击
 				for(k=0;k<iBulletNodeLen;k++)
@@ -464,7 +464,7 @@ public class MonsterMap : MonoBehaviour {
 				int iMonsterRoomNum = listRoomData.Count;
 				for(k=0;k<iMonsterRoomNum;k++)
 				{
-					roomData = listRoomData[k] as RoomData;
+					roomData = listRoomData[k];
 					int iChildRoomLen = roomData.m_listMonsterZone.Count;
 					// Rooms with no monster zones are skipped, because createClusterMonster picks
 					// a zone by index.
@@ -530,7 +530,7 @@ public class MonsterMap : MonoBehaviour {
 			// The zone is picked per monster, so members of one cluster can land in different
 			// zones of the room.
 			iZoneIndex = Mathf.RoundToInt(UnityEngine.Random.Range(0f,iZoneLen-1f));
-			zoneData = roomData.m_listMonsterZone[iZoneIndex] as ZoneData;
+			zoneData = roomData.m_listMonsterZone[iZoneIndex];
 			randMonster = new RandMonsterData(); 
 			randMonster.m_xmlMonsterNode = xmlMosterPosNode;
 			randMonster.m_roomData = roomData;
@@ -684,7 +684,7 @@ public class MonsterMap : MonoBehaviour {
 			for(j=0;j<iMonsterNum;j++)
 			{
 				r =UnityEngine.Random.Range(0,iMonsterLen);
-				goMonster = m_listMonster[r] as GameObject;
+				goMonster = m_listMonster[r];
 				worldMonster = goMonster.GetComponent<WorldMonster>();
 				if(worldMonster.m_listDropItem==null)
 				{
@@ -715,7 +715,7 @@ public class MonsterMap : MonoBehaviour {
 				// lengths.
 				iRandPercent =Mathf.RoundToInt(UnityEngine.Random.Range(1f,100f));
 				r =UnityEngine.Random.Range(0,iMonsterLen);
-				goMonster = m_listMonster[r] as GameObject;
+				goMonster = m_listMonster[r];
 				worldMonster = goMonster.GetComponent<WorldMonster>();
 				if(worldMonster.m_listDropItem==null)
 				{

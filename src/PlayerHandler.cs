@@ -153,7 +153,7 @@ public class PlayerHandler : MonoBehaviour
 		// list being walked here. Stepping i back keeps the next monster from being skipped.
 		for (i = 0; i < this.m_listMonster.Count; i++)
 		{
-			goMonsterSpr = this.m_listMonster[i] as GameObject;
+			goMonsterSpr = this.m_listMonster[i];
 			worldMonster = goMonsterSpr.GetComponent<WorldMonster>();
 
 			doMonsterBuff(goMonsterSpr);
@@ -193,7 +193,7 @@ public class PlayerHandler : MonoBehaviour
 		// removal. An entry is never skipped or read twice.
 		for (i = 0; i < listBuff.Count; i++)
 		{
-			buffData = listBuff[i] as BuffData;
+			buffData = listBuff[i];
 
 			buffData.m_fDurationElapseTime += m_fElapseTime;
 			buffData.m_fPeriodElapseTime += m_fElapseTime;
@@ -440,7 +440,7 @@ public class PlayerHandler : MonoBehaviour
 		// restored afterwards.
 		for (i = 0; i < iTeamMemberNum; i++)
 		{
-			teamData = AccData.getInstance().m_listTeamData[i] as TeamData;
+			teamData = AccData.getInstance().m_listTeamData[i];
 			curTeamData = teamData.m_curData;
 
 			worldPlayer.m_baseTeamData = teamData;
@@ -452,7 +452,7 @@ public class PlayerHandler : MonoBehaviour
 		}
 
 		// m_iCharId counts from 1 and the list counts from 0.
-		worldPlayer.m_baseTeamData = AccData.getInstance().m_listTeamData[AccData.getInstance().m_iCharId - 1] as TeamData;
+		worldPlayer.m_baseTeamData = AccData.getInstance().m_listTeamData[AccData.getInstance().m_iCharId - 1];
 	}
 
 	public void doPause()
@@ -626,7 +626,7 @@ public class PlayerHandler : MonoBehaviour
 
 		for (i = 0; i < iRoomNum; i++)
 		{
-			roomData = this.m_listRoom[i] as RoomData;
+			roomData = this.m_listRoom[i];
 
 			// Rooms are checked in list order, and the first room containing the player is used.
 			// m_roomData keeps its last value while the player is between rooms.
@@ -653,7 +653,7 @@ public class PlayerHandler : MonoBehaviour
 		// keeps the next bullet in sequence.
 		for (i = 0; i < this.m_listBullet.Count; i++)
 		{
-			goBulletSpr = this.m_listBullet[i] as GameObject;
+			goBulletSpr = this.m_listBullet[i];
 
 			this.updateBulletPos(goBulletSpr);
 			
@@ -686,7 +686,7 @@ public class PlayerHandler : MonoBehaviour
 
 		for (i = 0; i < this.m_listMonster.Count; i++)
 		{
-			goMonsterSpr = this.m_listMonster[i] as GameObject;
+			goMonsterSpr = this.m_listMonster[i];
 
 			if (this.isMonsterInView(goBulletSpr, goMonsterSpr, worldBullet.m_fAtkDis))
 			{
@@ -902,7 +902,7 @@ public class PlayerHandler : MonoBehaviour
 				iCharId = 1;
 			}
 
-			curTeamData = AccData.getInstance().m_listTeamData[iCharId - 1] as TeamData;
+			curTeamData = AccData.getInstance().m_listTeamData[iCharId - 1];
 			teamData = curTeamData.m_curData;
 
 			if (teamData.m_fHp > 0)
@@ -921,7 +921,7 @@ public class PlayerHandler : MonoBehaviour
 		}
 
 		// Character ids count from 1, so id - 1 is the list index.
-		TeamData teamData = AccData.getInstance().m_listTeamData[iCharId - 1] as TeamData;
+		TeamData teamData = AccData.getInstance().m_listTeamData[iCharId - 1];
 		TeamData curTeamData = teamData.m_curData;
 
 		if (curTeamData.m_fHp <= 0)
@@ -1209,7 +1209,7 @@ public class PlayerHandler : MonoBehaviour
 
 		for (i = 0; i < iDoorNum; i++)
 		{
-			doorZoneData = roomData.m_listDoorZone[i] as DoorZoneData;
+			doorZoneData = roomData.m_listDoorZone[i];
 
 			// Only locked doors are removed. Their blocking collider is destroyed before the exit
 			// animation starts.
@@ -1261,7 +1261,7 @@ public class PlayerHandler : MonoBehaviour
 
 		for (i = 0; i < iDoorNum; i++)
 		{
-			doorZoneData = roomData.m_listDoorZone[i] as DoorZoneData;
+			doorZoneData = roomData.m_listDoorZone[i];
 
 			// Only unlocked zones are checked. A door closes when the player has left its zone and
 			// the room still has monsters, which shuts the player in.
@@ -1349,12 +1349,12 @@ public class PlayerHandler : MonoBehaviour
 
 		for (i = 0; i < iRoomNum; i++)
 		{
-			roomData = listRoom[i] as RoomData;
+			roomData = listRoom[i];
 			iStoryNum = roomData.m_listStoryZone.Count;
 
 			for (j = 0; j < iStoryNum; j++)
 			{
-				storyZoneData = roomData.m_listStoryZone[j] as StoryZoneData;
+				storyZoneData = roomData.m_listStoryZone[j];
 
 				if (storyZoneData.m_bShow == true)
 				{
@@ -1396,12 +1396,12 @@ public class PlayerHandler : MonoBehaviour
 		
 		for (i = 0; i < iRoomNum; i++)
 		{
-			roomData = listRoom[i] as RoomData;
+			roomData = listRoom[i];
 			iQuoteNum = roomData.m_listQuoteZone.Count;
 			
 			for (j = 0; j < iQuoteNum; j++)
 			{
-				quoteZoneData = roomData.m_listQuoteZone[j] as QuoteZoneData;
+				quoteZoneData = roomData.m_listQuoteZone[j];
 				
 				if (quoteZoneData.m_bShow == true)
 				{
@@ -1437,7 +1437,7 @@ public class PlayerHandler : MonoBehaviour
 		// ends. The index then steps back so the next effect is not skipped.
 		for (i = 0; i < this.m_listEffect.Count; i++)
 		{
-			goEffectSpr = this.m_listEffect[i] as GameObject;
+			goEffectSpr = this.m_listEffect[i];
 			worldEffect = goEffectSpr.GetComponent<WorldEffect>();
 			skillData = worldEffect.m_skillData;
 
@@ -1529,7 +1529,7 @@ public class PlayerHandler : MonoBehaviour
 
 			for (i = 0; i < this.m_listMonster.Count; i++)
 			{
-				goMonsterSpr = this.m_listMonster[i] as GameObject;
+				goMonsterSpr = this.m_listMonster[i];
 
 				if (this.isMonsterInView(goEffectSpr, goMonsterSpr, worldEffect.m_fAtkDis))
 				{
@@ -1620,7 +1620,7 @@ public class PlayerHandler : MonoBehaviour
 		
 		for (i = 0; i < this.m_listMonster.Count; i++)
 		{
-			goMonsterSpr = this.m_listMonster[i] as GameObject;
+			goMonsterSpr = this.m_listMonster[i];
 			
 			if (this.isMonsterInView(goEffectSpr, goMonsterSpr, worldEffect.m_fAtkDis))
 			{
@@ -1664,7 +1664,7 @@ public class PlayerHandler : MonoBehaviour
 			
 			for (i = 0; i < this.m_listMonster.Count; i++)
 			{
-				goMonsterSpr = this.m_listMonster[i] as GameObject;
+				goMonsterSpr = this.m_listMonster[i];
 				
 				if (this.isMonsterInArcView(goEffectSpr, goMonsterSpr, worldEffect.m_fRotate, worldEffect.m_fAtkDis, worldEffect.m_fAngle))
 				{
@@ -1700,7 +1700,7 @@ public class PlayerHandler : MonoBehaviour
 		
 		for (i = 0; i < this.m_listMonster.Count; i++)
 		{
-			goMonsterSpr = this.m_listMonster[i] as GameObject;
+			goMonsterSpr = this.m_listMonster[i];
 			
 			if (this.isMonsterInView(goEffectSpr, goMonsterSpr, worldEffect.m_fAtkDis))
 			{
@@ -1716,7 +1716,7 @@ public class PlayerHandler : MonoBehaviour
 		{
 			for (i = 0; i < this.m_listMonster.Count; i++)
 			{
-				goMonsterSpr = this.m_listMonster[i] as GameObject;
+				goMonsterSpr = this.m_listMonster[i];
 
 				if (isMonsterInView(goEffectSpr, goMonsterSpr, worldEffect.m_fRadius))
 				{
@@ -1765,7 +1765,7 @@ public class PlayerHandler : MonoBehaviour
 			
 			for (i = 0; i < this.m_listMonster.Count; i++)
 			{
-				goMonsterSpr = this.m_listMonster[i] as GameObject;
+				goMonsterSpr = this.m_listMonster[i];
 				
 				if (this.isMonsterInView(goEffectSpr, goMonsterSpr, worldEffect.m_fAtkDis))
 				{
@@ -1813,7 +1813,7 @@ public class PlayerHandler : MonoBehaviour
 		
 		for (i = 0; i < this.m_listMonster.Count; i++)
 		{
-			goMonsterSpr = this.m_listMonster[i] as GameObject;
+			goMonsterSpr = this.m_listMonster[i];
 			
 			if (this.isMonsterInView(goEffectSpr, goMonsterSpr, worldEffect.m_fAtkDis))
 			{
@@ -1828,7 +1828,7 @@ public class PlayerHandler : MonoBehaviour
 		{
 			for (i = 0; i < this.m_listMonster.Count; i++)
 			{
-				goMonsterSpr = this.m_listMonster[i] as GameObject;
+				goMonsterSpr = this.m_listMonster[i];
 				
 				if (this.isMonsterInView(goEffectSpr, goMonsterSpr, worldEffect.m_fRadius))
 				{
@@ -1885,7 +1885,7 @@ public class PlayerHandler : MonoBehaviour
 
 		for (i = 0; i < this.m_listMonster.Count; i++)
 		{
-			goMonsterSpr = this.m_listMonster[i] as GameObject;
+			goMonsterSpr = this.m_listMonster[i];
 
 			if (this.isMonsterInView(goEffectSpr, goMonsterSpr, worldEffect.m_fAtkDis))
 			{
@@ -1981,7 +1981,7 @@ public class PlayerHandler : MonoBehaviour
 
 		for (i = 0; i < roomData.m_listFragile.Count; i++)
 		{
-			goFragileSpr = roomData.m_listFragile[i] as GameObject;
+			goFragileSpr = roomData.m_listFragile[i];
 			vFragileLocalPos = goFragileSpr.transform.localPosition;
 			vDeltaPos = VectorMath.getInstance().minus(vFragileLocalPos, vPlayerLocalPos);
 			fDis = VectorMath.getInstance().magnitude(vDeltaPos);
@@ -2010,7 +2010,7 @@ public class PlayerHandler : MonoBehaviour
 
 		for (i = 0; i < this.m_listMonster.Count; i++)
 		{
-			goMonsterSpr = this.m_listMonster[i] as GameObject;
+			goMonsterSpr = this.m_listMonster[i];
 			vMonsterLocalPos = goMonsterSpr.transform.localPosition;
 			vDeltaPos = VectorMath.getInstance().minus(vMonsterLocalPos, vPlayerLocalPos);
 			fDis = VectorMath.getInstance().magnitude(vDeltaPos);
@@ -2037,7 +2037,7 @@ public class PlayerHandler : MonoBehaviour
 
 		for (i = 0; i < iRoomNum; i++)
 		{
-			roomData = this.m_listRoom[i] as RoomData;
+			roomData = this.m_listRoom[i];
 
 			if (rcBounds.Overlaps(roomData.m_rcWorldBounds) == false)
 			{
@@ -2700,7 +2700,7 @@ public class PlayerHandler : MonoBehaviour
 
 		for (i = 0; i < iNum; i++)
 		{
-			goDropSpr = worldMonster.m_listDropItem[i] as GameObject;
+			goDropSpr = worldMonster.m_listDropItem[i];
 			this.doDropEffect(goMonsterSpr, goDropSpr);
 		}
 	}
@@ -2742,7 +2742,7 @@ public class PlayerHandler : MonoBehaviour
 
 		for (i = 0; i < this.m_listDropItem.Count; i++)
 		{
-			goDropSpr = this.m_listDropItem[i] as GameObject;
+			goDropSpr = this.m_listDropItem[i];
 			worldDropItem = goDropSpr.GetComponent<WorldDropItem>();
 
 			if (worldDropItem.m_dropState != WorldDropItem.DropState.Chase)
@@ -3333,7 +3333,7 @@ public class PlayerHandler : MonoBehaviour
 
 		for (i = 0; i < iPassiveSkillNum; i++)
 		{
-			passiveSkillData = curTeamData.m_listPassiveSkill[i] as SkillData;
+			passiveSkillData = curTeamData.m_listPassiveSkill[i];
 			this.handleSkillStart(passiveSkillData);
 		}	
 	}
@@ -3500,7 +3500,7 @@ public class PlayerHandler : MonoBehaviour
 
 		for (i = 0; i < this.m_listMonster.Count; i++)
 		{
-			goMonsterSpr = this.m_listMonster[i] as GameObject;
+			goMonsterSpr = this.m_listMonster[i];
 
 			if (this.isMonsterInView(this.m_goPlayerSpr, goMonsterSpr, fRadius))
 			{
@@ -3543,7 +3543,7 @@ public class PlayerHandler : MonoBehaviour
 
 		for (i = 0; i < iSupportNum; i++)
 		{
-			supportData = AccData.getInstance().m_listSupportData[i] as SupportData;
+			supportData = AccData.getInstance().m_listSupportData[i];
 
 			if (supportData.m_strType.Equals("P_STATUS"))
 			{
@@ -3573,7 +3573,7 @@ public class PlayerHandler : MonoBehaviour
 			{
 				for (j = 0; j < iMonsterNum; j++)
 				{
-					goMonsterSpr = listMonster[j] as GameObject;
+					goMonsterSpr = listMonster[j];
 
 					this.doReflectAttackDamage(goMonsterSpr, xmlEffectNode);
 				}
@@ -3586,7 +3586,7 @@ public class PlayerHandler : MonoBehaviour
 			{
 				for (j = 0; j < iMonsterNum; j++)
 				{
-					goMonsterSpr = listMonster[j] as GameObject;
+					goMonsterSpr = listMonster[j];
 
 					this.handleMonsterStatusEffect(goMonsterSpr, xmlEffectNode);
 				}
@@ -3603,7 +3603,7 @@ public class PlayerHandler : MonoBehaviour
 			{
 				for (j = 0; j < iMonsterNum; j++)
 				{
-					goMonsterSpr = listMonster[j] as GameObject;
+					goMonsterSpr = listMonster[j];
 
 					handleMonsterBuffEffect(goMonsterSpr, xmlEffectNode);
 				}
@@ -3839,7 +3839,7 @@ public class PlayerHandler : MonoBehaviour
 
 		for (i = 0; i < iNum; i++)
 		{
-			buffDataA = listBuff[i] as BuffData;
+			buffDataA = listBuff[i];
 
 			if (this.isSameBuff(buffDataA, buffDataB))
 			{

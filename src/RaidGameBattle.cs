@@ -194,7 +194,7 @@ public class RaidGameBattle : MonoBehaviour
         for (i = 0; i < iLength; ++i)
         {
             goPlayer = this.m_listPlayer[i];
-            if ((Object)goPlayer == (Object)null || !goPlayer.activeInHierarchy)
+            if (goPlayer == null || !goPlayer.activeInHierarchy)
                 continue;
 
             playerData = goPlayer.GetComponent<WorldRaidPlayer>();
@@ -247,7 +247,7 @@ public class RaidGameBattle : MonoBehaviour
 
                     // Updates for monsters that are unknown or inactive here are dropped.
                     goMonster = this.getMonsterByRaidKey(raidMonster.m_iMonsterKey);
-                    if ((Object)goMonster != (Object)null)
+                    if (goMonster != null)
                     {
                         monsterData = goMonster.GetComponent<WorldRaidMonster>();
                         monsterData.m_listRaidMonsterData.Add(raidMonster);
@@ -267,7 +267,7 @@ public class RaidGameBattle : MonoBehaviour
         for (i = 0; i < iLength; ++i)
         {
             goMonster = this.m_listMonster[i];
-            if ((Object)goMonster == (Object)null || !goMonster.activeInHierarchy)
+            if (goMonster == null || !goMonster.activeInHierarchy)
                 continue;
             monsterData = goMonster.GetComponent<WorldRaidMonster>();
 
@@ -483,7 +483,7 @@ public class RaidGameBattle : MonoBehaviour
         jData.Add("acc_id", AccData.getInstance().m_iAccId);
         jData.Add("token", AccData.getInstance().m_strToken);
 
-        JSRaidGateway.getInstance().addRequest("RaidCache.getRaidData", jData, (JSRaidGateway.doJSResultCallback)((JSONObject jResult) =>
+        JSRaidGateway.getInstance().addRequest("RaidCache.getRaidData", jData, (JSONObject jResult) =>
         {
             // A reply without is_get leaves any snapshot still waiting unchanged.
             if (!jResult.optBoolean("is_get"))
@@ -515,7 +515,7 @@ public class RaidGameBattle : MonoBehaviour
 
             // Replaces any snapshot not yet applied, so only the newest reply counts.
             this.m_jRaidData = jRaidPlayer;
-        }));
+        });
     }
 
     protected void syncRaid()
@@ -535,7 +535,7 @@ public class RaidGameBattle : MonoBehaviour
 
         // On is_sync the room and equipment build the team. The battle can then step once the maps
         // are ready.
-        JSGateway.getInstance().addRequest("Raid.chkRaidSync", jData, (JSGateway.doJSResultCallback)((JSONObject jResult) =>
+        JSGateway.getInstance().addRequest("Raid.chkRaidSync", jData, (JSONObject jResult) =>
         {
             if (jResult.optBoolean("is_sync"))
             {
@@ -549,7 +549,7 @@ public class RaidGameBattle : MonoBehaviour
             {
                 this.m_syncState = RaidGameBattle.SyncState.Sync;
             }
-        }));
+        });
     }
 
     /// <summary>
@@ -653,7 +653,7 @@ public class RaidGameBattle : MonoBehaviour
         {
             // Both y values are negated, which does not change the distance. The player counts as
             // at the exit within 50 units, for example 30 and 40 apart gives 50 and passes.
-            if ((Object)this.m_goExitSpr != (Object)null)
+            if (this.m_goExitSpr != null)
             {
                 Vector3 vPlayer = this.m_goPlayerSpr.GetComponent<Transform>().localPosition;
                 vPlayer = new Vector3(vPlayer.x, -vPlayer.y, 0.0f);
@@ -751,10 +751,10 @@ public class RaidGameBattle : MonoBehaviour
         this.m_gameMain.addUIScene(goWinEffect);
 
         WinEffect uiWinEffect = goWinEffect.GetComponent<WinEffect>();
-        uiWinEffect.addEndCallback((WinEffect.doWinEndCallback)((GameObject gameObject2) =>
+        uiWinEffect.addEndCallback((GameObject gameObject2) =>
         {
             this.m_gameMain.endBattle(true);
-        }));
+        });
     }
 
     protected void showLoseEffect()
@@ -764,10 +764,10 @@ public class RaidGameBattle : MonoBehaviour
         this.m_gameMain.addUIScene(goLoseEffect);
 
         LoseEffect uiLoseEffect = goLoseEffect.GetComponent<LoseEffect>();
-        uiLoseEffect.addEndCallback((LoseEffect.doLoseEndCallback)((GameObject gameObject2) =>
+        uiLoseEffect.addEndCallback((GameObject gameObject2) =>
         {
             this.showLoseUI();
-        }));
+        });
     }
 
     protected void showLoseUI()
@@ -776,13 +776,13 @@ public class RaidGameBattle : MonoBehaviour
         bool bFriend = AccData.getInstance().m_strBattleType.Equals("RAID");
         
         // On revive the battle goes on from where it stopped. Declining ends it as a loss.
-        this.m_gameMain.showRebornUI(bFriend, (UIReborn.doRebornCallback)((GameObject gameObject2, bool bReborn, int iReborn) =>
+        this.m_gameMain.showRebornUI(bFriend, (GameObject gameObject2, bool bReborn, int iReborn) =>
         {
             if (bReborn)
                 this.continueGame();
             else
                 this.m_gameMain.endBattle(false);
-        }));
+        });
     }
 
     protected bool isPlayerDead()
@@ -969,11 +969,11 @@ public class RaidGameBattle : MonoBehaviour
         this.m_gameMain.addUIScene(goUIRule);
 
         UIRule uiRule = goUIRule.GetComponent<UIRule>();
-        uiRule.addEndCallback((UIRule.doRuleEndCallback)((GameObject gameObject2) =>
+        uiRule.addEndCallback((GameObject gameObject2) =>
         {
             this.m_goRaidUIBattle.GetComponent<Transform>().localPosition = new Vector3(0.0f, 0.0f, -500.0f);
             this.m_bPause = false;
-        }));
+        });
     }
 
     public enum DataState

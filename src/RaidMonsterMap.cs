@@ -629,7 +629,7 @@ public class RaidMonsterMap : MonoBehaviour
 		colliderSpr.transform.localPosition = new Vector3( vEntryPos.x, -vEntryPos.y, 0 );
 		colliderSpr.transform.localScale = new Vector3( 1, 1, 1 );
 
-		CircleCollider2D circleColl2d = colliderSpr.AddComponent<CircleCollider2D>() as CircleCollider2D;
+		CircleCollider2D circleColl2d = colliderSpr.AddComponent<CircleCollider2D>();
 		circleColl2d.center = new Vector2(0, 0);
 		// The radius is half a cell minus 2, which leaves a gap so neighbouring monsters'
 		// colliders don't overlap.

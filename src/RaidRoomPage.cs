@@ -182,7 +182,7 @@ public class RaidRoomPage : MonoBehaviour {
 			if(jPlayer == null){
 				
 				if(m_dictPlayerBar.ContainsKey(i)){
-					goPlayerBar = (GameObject)m_dictPlayerBar[i];
+					goPlayerBar = m_dictPlayerBar[i];
 					m_dictPlayerBar.Remove(i);
 					Destroy(goPlayerBar);
 				}
@@ -190,7 +190,7 @@ public class RaidRoomPage : MonoBehaviour {
 			}else{
 				
 				if(m_dictPlayerBar.ContainsKey(i)){
-					goPlayerBar = (GameObject)m_dictPlayerBar[i];
+					goPlayerBar = m_dictPlayerBar[i];
 				}else{
 					goPlayerBar = Instantiate( m_goPlayerBarPrefab, Vector3.zero, Quaternion.identity ) as GameObject;
 					goPlayerBar.transform.parent = goPlayerBtn[i-1].transform;
@@ -202,7 +202,7 @@ public class RaidRoomPage : MonoBehaviour {
 				
 				setPlayerBar(goPlayerBar, jRoom, jPlayer);
 				
-				playerBar = (PlayerBar)goPlayerBar.GetComponent<PlayerBar>();
+				playerBar = goPlayerBar.GetComponent<PlayerBar>();
 				bAcc = AccData.getInstance().m_iAccId == playerBar.m_iAccId;
 				
 				if(bAcc){

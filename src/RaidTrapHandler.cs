@@ -106,7 +106,7 @@ public class RaidTrapHandler : MonoBehaviour
 
         for(i = 0; i < nCount; i++)
         {
-            goTrapSpr = m_listTrap[i] as GameObject;
+            goTrapSpr = m_listTrap[i];
             worldTrap = goTrapSpr.GetComponent<WorldTrap>();
             worldTrap.m_fAttackElapseTime += m_fElapseTime;
 
@@ -255,7 +255,7 @@ public class RaidTrapHandler : MonoBehaviour
 
         GameObject goTrapEffect = Instantiate(m_goTrapEffectSprPrefab, 
                                               new Vector3(0.0f, 0.0f, 0.0f), 
-                                              Quaternion.identity) as GameObject;
+                                              Quaternion.identity);
 
         // The effect is parented to the given object and reset to its local origin at unit scale.
         goTrapEffect.GetComponent<Transform>().parent = goParent.GetComponent<Transform>();
@@ -762,7 +762,7 @@ public class RaidTrapHandler : MonoBehaviour
 
         GameObject goDefendSpr = Instantiate(m_goDefendSprPrefab, 
                                               new Vector3(0.0f, 0.0f, 0.0f), 
-                                              Quaternion.identity) as GameObject;
+                                              Quaternion.identity);
 
         goDefendSpr.GetComponent<Transform>().parent = worldPlayer.m_goEffect.GetComponent<Transform>();
         goDefendSpr.GetComponent<Transform>().localPosition = new Vector3(0.0f, 0.0f, -400.0f);
@@ -872,7 +872,7 @@ public class RaidTrapHandler : MonoBehaviour
 
         GameObject goDeadSpr = Instantiate(m_goDeadSprPrefab, 
                                               new Vector3(0.0f, 0.0f, 0.0f), 
-                                              Quaternion.identity) as GameObject;
+                                              Quaternion.identity);
 
         goDeadSpr.GetComponent<Transform>().parent = worldPlayer.m_goEffect.GetComponent<Transform>();
         goDeadSpr.GetComponent<Transform>().localPosition = new Vector3(0.0f, 0.0f, -400.0f);

@@ -416,7 +416,7 @@ public class TrapHandler : MonoBehaviour {
 				worldTrap.m_fDelayElapseTime = 0;
 				worldTrap.m_trapState = WorldTrap.TrapState.Trap;
 				WorldTrapEffect toolTrapEffect = worldTrap.m_goReleaseTrap.GetComponentInChildren<WorldTrapEffect>();
-				GameObject goToolss = ((Component)toolTrapEffect).gameObject;
+				GameObject goToolss = toolTrapEffect.gameObject;
 				GameSprite gameSpr = toolTrapEffect.m_goSpr.GetComponent<GameSprite>();
 				gameSpr.addEndCallback((GameObject gameObject2)=>{
 					gameSpr.reset();
@@ -477,7 +477,7 @@ public class TrapHandler : MonoBehaviour {
 				worldTrap.m_fDelayElapseTime = 0;
 				worldTrap.m_trapState = WorldTrap.TrapState.Trap;
 				WorldTrapEffect toolTrapEffect = worldTrap.m_goReleaseTrap.GetComponentInChildren<WorldTrapEffect>();
-				GameObject goToolss = ((Component)toolTrapEffect).gameObject;
+				GameObject goToolss = toolTrapEffect.gameObject;
 				GameSprite gameSpr = toolTrapEffect.m_goSpr.GetComponent<GameSprite>();
 				gameSpr.addEndCallback((GameObject gameObject2)=>{
 					gameSpr.reset();

@@ -40,7 +40,7 @@ public class UIBattleDraw : MonoBehaviour
 
 	void Start()
 	{
-		this.m_goItemBtnPrefab = (GameObject)Resources.Load<GameObject>("Prefabs/UIBag/ItemBtn");
+		this.m_goItemBtnPrefab = Resources.Load<GameObject>("Prefabs/UIBag/ItemBtn");
 
 		this.resetGetBtn();
 

@@ -139,7 +139,7 @@ public class UIDetail : MonoBehaviour {
                 // Only equipment carries the stats shown here; skill and resource items keep the
                 // default text.
                 if (m_bagItemData.m_itemData.m_itemType != ItemData.ItemType.Skill && m_bagItemData.m_itemData.m_itemType != ItemData.ItemType.Res) {
-                    EquipData equipData = (EquipData)(ItemData)m_bagItemData.m_itemData;
+                    EquipData equipData = (EquipData)m_bagItemData.m_itemData;
                     showStatusText(equipData);
                 }
                 m_goNameText.GetComponent<TextMesh>().text = m_bagItemData.m_itemData.m_strName;

@@ -31,7 +31,7 @@ public class UIDrawDetail : MonoBehaviour
 		JSONObject jItem = null;
 		for (int i = 0,iMax=m_jArrItem.Count; i < iMax; ++i) {
 
-			jItem = (JSONObject)m_jArrItem.optJSONObject (i);
+			jItem = m_jArrItem.optJSONObject (i);
 			goDrawItemBar = (GameObject)Instantiate(m_goDrawItemBarPrefab, new Vector3(0f, 0f, 0f), Quaternion.identity);
 			goDrawItemBar.GetComponent<Transform>().parent = m_goContain.GetComponent<Transform>();
 			// Rows are stacked 120 units apart downward, with the first card at the top.

@@ -43,7 +43,7 @@ public class UIExchange : MonoBehaviour
 	void Start()
 	{
 		m_gameMain = GameConfig.getInstance().Stage.GetComponent<GameMain>();
-		m_goItemBtnPrefab = (GameObject)Resources.Load<GameObject>("Prefabs/UIBag/ItemBtn");
+		m_goItemBtnPrefab = Resources.Load<GameObject>("Prefabs/UIBag/ItemBtn");
 
 		GameObject goBagItemBtn = (GameObject)Instantiate(m_goItemBtnPrefab, new Vector3(0f, 0f, 0f), Quaternion.identity);
 		goBagItemBtn.GetComponent<Transform>().parent = m_goContainer.GetComponent<Transform>();

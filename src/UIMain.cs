@@ -337,15 +337,15 @@ public class UIMain : MonoBehaviour {
 	{
 		if( m_curPage == UIPage.Char )
 		{
-			return (m_goCurPage.GetComponent<CharPage> () as CharPage).doPageOut(bMain);
+			return m_goCurPage.GetComponent<CharPage> ().doPageOut(bMain);
 		} 
 		else if( m_curPage == UIPage.Exchange )
 		{
-			return (m_goCurPage.GetComponent<ExchangePage> () as ExchangePage).doPageOut(bMain);
+			return m_goCurPage.GetComponent<ExchangePage> ().doPageOut(bMain);
 		}
 		else if( m_curPage == UIPage.Upgrade )
 		{
-			return (m_goCurPage.GetComponent<UpgradePage> () as UpgradePage).doPageOut(bMain);
+			return m_goCurPage.GetComponent<UpgradePage> ().doPageOut(bMain);
 		}
 		return false;
 	}
@@ -374,43 +374,43 @@ public class UIMain : MonoBehaviour {
 	{
 		if( m_curPage == UIPage.Char )
 		{
-			return (m_goCurPage.GetComponent<CharPage> () as CharPage).doPageIn (bMain);
+			return m_goCurPage.GetComponent<CharPage> ().doPageIn (bMain);
 		} 
 		else if( m_curPage == UIPage.Section )
 		{
-			return (m_goCurPage.GetComponent<SectionPage> () as SectionPage).doPageIn(bMain);
+			return m_goCurPage.GetComponent<SectionPage> ().doPageIn(bMain);
 		}
 		else if( m_curPage == UIPage.Stage )
 		{
-			return (m_goCurPage.GetComponent<StagePage> () as StagePage).doPageIn(bMain);
+			return m_goCurPage.GetComponent<StagePage> ().doPageIn(bMain);
 		}
 		else if( m_curPage == UIPage.Main )
 		{
-			return (m_goCurPage.GetComponent<MainPage> () as MainPage).doPageIn(bMain);
+			return m_goCurPage.GetComponent<MainPage> ().doPageIn(bMain);
 		}
 		else if( m_curPage == UIPage.Battle )
 		{
-			return (m_goCurPage.GetComponent<GameBattle> () as GameBattle).doPageIn(bMain);
+			return m_goCurPage.GetComponent<GameBattle> ().doPageIn(bMain);
 		}
 		else if( m_curPage == UIPage.RaidBattle )
 		{
-			return (m_goCurPage.GetComponent<RaidGameBattle> () as RaidGameBattle).doPageIn(bMain);
+			return m_goCurPage.GetComponent<RaidGameBattle> ().doPageIn(bMain);
 		}
 		else if( m_curPage == UIPage.Event )
 		{
-			return (m_goCurPage.GetComponent<EventPage> () as EventPage).doPageIn(bMain);
+			return m_goCurPage.GetComponent<EventPage> ().doPageIn(bMain);
 		}
 		else if( m_curPage == UIPage.Bag )
 		{
-			return (m_goCurPage.GetComponent<BagPage> () as BagPage).doPageIn(bMain);
+			return m_goCurPage.GetComponent<BagPage> ().doPageIn(bMain);
 		}
 		else if( m_curPage == UIPage.RaidStage )
 		{
-			return (m_goCurPage.GetComponent<RaidStagePage> () as RaidStagePage).doPageIn(bMain);
+			return m_goCurPage.GetComponent<RaidStagePage> ().doPageIn(bMain);
 		}
 		else if( m_curPage == UIPage.RaidRoom )
 		{
-			return (m_goCurPage.GetComponent<RaidRoomPage> () as RaidRoomPage).doPageIn(bMain);
+			return m_goCurPage.GetComponent<RaidRoomPage> ().doPageIn(bMain);
 		}
 		return false;
 	}

@@ -46,7 +46,7 @@ public class UIMenu : MonoBehaviour
 
 		this.m_gameMain = GameConfig.getInstance().Stage.GetComponent<GameMain>();
 		
-		this.m_goCardSprPrefab = (GameObject)Resources.Load<GameObject>("Prefabs/UIEnd/CardSpr");
+		this.m_goCardSprPrefab = Resources.Load<GameObject>("Prefabs/UIEnd/CardSpr");
 
 		this.m_goCharBody.GetComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>("Textures/UIBattle/char_body" + AccData.getInstance().m_iCharId);
 		// Character 4's body sprite is placed much higher than the others; any new character id

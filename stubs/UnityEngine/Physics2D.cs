@@ -128,7 +128,7 @@ namespace UnityEngine
                     foreach (Collider2D c in mine)
                     {
                         if (c.isTrigger || body.isKinematic) continue;
-                        Vector2 at = (Vector2)c.worldCenter + (Vector2)(tryPos - pos);
+                        Vector2 at = c.worldCenter + (Vector2)(tryPos - pos);
                         foreach (Collider2D o in all)
                             if (o != c && blocks(o) && collides(c, o) && overlaps(c, at, o, o.worldCenter) && !overlaps(c, c.worldCenter, o, o.worldCenter)) { blocked = true; break; }
                         if (blocked) break;
@@ -148,7 +148,7 @@ namespace UnityEngine
         {
             foreach (Collider2D c in body.gameObject.GetComponents<Collider2D>())
                 foreach (Collider2D o in all)
-                    if (o != c && blocks(o) && collides(c, o) && overlaps(c, (Vector2)c.worldCenter + (Vector2)delta, o, o.worldCenter))
+                    if (o != c && blocks(o) && collides(c, o) && overlaps(c, c.worldCenter + (Vector2)delta, o, o.worldCenter))
                     {
                         long k = key(c, o);
                         if (s_setContact.Add(k)) sendEnter(c, o, false);
