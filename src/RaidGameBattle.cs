@@ -90,7 +90,7 @@ public class RaidGameBattle : MonoBehaviour
 
                 // Polls about twice a second instead of every frame while the server gathers the
                 // team.
-                if ((double)this.m_fSyncElapseTime >= 0.5)
+                if (this.m_fSyncElapseTime >= 0.5)
                 {
                     this.m_fSyncElapseTime = 0.0f;
                     this.chkRaidSync();
@@ -154,7 +154,7 @@ public class RaidGameBattle : MonoBehaviour
         // dropped. With a 1/3 s period at 60 fps a push goes out about every 20 to 21 frames. The
         // frame that ends the battle pushes at once: it may hold the killing blow, and no push follows.
         this.m_fPushElapseTime += this.m_fElapseTime;
-        if ((double)this.m_fPushElapseTime >= (double)this.m_fPushPeriod || this.m_state == RaidGameBattle.State.End)
+        if (this.m_fPushElapseTime >= this.m_fPushPeriod || this.m_state == RaidGameBattle.State.End)
         {
             this.m_fPushElapseTime = 0.0f;
             this.pushRaidData();
@@ -164,7 +164,7 @@ public class RaidGameBattle : MonoBehaviour
         }
 
         this.m_fGetElapseTime += this.m_fElapseTime;
-        if ((double)this.m_fGetElapseTime >= (double)this.m_fGetPeriod)
+        if (this.m_fGetElapseTime >= this.m_fGetPeriod)
         {
             this.m_fGetElapseTime = 0.0f;
             this.getRaidData();
@@ -662,7 +662,7 @@ public class RaidGameBattle : MonoBehaviour
                 Vector3 vLen = VectorMath.getInstance().minus(vPlayer, vExit);
                 float fLen = VectorMath.getInstance().magnitude(vLen);
 
-                if ((double)fLen <= 50.0)
+                if (fLen <= 50.0)
                     return true;
             }
         }
@@ -736,7 +736,7 @@ public class RaidGameBattle : MonoBehaviour
         else if (xmlRule.Attributes["time"] != null)
         {
             float fTimeLimit = float.Parse(xmlRule.Attributes["time"].Value);
-            if ((double)AccData.getInstance().m_fBattleTime > (double)fTimeLimit)
+            if (AccData.getInstance().m_fBattleTime > fTimeLimit)
             {
                 this.m_state = RaidGameBattle.State.End;
                 this.showLoseEffect();
@@ -791,7 +791,7 @@ public class RaidGameBattle : MonoBehaviour
         TeamData teamBase = worldPlayer.m_baseTeamData;
         TeamData teamCur = teamBase.m_curData;
 
-        if ((double)teamCur.m_fHp <= 0.0f)
+        if (teamCur.m_fHp <= 0.0f)
             return true;
 
         return false;

@@ -419,10 +419,10 @@ public class RaidUIFullMap : MonoBehaviour
 				gameObject.GetComponent<Transform> ().parent = this.m_goContain.GetComponent<Transform> ();
 				// Room cells are m_iCellSize (64) units wide, the centre is half a cell back, and
 				// y is negated because rows grow downward; room x 3, y 2 gives (160, -96).
-				gameObject.GetComponent<Transform> ().localPosition = new Vector3 (((float)roomData.m_iRoomX - 0.5f) * (float)this.m_iCellSize, -((float)roomData.m_iRoomY - 0.5f) * (float)this.m_iCellSize, 0f);
+				gameObject.GetComponent<Transform> ().localPosition = new Vector3 ((roomData.m_iRoomX - 0.5f) * this.m_iCellSize, -(roomData.m_iRoomY - 0.5f) * this.m_iCellSize, 0f);
 				// The room sprite is scaled by a quarter of the room size in cells times the cell
 				// size, so a room 8 cells wide has x scale 128.
-				gameObject.GetComponent<Transform> ().localScale = new Vector3 ((float)roomData.m_iRoomW / 4f * (float)this.m_iCellSize, (float)roomData.m_iRoomH / 4f * (float)this.m_iCellSize, 1f);
+				gameObject.GetComponent<Transform> ().localScale = new Vector3 (roomData.m_iRoomW / 4f * this.m_iCellSize, roomData.m_iRoomH / 4f * this.m_iCellSize, 1f);
 				this.m_dictRoom [roomData].Add (gameObject);
 				int i = 0;
 				int count = roomData.m_listWallBounds.Count;
@@ -436,35 +436,35 @@ public class RaidUIFullMap : MonoBehaviour
 						if (wallBounds.m_wallType == WallBounds.WallType.TopConnect && roomData.m_iTopDeadend != 0) {
 								// Top wall: from the dead end edge down to the wall's yMax, one
 								// cell wide. With yMax 6 and dead end 3, height is 3.5 cells.
-								rect = new Rect (wallBounds.m_rcBounds.xMin, (float)roomData.m_iTopDeadend - 0.5f, 1f, wallBounds.m_rcBounds.yMax - ((float)roomData.m_iTopDeadend - 0.5f));
+								rect = new Rect (wallBounds.m_rcBounds.xMin, roomData.m_iTopDeadend - 0.5f, 1f, wallBounds.m_rcBounds.yMax - (roomData.m_iTopDeadend - 0.5f));
 								if (Mathf.RoundToInt (rect.height) < 1) {
 										continue;
 								}
-								rect = new Rect (rect.xMin * (float)this.m_iCellSize, rect.yMin * (float)this.m_iCellSize, rect.width * (float)this.m_iCellSize, rect.height * (float)this.m_iCellSize);
+								rect = new Rect (rect.xMin * this.m_iCellSize, rect.yMin * this.m_iCellSize, rect.width * this.m_iCellSize, rect.height * this.m_iCellSize);
 						} else if (wallBounds.m_wallType == WallBounds.WallType.BotConnect && roomData.m_iBotDeadend != 0) {
 								// Bottom wall: from the wall's yMin down to the dead end's far
 								// edge (value plus 0.5).
-								rect = new Rect (wallBounds.m_rcBounds.xMin, wallBounds.m_rcBounds.yMin, 1f, (float)roomData.m_iBotDeadend + 0.5f - wallBounds.m_rcBounds.yMin);
+								rect = new Rect (wallBounds.m_rcBounds.xMin, wallBounds.m_rcBounds.yMin, 1f, roomData.m_iBotDeadend + 0.5f - wallBounds.m_rcBounds.yMin);
 								if (Mathf.RoundToInt (rect.height) < 1) {
 										continue;
 								}
-								rect = new Rect (rect.xMin * (float)this.m_iCellSize, rect.yMin * (float)this.m_iCellSize, rect.width * (float)this.m_iCellSize, rect.height * (float)this.m_iCellSize);
+								rect = new Rect (rect.xMin * this.m_iCellSize, rect.yMin * this.m_iCellSize, rect.width * this.m_iCellSize, rect.height * this.m_iCellSize);
 						} else if (wallBounds.m_wallType == WallBounds.WallType.LeftConnect && roomData.m_iLeftDeadend != 0) {
-								rect = new Rect ((float)roomData.m_iLeftDeadend - 0.5f, wallBounds.m_rcBounds.yMin, wallBounds.m_rcBounds.xMax - ((float)roomData.m_iLeftDeadend - 0.5f), 1f);
+								rect = new Rect (roomData.m_iLeftDeadend - 0.5f, wallBounds.m_rcBounds.yMin, wallBounds.m_rcBounds.xMax - (roomData.m_iLeftDeadend - 0.5f), 1f);
 								if (Mathf.RoundToInt (rect.width) < 1) {
 										continue;
 								}
-								rect = new Rect (rect.xMin * (float)this.m_iCellSize, rect.yMin * (float)this.m_iCellSize, rect.width * (float)this.m_iCellSize, rect.height * (float)this.m_iCellSize);
+								rect = new Rect (rect.xMin * this.m_iCellSize, rect.yMin * this.m_iCellSize, rect.width * this.m_iCellSize, rect.height * this.m_iCellSize);
 						} else if (wallBounds.m_wallType == WallBounds.WallType.RightConnect && roomData.m_iRightDeadend != 0) {
-								rect = new Rect (wallBounds.m_rcBounds.xMin, wallBounds.m_rcBounds.yMin, (float)roomData.m_iRightDeadend + 0.5f - wallBounds.m_rcBounds.xMin, 1f);
+								rect = new Rect (wallBounds.m_rcBounds.xMin, wallBounds.m_rcBounds.yMin, roomData.m_iRightDeadend + 0.5f - wallBounds.m_rcBounds.xMin, 1f);
 								if (Mathf.RoundToInt (rect.width) < 1) {
 										continue;
 								}
-								rect = new Rect (rect.xMin * (float)this.m_iCellSize, rect.yMin * (float)this.m_iCellSize, rect.width * (float)this.m_iCellSize, rect.height * (float)this.m_iCellSize);
+								rect = new Rect (rect.xMin * this.m_iCellSize, rect.yMin * this.m_iCellSize, rect.width * this.m_iCellSize, rect.height * this.m_iCellSize);
 						} else {
 								// Walls with no dead end keep their own bounds, converted from
 								// cells to units.
-								rect = new Rect (wallBounds.m_rcBounds.xMin * (float)this.m_iCellSize, wallBounds.m_rcBounds.yMin * (float)this.m_iCellSize, wallBounds.m_rcBounds.width * (float)this.m_iCellSize, wallBounds.m_rcBounds.height * (float)this.m_iCellSize);
+								rect = new Rect (wallBounds.m_rcBounds.xMin * this.m_iCellSize, wallBounds.m_rcBounds.yMin * this.m_iCellSize, wallBounds.m_rcBounds.width * this.m_iCellSize, wallBounds.m_rcBounds.height * this.m_iCellSize);
 						}
 						if (wallBounds.m_wallType == WallBounds.WallType.Wall || wallBounds.m_wallType == WallBounds.WallType.TopConnect || wallBounds.m_wallType == WallBounds.WallType.BotConnect || wallBounds.m_wallType == WallBounds.WallType.LeftConnect || wallBounds.m_wallType == WallBounds.WallType.RightConnect) {
 								gameObject2 = (GameObject)UnityEngine.Object.Instantiate (this.m_goMapWallPrefab, new Vector3 (0f, 0f, 0f), Quaternion.identity);
@@ -520,8 +520,8 @@ public class RaidUIFullMap : MonoBehaviour
 						gameObject4.layer = 0;
 						gameObject4.GetComponentInChildren<SpriteRenderer> ().gameObject.layer = 0;
 						gameObject4.GetComponent<Transform> ().parent = this.m_goContain.GetComponent<Transform> ();
-						gameObject4.GetComponent<Transform> ().localPosition = new Vector3 (((float)roomData.m_iRoomX - 0.5f) * (float)this.m_iCellSize, -((float)roomData.m_iRoomY - 0.5f) * (float)this.m_iCellSize, -8f);
-						gameObject4.GetComponent<Transform> ().localScale = new Vector3 ((float)roomData.m_iRoomW / 4f * (float)this.m_iCellSize, (float)roomData.m_iRoomH / 4f * (float)this.m_iCellSize, 1f);
+						gameObject4.GetComponent<Transform> ().localPosition = new Vector3 ((roomData.m_iRoomX - 0.5f) * this.m_iCellSize, -(roomData.m_iRoomY - 0.5f) * this.m_iCellSize, -8f);
+						gameObject4.GetComponent<Transform> ().localScale = new Vector3 (roomData.m_iRoomW / 4f * this.m_iCellSize, roomData.m_iRoomH / 4f * this.m_iCellSize, 1f);
 						this.m_dictRoom [roomData].Add (gameObject4);
 				}
 		}
