@@ -139,13 +139,13 @@ public class RaidUIFullMap : MonoBehaviour
 						}
 						this.m_goView.GetComponent<ScrollView> ().m_dragType = ScrollView.DragType.Free;
 						// Half the spare room on each axis, so the content starts centred; with
-						// gameW 960 and a 640-wide map, num is 160. A larger map gives a negative
+						// gameW 960 and a 640-wide map, fOffsetX is 160. A larger map gives a negative
 						// offset.
-						float num = (gameW - rect2d.width) / 2f;
-						float num2 = (gameH - rect2d.height) / 2f;
+						float fOffsetX = (gameW - rect2d.width) / 2f;
+						float fOffsetY = (gameH - rect2d.height) / 2f;
 						// The rect's y holds the top edge (see get2DRenderRect), which is why y is
 						// negated with the offset inside while x is negated alone.
-						this.m_goContain.GetComponent<Transform> ().localPosition = new Vector3 (-rect2d.x + num, -(rect2d.y + num2), -1f);
+						this.m_goContain.GetComponent<Transform> ().localPosition = new Vector3 (-rect2d.x + fOffsetX, -(rect2d.y + fOffsetY), -1f);
 						// Clicks anywhere on this object come through here; only the enter button
 						// is acted on.
 						base.gameObject.AddComponent<TouchEventListener> ().setEventType (TouchEvent.EventType.Click).addCallback (new TouchEventListener.doEventCallback (this.doTouchCallback));
@@ -155,19 +155,19 @@ public class RaidUIFullMap : MonoBehaviour
 
 		protected void clearOutViewMonster ()
 		{
-				GameObject gameObject = null;
+				GameObject goSpr = null;
 				int i = 0;
 				// Removing while going forward: count and i are both stepped back after each
 				// removal, so the element that shifts into slot i is still checked.
 				for (int count = this.m_listLastMonster.Count; i < count; i++) {
-						gameObject = this.m_listLastMonster [i];
-						if (!this.m_listCurMonster.Contains (gameObject)) {
+						goSpr = this.m_listLastMonster [i];
+						if (!this.m_listCurMonster.Contains (goSpr)) {
 								// Throws KeyNotFoundException if a monster is in m_listLastMonster
 								// but not in m_dictMonster; drawInViewMonster always adds to both
 								// together.
-								UnityEngine.Object.Destroy (this.m_dictMonster [gameObject]);
-								this.m_listLastMonster.Remove (gameObject);
-								this.m_dictMonster.Remove (gameObject);
+								UnityEngine.Object.Destroy (this.m_dictMonster [goSpr]);
+								this.m_listLastMonster.Remove (goSpr);
+								this.m_dictMonster.Remove (goSpr);
 								count--;
 								i--;
 						}
@@ -177,14 +177,14 @@ public class RaidUIFullMap : MonoBehaviour
 		protected void initMapExit ()
 		{
 				if (this.m_goExitSpr != null) {
-						GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate (this.m_goMapExitPrefab, new Vector3 (0f, 0f, 0f), Quaternion.identity);
-						gameObject.layer = 0;
-						gameObject.GetComponentInChildren<SpriteRenderer> ().gameObject.layer = 0;
-						gameObject.GetComponent<Transform> ().parent = this.m_goContain.GetComponent<Transform> ();
-						gameObject.GetComponent<Transform> ().localPosition = new Vector3 (0f, 0f, -5f);
+						GameObject goMapExit = (GameObject)UnityEngine.Object.Instantiate (this.m_goMapExitPrefab, new Vector3 (0f, 0f, 0f), Quaternion.identity);
+						goMapExit.layer = 0;
+						goMapExit.GetComponentInChildren<SpriteRenderer> ().gameObject.layer = 0;
+						goMapExit.GetComponent<Transform> ().parent = this.m_goContain.GetComponent<Transform> ();
+						goMapExit.GetComponent<Transform> ().localPosition = new Vector3 (0f, 0f, -5f);
 						// Exit marker z scale is 5 while the other markers use 1.
-						gameObject.GetComponent<Transform> ().localScale = new Vector3 (16f, 16f, 5f);
-						this.m_goMapExit = gameObject;
+						goMapExit.GetComponent<Transform> ().localScale = new Vector3 (16f, 16f, 5f);
+						this.m_goMapExit = goMapExit;
 				}
 		}
 
@@ -199,13 +199,13 @@ public class RaidUIFullMap : MonoBehaviour
 		protected void initMapBoss ()
 		{
 				if (this.m_goBossSpr != null) {
-						GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate (this.m_goMapBossPrefab, new Vector3 (0f, 0f, 0f), Quaternion.identity);
-						gameObject.layer = 0;
-						gameObject.GetComponentInChildren<SpriteRenderer> ().gameObject.layer = 0;
-						gameObject.GetComponent<Transform> ().parent = this.m_goContain.GetComponent<Transform> ();
-						gameObject.GetComponent<Transform> ().localPosition = new Vector3 (0f, 0f, -5f);
-						gameObject.GetComponent<Transform> ().localScale = new Vector3 (16f, 16f, 1f);
-						this.m_goMapBoss = gameObject;
+						GameObject goMapBoss = (GameObject)UnityEngine.Object.Instantiate (this.m_goMapBossPrefab, new Vector3 (0f, 0f, 0f), Quaternion.identity);
+						goMapBoss.layer = 0;
+						goMapBoss.GetComponentInChildren<SpriteRenderer> ().gameObject.layer = 0;
+						goMapBoss.GetComponent<Transform> ().parent = this.m_goContain.GetComponent<Transform> ();
+						goMapBoss.GetComponent<Transform> ().localPosition = new Vector3 (0f, 0f, -5f);
+						goMapBoss.GetComponent<Transform> ().localScale = new Vector3 (16f, 16f, 1f);
+						this.m_goMapBoss = goMapBoss;
 				}
 		}
 
@@ -219,60 +219,60 @@ public class RaidUIFullMap : MonoBehaviour
 
 		protected void drawInViewMonster ()
 		{
+				GameObject goMapMonster = null;
 				GameObject goMonsterSpr = null;
-				GameObject goMonsterSpr2 = null;
 				// Monsters already in m_dictMonster only have their marker moved; new ones get a
 				// marker and are recorded in both the dictionary and the last-seen list.
 				for (int i = 0; i < this.m_listCurMonster.Count; i++) {
-						goMonsterSpr2 = this.m_listCurMonster [i];
-						if (!this.m_dictMonster.ContainsKey (goMonsterSpr2)) {
-								goMonsterSpr = this.drawMapMonster (goMonsterSpr2);
-								this.m_dictMonster [goMonsterSpr2] = goMonsterSpr;
-								this.m_listLastMonster.Add (goMonsterSpr2);
+						goMonsterSpr = this.m_listCurMonster [i];
+						if (!this.m_dictMonster.ContainsKey (goMonsterSpr)) {
+								goMapMonster = this.drawMapMonster (goMonsterSpr);
+								this.m_dictMonster [goMonsterSpr] = goMapMonster;
+								this.m_listLastMonster.Add (goMonsterSpr);
 						} else {
-								Vector3 localPosition = goMonsterSpr2.GetComponent<Transform> ().localPosition;
-								goMonsterSpr = this.m_dictMonster [goMonsterSpr2];
-								goMonsterSpr.GetComponent<Transform> ().localPosition = new Vector3 (localPosition.x, localPosition.y, -4f);
+								Vector3 localPosition = goMonsterSpr.GetComponent<Transform> ().localPosition;
+								goMapMonster = this.m_dictMonster [goMonsterSpr];
+								goMapMonster.GetComponent<Transform> ().localPosition = new Vector3 (localPosition.x, localPosition.y, -4f);
 						}
 				}
 		}
 
 		protected GameObject drawMapMonster (GameObject goMonsterSpr)
 		{
-				GameObject gameObject = null;
-				WorldMonster component = goMonsterSpr.GetComponent<WorldMonster> ();
+				GameObject goMapMonster = null;
+				WorldMonster worldMonster = goMonsterSpr.GetComponent<WorldMonster> ();
 				// Once the last room is cleared, monsters in it are drawn with the boss marker
 				// instead of the normal monster marker.
-				if (AccData.getInstance ().m_bClearLastRoom && component.m_roomData == this.m_lastRoomData) {
-						gameObject = (GameObject)UnityEngine.Object.Instantiate (this.m_goMapBossPrefab, new Vector3 (0f, 0f, 0f), Quaternion.identity);
+				if (AccData.getInstance ().m_bClearLastRoom && worldMonster.m_roomData == this.m_lastRoomData) {
+						goMapMonster = (GameObject)UnityEngine.Object.Instantiate (this.m_goMapBossPrefab, new Vector3 (0f, 0f, 0f), Quaternion.identity);
 				} else {
-						gameObject = (GameObject)UnityEngine.Object.Instantiate (this.m_goMapMonsterPrefab, new Vector3 (0f, 0f, 0f), Quaternion.identity);
+						goMapMonster = (GameObject)UnityEngine.Object.Instantiate (this.m_goMapMonsterPrefab, new Vector3 (0f, 0f, 0f), Quaternion.identity);
 				}
-				gameObject.GetComponentInChildren<SpriteRenderer> ().gameObject.layer = 0;
-				gameObject.layer = 0;
+				goMapMonster.GetComponentInChildren<SpriteRenderer> ().gameObject.layer = 0;
+				goMapMonster.layer = 0;
 				Vector3 localPosition = goMonsterSpr.GetComponent<Transform> ().localPosition;
-				gameObject.GetComponent<Transform> ().parent = this.m_goContain.GetComponent<Transform> ();
-				gameObject.GetComponent<Transform> ().localPosition = new Vector3 (localPosition.x, localPosition.y, -4f);
-				gameObject.GetComponent<Transform> ().localScale = new Vector3 (16f, 16f, 1f);
-				return gameObject;
+				goMapMonster.GetComponent<Transform> ().parent = this.m_goContain.GetComponent<Transform> ();
+				goMapMonster.GetComponent<Transform> ().localPosition = new Vector3 (localPosition.x, localPosition.y, -4f);
+				goMapMonster.GetComponent<Transform> ().localScale = new Vector3 (16f, 16f, 1f);
+				return goMapMonster;
 		}
 
 		protected void initRaidPlayer ()
 		{
 				int i = 0;
-				GameObject gameObject = null;
-				GameObject gameObject2 = null;
+				GameObject goMapRaidPlayer = null;
+				GameObject goRaidPlayer = null;
 				i = 0;
 				for (int count = this.m_listPlayer.Count; i < count; i++) {
-						gameObject2 = this.m_listPlayer [i];
+						goRaidPlayer = this.m_listPlayer [i];
 						// The local player is skipped; it gets its own marker from initMapPlayer.
-						if (!(gameObject2 == this.m_goPlayerSpr)) {
-								gameObject = (GameObject)UnityEngine.Object.Instantiate (this.m_goMapRaidPlayerPrefab, new Vector3 (0f, 0f, 0f), Quaternion.identity);
-								gameObject.GetComponent<Transform> ().parent = this.m_goContain.GetComponent<Transform> ();
-								gameObject.GetComponent<Transform> ().localPosition = new Vector3 (0f, 0f, -4f);
-								gameObject.GetComponent<Transform> ().localScale = new Vector3 (16f, 16f, 1f);
+						if (!(goRaidPlayer == this.m_goPlayerSpr)) {
+								goMapRaidPlayer = (GameObject)UnityEngine.Object.Instantiate (this.m_goMapRaidPlayerPrefab, new Vector3 (0f, 0f, 0f), Quaternion.identity);
+								goMapRaidPlayer.GetComponent<Transform> ().parent = this.m_goContain.GetComponent<Transform> ();
+								goMapRaidPlayer.GetComponent<Transform> ().localPosition = new Vector3 (0f, 0f, -4f);
+								goMapRaidPlayer.GetComponent<Transform> ().localScale = new Vector3 (16f, 16f, 1f);
 								// Add throws if the same player object appears twice in the list.
-								this.m_dictMapPlayer.Add (gameObject2, gameObject);
+								this.m_dictMapPlayer.Add (goRaidPlayer, goMapRaidPlayer);
 						}
 				}
 		}
@@ -281,43 +281,43 @@ public class RaidUIFullMap : MonoBehaviour
 		{
 				int i = 0;
 				Vector3 localPosition;
-				WorldPlayer component = null;
-				GameObject gameObject = null;
-				GameObject gameObject2 = null;
+				WorldPlayer worldPlayer = null;
+				GameObject goMapRaidPlayer = null;
+				GameObject goRaidPlayer = null;
 				List<GameObject> listRaidPlayer = this.m_listPlayer;
 				i = 0;
 				for (int count = listRaidPlayer.Count; i < count; i++) {
-						gameObject2 = listRaidPlayer [i];
-						if (!(gameObject2 == this.m_goPlayerSpr)) {
+						goRaidPlayer = listRaidPlayer [i];
+						if (!(goRaidPlayer == this.m_goPlayerSpr)) {
 								// Needs initRaidPlayer to have run on the same list; a player
 								// added to the list after that has no entry and the lookup throws.
-								gameObject = this.m_dictMapPlayer [gameObject2];
-								component = gameObject2.GetComponent<WorldPlayer> ();
-								localPosition = gameObject2.GetComponent<Transform> ().localPosition;
+								goMapRaidPlayer = this.m_dictMapPlayer [goRaidPlayer];
+								worldPlayer = goRaidPlayer.GetComponent<WorldPlayer> ();
+								localPosition = goRaidPlayer.GetComponent<Transform> ().localPosition;
 								// The angle is negated, so m_fRotate is taken as clockwise while
 								// AngleAxis about +z turns counter-clockwise.
-								gameObject.GetComponent<Transform> ().localRotation = Quaternion.AngleAxis (-component.m_fRotate, Vector3.forward);
-								gameObject.GetComponent<Transform> ().localPosition = new Vector3 (localPosition.x, localPosition.y, -4f);
+								goMapRaidPlayer.GetComponent<Transform> ().localRotation = Quaternion.AngleAxis (-worldPlayer.m_fRotate, Vector3.forward);
+								goMapRaidPlayer.GetComponent<Transform> ().localPosition = new Vector3 (localPosition.x, localPosition.y, -4f);
 						}
 				}
 		}
 
 		protected void initMapPlayer ()
 		{
-				GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate (this.m_goMapPlayerPrefab, new Vector3 (0f, 0f, 0f), Quaternion.identity);
-				gameObject.layer = 0;
-				gameObject.GetComponentInChildren<SpriteRenderer> ().gameObject.layer = 0;
-				gameObject.GetComponent<Transform> ().parent = this.m_goContain.GetComponent<Transform> ();
-				gameObject.GetComponent<Transform> ().localPosition = new Vector3 (0f, 0f, -4f);
-				gameObject.GetComponent<Transform> ().localScale = new Vector3 (16f, 16f, 1f);
-				this.m_goMapPlayer = gameObject;
+				GameObject goMapPlayer = (GameObject)UnityEngine.Object.Instantiate (this.m_goMapPlayerPrefab, new Vector3 (0f, 0f, 0f), Quaternion.identity);
+				goMapPlayer.layer = 0;
+				goMapPlayer.GetComponentInChildren<SpriteRenderer> ().gameObject.layer = 0;
+				goMapPlayer.GetComponent<Transform> ().parent = this.m_goContain.GetComponent<Transform> ();
+				goMapPlayer.GetComponent<Transform> ().localPosition = new Vector3 (0f, 0f, -4f);
+				goMapPlayer.GetComponent<Transform> ().localScale = new Vector3 (16f, 16f, 1f);
+				this.m_goMapPlayer = goMapPlayer;
 		}
 
 		protected void updateMapPlayer ()
 		{
-				WorldPlayer component = this.m_goPlayerSpr.GetComponent<WorldPlayer> ();
+				WorldPlayer worldPlayer = this.m_goPlayerSpr.GetComponent<WorldPlayer> ();
 				Vector3 localPosition = this.m_goPlayerSpr.GetComponent<Transform> ().localPosition;
-				this.m_goMapPlayer.GetComponent<Transform> ().localRotation = Quaternion.AngleAxis (-component.m_fRotate, Vector3.forward);
+				this.m_goMapPlayer.GetComponent<Transform> ().localRotation = Quaternion.AngleAxis (-worldPlayer.m_fRotate, Vector3.forward);
 				this.m_goMapPlayer.GetComponent<Transform> ().localPosition = new Vector3 (localPosition.x, localPosition.y, -4f);
 		}
 
@@ -377,9 +377,9 @@ public class RaidUIFullMap : MonoBehaviour
 		protected void clearRoomItem (RoomData roomData)
 		{
 				int i = 0;
-				List<GameObject> list = this.m_dictRoom [roomData];
-				for (int count = list.Count; i < count; i++) {
-						UnityEngine.Object.Destroy (list [i]);
+				List<GameObject> listItem = this.m_dictRoom [roomData];
+				for (int count = listItem.Count; i < count; i++) {
+						UnityEngine.Object.Destroy (listItem [i]);
 				}
 		}
 
@@ -387,46 +387,46 @@ public class RaidUIFullMap : MonoBehaviour
 		{
 				// The union of all child renderer bounds is in world space and is then converted
 				// into the space of the object's parent.
-				Renderer[] componentsInChildren = gameObject.GetComponentsInChildren<Renderer> ();
-				int num = componentsInChildren.Length;
-				Rect zero;
-				zero = default(Rect);
-				if (num > 0) {
-						Bounds bounds = componentsInChildren [0].bounds;
+				Renderer[] renderers = gameObject.GetComponentsInChildren<Renderer> ();
+				int iCount = renderers.Length;
+				Rect rcBounds;
+				rcBounds = default(Rect);
+				if (iCount > 0) {
+						Bounds bounds = renderers [0].bounds;
 						int i = 0;
 						i = 1;
-						while (i < num) {
-								bounds.Encapsulate (componentsInChildren [i].bounds);
+						while (i < iCount) {
+								bounds.Encapsulate (renderers [i].bounds);
 								i++;
 						}
 						Transform parent = gameObject.GetComponent<Transform> ().parent;
-						Vector3 vector = new Vector3 (bounds.min.x, bounds.min.y, 0f);
-						Vector3 vector2 = new Vector3 (bounds.max.x, bounds.max.y, 0f);
-						vector = parent.InverseTransformPoint (vector);
-						vector2 = parent.InverseTransformPoint (vector2);
+						Vector3 vMin = new Vector3 (bounds.min.x, bounds.min.y, 0f);
+						Vector3 vMax = new Vector3 (bounds.max.x, bounds.max.y, 0f);
+						vMin = parent.InverseTransformPoint (vMin);
+						vMax = parent.InverseTransformPoint (vMax);
 						// Rect x is the left edge and y the top edge (max y); width and height are
 						// positive when the parent keeps axes unflipped.
-						zero = new Rect (vector.x, vector2.y, vector2.x - vector.x, vector2.y - vector.y);
+						rcBounds = new Rect (vMin.x, vMax.y, vMax.x - vMin.x, vMax.y - vMin.y);
 				}
-				return zero;
+				return rcBounds;
 		}
 
 		protected void drawRoomItem (RoomData roomData)
 		{
-				GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate (this.m_goMapRoomPrefab, new Vector3 (0f, 0f, 0f), Quaternion.identity);
-				gameObject.layer = 0;
-				gameObject.GetComponentInChildren<SpriteRenderer> ().gameObject.layer = 0;
-				gameObject.GetComponent<Transform> ().parent = this.m_goContain.GetComponent<Transform> ();
+				GameObject goMapRoom = (GameObject)UnityEngine.Object.Instantiate (this.m_goMapRoomPrefab, new Vector3 (0f, 0f, 0f), Quaternion.identity);
+				goMapRoom.layer = 0;
+				goMapRoom.GetComponentInChildren<SpriteRenderer> ().gameObject.layer = 0;
+				goMapRoom.GetComponent<Transform> ().parent = this.m_goContain.GetComponent<Transform> ();
 				// Room cells are m_iCellSize (64) units wide, the centre is half a cell back, and
 				// y is negated because rows grow downward; room x 3, y 2 gives (160, -96).
-				gameObject.GetComponent<Transform> ().localPosition = new Vector3 ((roomData.m_iRoomX - 0.5f) * this.m_iCellSize, -(roomData.m_iRoomY - 0.5f) * this.m_iCellSize, 0f);
+				goMapRoom.GetComponent<Transform> ().localPosition = new Vector3 ((roomData.m_iRoomX - 0.5f) * this.m_iCellSize, -(roomData.m_iRoomY - 0.5f) * this.m_iCellSize, 0f);
 				// The room sprite is scaled by a quarter of the room size in cells times the cell
 				// size, so a room 8 cells wide has x scale 128.
-				gameObject.GetComponent<Transform> ().localScale = new Vector3 (roomData.m_iRoomW / 4f * this.m_iCellSize, roomData.m_iRoomH / 4f * this.m_iCellSize, 1f);
-				this.m_dictRoom [roomData].Add (gameObject);
+				goMapRoom.GetComponent<Transform> ().localScale = new Vector3 (roomData.m_iRoomW / 4f * this.m_iCellSize, roomData.m_iRoomH / 4f * this.m_iCellSize, 1f);
+				this.m_dictRoom [roomData].Add (goMapRoom);
 				int i = 0;
 				int count = roomData.m_listWallBounds.Count;
-				GameObject gameObject2 = null;
+				GameObject goWall = null;
 				for (; i < count; i++) {
 						WallBounds wallBounds = roomData.m_listWallBounds [i];
 						Rect rect;
@@ -467,35 +467,35 @@ public class RaidUIFullMap : MonoBehaviour
 								rect = new Rect (wallBounds.m_rcBounds.xMin * this.m_iCellSize, wallBounds.m_rcBounds.yMin * this.m_iCellSize, wallBounds.m_rcBounds.width * this.m_iCellSize, wallBounds.m_rcBounds.height * this.m_iCellSize);
 						}
 						if (wallBounds.m_wallType == WallBounds.WallType.Wall || wallBounds.m_wallType == WallBounds.WallType.TopConnect || wallBounds.m_wallType == WallBounds.WallType.BotConnect || wallBounds.m_wallType == WallBounds.WallType.LeftConnect || wallBounds.m_wallType == WallBounds.WallType.RightConnect) {
-								gameObject2 = (GameObject)UnityEngine.Object.Instantiate (this.m_goMapWallPrefab, new Vector3 (0f, 0f, 0f), Quaternion.identity);
+								goWall = (GameObject)UnityEngine.Object.Instantiate (this.m_goMapWallPrefab, new Vector3 (0f, 0f, 0f), Quaternion.identity);
 						} else if (wallBounds.m_wallType == WallBounds.WallType.Obstacle) {
-								gameObject2 = (GameObject)UnityEngine.Object.Instantiate (this.m_goMapObstaclePrefab, new Vector3 (0f, 0f, 0f), Quaternion.identity);
+								goWall = (GameObject)UnityEngine.Object.Instantiate (this.m_goMapObstaclePrefab, new Vector3 (0f, 0f, 0f), Quaternion.identity);
 						}
-						gameObject2.layer = 0;
-						gameObject2.GetComponentInChildren<SpriteRenderer> ().gameObject.layer = 0;
-						gameObject2.GetComponent<Transform> ().parent = this.m_goContain.GetComponent<Transform> ();
+						goWall.layer = 0;
+						goWall.GetComponentInChildren<SpriteRenderer> ().gameObject.layer = 0;
+						goWall.GetComponent<Transform> ().parent = this.m_goContain.GetComponent<Transform> ();
 						if (wallBounds.m_wallType == WallBounds.WallType.Obstacle) {
 								// Obstacles sit at z -2, in front of walls at -1 and behind chests
 								// at -3, monsters and players at -4 and the boss and exit at -5.
-								gameObject2.GetComponent<Transform> ().localPosition = new Vector3 (rect.xMin, -rect.yMin, -2f);
+								goWall.GetComponent<Transform> ().localPosition = new Vector3 (rect.xMin, -rect.yMin, -2f);
 						} else {
-								gameObject2.GetComponent<Transform> ().localPosition = new Vector3 (rect.xMin, -rect.yMin, -1f);
+								goWall.GetComponent<Transform> ().localPosition = new Vector3 (rect.xMin, -rect.yMin, -1f);
 						}
 						// Wall and obstacle sprites are scaled against 32 units, so a 64 by 64
 						// rect gives scale 2.
-						gameObject2.GetComponent<Transform> ().localScale = new Vector3 (rect.width / 32f, rect.height / 32f, 1f);
-						this.m_dictRoom [roomData].Add (gameObject2);
+						goWall.GetComponent<Transform> ().localScale = new Vector3 (rect.width / 32f, rect.height / 32f, 1f);
+						this.m_dictRoom [roomData].Add (goWall);
 				}
 				if (roomData.m_goBoxSpr != null) {
 						if (!this.m_dictBox.ContainsKey (roomData)) {
 								Vector3 localPosition = roomData.m_goBoxSpr.GetComponent<Transform> ().localPosition;
-								GameObject gameObject3 = (GameObject)UnityEngine.Object.Instantiate (this.m_goMapBoxPrefab, new Vector3 (0f, 0f, 0f), Quaternion.identity);
-								gameObject3.layer = 0;
-								gameObject3.GetComponentInChildren<SpriteRenderer> ().gameObject.layer = 0;
-								gameObject3.GetComponent<Transform> ().parent = this.m_goContain.GetComponent<Transform> ();
-								gameObject3.GetComponent<Transform> ().localPosition = new Vector3 (localPosition.x, localPosition.y, -3f);
-								gameObject3.GetComponent<Transform> ().localScale = new Vector3 (16f, 16f, 1f);
-								this.m_dictBox [roomData] = gameObject3;
+								GameObject goMapBox = (GameObject)UnityEngine.Object.Instantiate (this.m_goMapBoxPrefab, new Vector3 (0f, 0f, 0f), Quaternion.identity);
+								goMapBox.layer = 0;
+								goMapBox.GetComponentInChildren<SpriteRenderer> ().gameObject.layer = 0;
+								goMapBox.GetComponent<Transform> ().parent = this.m_goContain.GetComponent<Transform> ();
+								goMapBox.GetComponent<Transform> ().localPosition = new Vector3 (localPosition.x, localPosition.y, -3f);
+								goMapBox.GetComponent<Transform> ().localScale = new Vector3 (16f, 16f, 1f);
+								this.m_dictBox [roomData] = goMapBox;
 								this.m_listBox.Add (roomData);
 						}
 						// Rooms with a chest, the cleared last room, the boss room and the exit
@@ -516,13 +516,13 @@ public class RaidUIFullMap : MonoBehaviour
 				// Unvisited rooms get an extra cover sprite at z -8, in front of every other
 				// marker in the room.
 				if (!this.m_listVistiedRoom.Contains (roomData)) {
-						GameObject gameObject4 = (GameObject)UnityEngine.Object.Instantiate (this.m_goMapRoomPrefab2, new Vector3 (0f, 0f, 0f), Quaternion.identity);
-						gameObject4.layer = 0;
-						gameObject4.GetComponentInChildren<SpriteRenderer> ().gameObject.layer = 0;
-						gameObject4.GetComponent<Transform> ().parent = this.m_goContain.GetComponent<Transform> ();
-						gameObject4.GetComponent<Transform> ().localPosition = new Vector3 ((roomData.m_iRoomX - 0.5f) * this.m_iCellSize, -(roomData.m_iRoomY - 0.5f) * this.m_iCellSize, -8f);
-						gameObject4.GetComponent<Transform> ().localScale = new Vector3 (roomData.m_iRoomW / 4f * this.m_iCellSize, roomData.m_iRoomH / 4f * this.m_iCellSize, 1f);
-						this.m_dictRoom [roomData].Add (gameObject4);
+						GameObject goMapRoom2 = (GameObject)UnityEngine.Object.Instantiate (this.m_goMapRoomPrefab2, new Vector3 (0f, 0f, 0f), Quaternion.identity);
+						goMapRoom2.layer = 0;
+						goMapRoom2.GetComponentInChildren<SpriteRenderer> ().gameObject.layer = 0;
+						goMapRoom2.GetComponent<Transform> ().parent = this.m_goContain.GetComponent<Transform> ();
+						goMapRoom2.GetComponent<Transform> ().localPosition = new Vector3 ((roomData.m_iRoomX - 0.5f) * this.m_iCellSize, -(roomData.m_iRoomY - 0.5f) * this.m_iCellSize, -8f);
+						goMapRoom2.GetComponent<Transform> ().localScale = new Vector3 (roomData.m_iRoomW / 4f * this.m_iCellSize, roomData.m_iRoomH / 4f * this.m_iCellSize, 1f);
+						this.m_dictRoom [roomData].Add (goMapRoom2);
 				}
 		}
 
