@@ -2602,7 +2602,7 @@ public class RaidPlayerHandler : MonoBehaviour {
         int iItemIndex;
         Vector3 vTargetPos, vDirect;
         float fDistance = 0;
-        float iItemSpeed = m_fMaxSpeed;
+        float fItemSpeed = m_fMaxSpeed;
         GameObject goDropSpr;
 
         WorldDropItem worldDropItem;
@@ -2619,7 +2619,7 @@ public class RaidPlayerHandler : MonoBehaviour {
             fDistance = VectorMath.getInstance().magnitude(vDirect);
             // The item is picked up once it is closer than 15. Until then it moves 30 units per
             // frame toward the player.
-            if (fDistance < iItemSpeed / 2) { //밀접했을 경우
+            if (fDistance < fItemSpeed / 2) { //밀접했을 경우
                 doDropItemEffect(goDropSpr); //아이템 먹엇을 경우
                 m_listDropItem.Remove(goDropSpr);
                 Destroy(goDropSpr);
@@ -2628,8 +2628,8 @@ public class RaidPlayerHandler : MonoBehaviour {
             else {
                 vDirect = VectorMath.getInstance().normalize(vDirect);
                 vTargetPos = goDropSpr.GetComponent<Transform>().localPosition;
-                vTargetPos.x += vDirect.x * iItemSpeed;
-                vTargetPos.y -= vDirect.y * iItemSpeed;
+                vTargetPos.x += vDirect.x * fItemSpeed;
+                vTargetPos.y -= vDirect.y * fItemSpeed;
                 goDropSpr.GetComponent<Transform>().localPosition = vTargetPos;
             }
         }
@@ -3921,11 +3921,11 @@ public class RaidPlayerHandler : MonoBehaviour {
         // The spread is split into m_iCastNum - 1 steps starting at rotate - angle/2, e.g. 60°
         // over 4 shots gives -30, -10, +10 and +30.
         float fPerAngle = skillData.m_fAngle / (skillData.m_iCastNum - 1);
-        float iCenterAngle = fRotate - skillData.m_fAngle / 2;
+        float fStartAngle = fRotate - skillData.m_fAngle / 2;
 
         int iIndex = 0;
         for (iIndex = 0; iIndex < skillData.m_iCastNum; iIndex++) {
-            initReleaseEffect(goPlayerSpr, skillData, iCenterAngle + (iIndex * fPerAngle), m_goEffectScene, new Vector3(vEntryPos.x, -vEntryPos.y, 0));
+            initReleaseEffect(goPlayerSpr, skillData, fStartAngle + (iIndex * fPerAngle), m_goEffectScene, new Vector3(vEntryPos.x, -vEntryPos.y, 0));
         }
     }
 

@@ -519,7 +519,7 @@ public class RaidTrapHandler : MonoBehaviour
                 worldTrap.m_trapState = WorldTrap.TrapState.Trap;
 
                 WorldTrapEffect worldTrapEffect = worldTrap.m_goReleaseTrap.GetComponentInChildren<WorldTrapEffect>();
-                GameObject goTrapSpr2 = worldTrapEffect.gameObject;
+                GameObject goTrapEffect = worldTrapEffect.gameObject;
                 GameSprite gameSprite = worldTrapEffect.m_goSpr.GetComponent<GameSprite>();
 
                 // The trap returns to idle only when the release animation ends. Hits are possible
@@ -530,7 +530,7 @@ public class RaidTrapHandler : MonoBehaviour
                     worldTrap.m_trapState = WorldTrap.TrapState.End;
                 });
 
-                changeAction(goTrapSpr2, "release", worldTrap.m_fSprSpeed);
+                changeAction(goTrapEffect, "release", worldTrap.m_fSprSpeed);
             }
         }
         else if(worldTrap.m_trapState == WorldTrap.TrapState.Trap)
@@ -608,7 +608,7 @@ public class RaidTrapHandler : MonoBehaviour
                 worldTrap.m_trapState = WorldTrap.TrapState.Trap;
 
                 WorldTrapEffect worldTrapEffect = worldTrap.m_goReleaseTrap.GetComponentInChildren<WorldTrapEffect>();
-                GameObject goTrapSpr2 = worldTrapEffect.gameObject;
+                GameObject goTrapEffect = worldTrapEffect.gameObject;
                 GameSprite gameSprite = worldTrapEffect.m_goSpr.GetComponent<GameSprite>();
 
                 gameSprite.addEndCallback((gameObject2) => 
@@ -617,7 +617,7 @@ public class RaidTrapHandler : MonoBehaviour
                     worldTrap.m_trapState = WorldTrap.TrapState.End;
                 });
 
-                changeAction(goTrapSpr2, "release", worldTrap.m_fSprSpeed);
+                changeAction(goTrapEffect, "release", worldTrap.m_fSprSpeed);
             }
         }
         else if(worldTrap.m_trapState == WorldTrap.TrapState.Trap)

@@ -415,14 +415,14 @@ public class TrapHandler : MonoBehaviour {
 				worldTrap.m_fPeriodElapseTime = 0;
 				worldTrap.m_fDelayElapseTime = 0;
 				worldTrap.m_trapState = WorldTrap.TrapState.Trap;
-				WorldTrapEffect toolTrapEffect = worldTrap.m_goReleaseTrap.GetComponentInChildren<WorldTrapEffect>();
-				GameObject goToolss = toolTrapEffect.gameObject;
-				GameSprite gameSpr = toolTrapEffect.m_goSpr.GetComponent<GameSprite>();
+				WorldTrapEffect worldTrapEffect = worldTrap.m_goReleaseTrap.GetComponentInChildren<WorldTrapEffect>();
+				GameObject goTrapEffect = worldTrapEffect.gameObject;
+				GameSprite gameSpr = worldTrapEffect.m_goSpr.GetComponent<GameSprite>();
 				gameSpr.addEndCallback((GameObject gameObject2)=>{
 					gameSpr.reset();
 					worldTrap.m_trapState = WorldTrap.TrapState.End;
 				});
-				changeAction(goToolss,"release",worldTrap.m_fSprSpeed);		
+				changeAction(goTrapEffect,"release",worldTrap.m_fSprSpeed);		
 
 			}
 		} else if(worldTrap.m_trapState==WorldTrap.TrapState.Trap){
@@ -476,14 +476,14 @@ public class TrapHandler : MonoBehaviour {
 				worldTrap.m_fPeriodElapseTime = 0;
 				worldTrap.m_fDelayElapseTime = 0;
 				worldTrap.m_trapState = WorldTrap.TrapState.Trap;
-				WorldTrapEffect toolTrapEffect = worldTrap.m_goReleaseTrap.GetComponentInChildren<WorldTrapEffect>();
-				GameObject goToolss = toolTrapEffect.gameObject;
-				GameSprite gameSpr = toolTrapEffect.m_goSpr.GetComponent<GameSprite>();
+				WorldTrapEffect worldTrapEffect = worldTrap.m_goReleaseTrap.GetComponentInChildren<WorldTrapEffect>();
+				GameObject goTrapEffect = worldTrapEffect.gameObject;
+				GameSprite gameSpr = worldTrapEffect.m_goSpr.GetComponent<GameSprite>();
 				gameSpr.addEndCallback((GameObject gameObject2)=>{
 					gameSpr.reset();
 					worldTrap.m_trapState = WorldTrap.TrapState.End;
 				});
-				changeAction(goToolss,"release",worldTrap.m_fSprSpeed);		
+				changeAction(goTrapEffect,"release",worldTrap.m_fSprSpeed);		
 
 			}
 		} else if(worldTrap.m_trapState==WorldTrap.TrapState.Trap){

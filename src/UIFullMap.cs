@@ -168,11 +168,11 @@ public class UIFullMap : MonoBehaviour {
 
 			// Half the leftover space centres the map. Example: screen 1136 wide, map 800 wide
 			// gives an offset of 168.
-			float dUp = (bgWidth - rcSrc.width)/2.0f;
-			float dDown = (bgHeigth - rcSrc.height)/2.0f;
+			float fOffsetX = (bgWidth - rcSrc.width)/2.0f;
+			float fOffsetY = (bgHeigth - rcSrc.height)/2.0f;
 
 			// Y is negated because the rect stores its top edge in y and screen Y points up.
-			m_goContain.transform.localPosition = new Vector3(-rcSrc.x + dUp, -(rcSrc.y + dDown), -1.0f);
+			m_goContain.transform.localPosition = new Vector3(-rcSrc.x + fOffsetX, -(rcSrc.y + fOffsetY), -1.0f);
 
 			gameObject.AddComponent<TouchEventListener>().setEventType(TouchEvent.EventType.Click).addCallback(doTouchCallback);
 

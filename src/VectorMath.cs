@@ -84,9 +84,9 @@ public class VectorMath
         return Mathf.Sqrt(v.x*v.x+v.y*v.y+v.z*v.z);
     }
     /**
-     * Except
+     * CrossProduct
      */
-    public Vector3 except(Vector3 vA,Vector3 vB)
+    public Vector3 crossProduct(Vector3 vA,Vector3 vB)
     {
         // Cross product of A and B.
         return new Vector3(vA.y*vB.z-vA.z*vB.y,
