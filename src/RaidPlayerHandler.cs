@@ -18,7 +18,7 @@ public class RaidPlayerHandler : MonoBehaviour {
     
     private GameObject m_goPlayerSpr; //캐릭터
 
-    private float m_fDegToRad = 0.017453292f;
+    private float m_fDegToRad = Mathf.Deg2Rad;
     private float m_fRBodySpd = 45.0f;
     private float m_fElapseTime; //한프레임에 걸린시간
     private float m_fFps = 60.0f;

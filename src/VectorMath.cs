@@ -113,5 +113,5 @@ public class VectorMath
         return Mathf.Acos(dotProduct(normA,normB))/m_fDegToRad;
     }
 
-    private float m_fDegToRad = 0.017453292f; // PI/180
+    private float m_fDegToRad = Mathf.Deg2Rad; // PI/180
 }
