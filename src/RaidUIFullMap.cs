@@ -262,7 +262,6 @@ public class RaidUIFullMap : MonoBehaviour
 				int i = 0;
 				GameObject goMapRaidPlayer = null;
 				GameObject goRaidPlayer = null;
-				i = 0;
 				for (int count = this.m_listPlayer.Count; i < count; i++) {
 						goRaidPlayer = this.m_listPlayer [i];
 						// The local player is skipped; it gets its own marker from initMapPlayer.
@@ -284,10 +283,8 @@ public class RaidUIFullMap : MonoBehaviour
 				WorldPlayer worldPlayer = null;
 				GameObject goMapRaidPlayer = null;
 				GameObject goRaidPlayer = null;
-				List<GameObject> listRaidPlayer = this.m_listPlayer;
-				i = 0;
-				for (int count = listRaidPlayer.Count; i < count; i++) {
-						goRaidPlayer = listRaidPlayer [i];
+				for (int count = this.m_listPlayer.Count; i < count; i++) {
+						goRaidPlayer = this.m_listPlayer [i];
 						if (!(goRaidPlayer == this.m_goPlayerSpr)) {
 								// Needs initRaidPlayer to have run on the same list; a player
 								// added to the list after that has no entry and the lookup throws.
@@ -325,7 +322,6 @@ public class RaidUIFullMap : MonoBehaviour
 		{
 				RoomData roomData = null;
 				int i = 0;
-				i = 0;
 				for (int count = this.m_listBox.Count; i < count; i++) {
 						roomData = this.m_listBox [i];
 						// A chest whose sprite has been destroyed compares equal to null in Unity,
@@ -389,12 +385,10 @@ public class RaidUIFullMap : MonoBehaviour
 				// into the space of the object's parent.
 				Renderer[] renderers = gameObject.GetComponentsInChildren<Renderer> ();
 				int iCount = renderers.Length;
-				Rect rcBounds;
-				rcBounds = default(Rect);
+				Rect rcBounds = default(Rect);
 				if (iCount > 0) {
 						Bounds bounds = renderers [0].bounds;
-						int i = 0;
-						i = 1;
+						int i = 1;
 						while (i < iCount) {
 								bounds.Encapsulate (renderers [i].bounds);
 								i++;
