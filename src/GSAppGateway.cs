@@ -82,12 +82,12 @@ public class GSAppGateway : MonoBehaviour{
 
             if (this.m_jResult != null)
             {
-                JSONObject obj1 = this.m_jResult.optJSONObject("error");
-                if (obj1 != null)
+                JSONObject jError = this.m_jResult.optJSONObject("error");
+                if (jError != null)
                 {
                     if (this.m_failCallback != null)
                     {
-                        this.m_failCallback(obj1);
+                        this.m_failCallback(jError);
                     }
                 }
             }

@@ -665,14 +665,14 @@ public class RaidTrapHandler : MonoBehaviour
             {
                 BuffData buffData = SkillManager.getInstance().getBuffData(worldTrap.m_xmlBuff);
                 WorldPlayer worldPlayer = m_goPlayerSpr.GetComponent<WorldPlayer>();
-                TeamData teamData1 = worldPlayer.m_baseTeamData;
-                TeamData teamData2 = teamData1.m_curData;
+                TeamData teamData = worldPlayer.m_baseTeamData;
+                TeamData teamCur = teamData.m_curData;
 
                 // Buffs are deduplicated by id. A trap hit never stacks a second copy of a buff
                 // the player already has.
-                if(isBuffData(teamData2, buffData) == false)
+                if(isBuffData(teamCur, buffData) == false)
                 {
-                    teamData2.m_listBuff.Add(buffData);
+                    teamCur.m_listBuff.Add(buffData);
                 }
             }
         }

@@ -71,7 +71,7 @@ public class UISkillDetail : MonoBehaviour
 
 		// Every Attributes lookup below reads .Value directly, so a missing attribute or child
 		// node in the XML throws NullReferenceException and the rest of Start does not run.
-		XmlNode pNode1 = XMLManager.getInstance ().getElementById ("skill", pSkillData.m_iSkillId.ToString());
+		XmlNode pNodeSkill = XMLManager.getInstance ().getElementById ("skill", pSkillData.m_iSkillId.ToString());
 
 		string strDes = null;
 
@@ -81,25 +81,25 @@ public class UISkillDetail : MonoBehaviour
 			if (pSkillData.m_skillType == SkillData.SkillType.Active) {
 				// None-type card with Active skill: all four panels are filled, each prefixed
 				// with its own stat from the skill node (fire=SP, water=TP, wind=MP, earth=RP).
-				XmlNode pNodePower = XMLManager.getInstance().getElementById( pNode1, "fire");
-				strDes = "SP:" + pNode1.Attributes ["sp"].Value + "\n" + pNodePower.Attributes ["des"].Value;
+				XmlNode pNodePower = XMLManager.getInstance().getElementById( pNodeSkill, "fire");
+				strDes = "SP:" + pNodeSkill.Attributes ["sp"].Value + "\n" + pNodePower.Attributes ["des"].Value;
 				// Each text is wrapped at 22 before being shown, so the "SP:x" line and the
 				// description both go through the wrapping.
 				strDes = GeneralManager.getInstance ().breakLine (strDes, 22);
 				m_goFireDesText.GetComponent<TextMesh> ().text = strDes;
 
-				XmlNode pNodeSpeed = XMLManager.getInstance().getElementById( pNode1, "water");
-				strDes = "TP:" + pNode1.Attributes ["tp"].Value + "\n" + pNodeSpeed.Attributes ["des"].Value;
+				XmlNode pNodeSpeed = XMLManager.getInstance().getElementById( pNodeSkill, "water");
+				strDes = "TP:" + pNodeSkill.Attributes ["tp"].Value + "\n" + pNodeSpeed.Attributes ["des"].Value;
 				strDes = GeneralManager.getInstance ().breakLine (strDes, 22);
 				m_goWaterDesText.GetComponent<TextMesh> ().text = strDes;
 
-				XmlNode pNodeMax = XMLManager.getInstance().getElementById( pNode1, "wind");
-				strDes = "MP:" + pNode1.Attributes ["mp"].Value + "\n" + pNodeMax.Attributes ["des"].Value;
+				XmlNode pNodeMax = XMLManager.getInstance().getElementById( pNodeSkill, "wind");
+				strDes = "MP:" + pNodeSkill.Attributes ["mp"].Value + "\n" + pNodeMax.Attributes ["des"].Value;
 				strDes = GeneralManager.getInstance ().breakLine (strDes, 22);
 				m_goWindDesText.GetComponent<TextMesh> ().text = strDes;
 
-				XmlNode pNodeRange = XMLManager.getInstance().getElementById( pNode1, "earth");
-				strDes = "RP:" + pNode1.Attributes ["rp"].Value + "\n" + pNodeRange.Attributes ["des"].Value;
+				XmlNode pNodeRange = XMLManager.getInstance().getElementById( pNodeSkill, "earth");
+				strDes = "RP:" + pNodeSkill.Attributes ["rp"].Value + "\n" + pNodeRange.Attributes ["des"].Value;
 				strDes = GeneralManager.getInstance ().breakLine (strDes, 22);
 				m_goEarthDesText.GetComponent<TextMesh> ().text = strDes;
 			} 
@@ -107,23 +107,23 @@ public class UISkillDetail : MonoBehaviour
 			else {
 				// Attribute skills lead each of the four panels with the shared "start"
 				// description and then the panel's own description, instead of a stat value.
-				XmlNode pNodeStart  = XMLManager.getInstance().getElementById( pNode1, "start");
-				XmlNode pNodePower = XMLManager.getInstance().getElementById( pNode1, "fire");
+				XmlNode pNodeStart  = XMLManager.getInstance().getElementById( pNodeSkill, "start");
+				XmlNode pNodePower = XMLManager.getInstance().getElementById( pNodeSkill, "fire");
 				strDes = pNodeStart.Attributes ["des"].Value + "\n" +  pNodePower.Attributes ["des"].Value;
 				strDes = GeneralManager.getInstance ().breakLine (strDes, 22);
 				m_goFireDesText.GetComponent<TextMesh> ().text = strDes;
 
-				XmlNode pNodeSpeed = XMLManager.getInstance().getElementById( pNode1, "water");
+				XmlNode pNodeSpeed = XMLManager.getInstance().getElementById( pNodeSkill, "water");
 				strDes = pNodeStart.Attributes ["des"].Value + "\n" +  pNodeSpeed.Attributes ["des"].Value;
 				strDes = GeneralManager.getInstance ().breakLine (strDes, 22);
 				m_goWaterDesText.GetComponent<TextMesh> ().text = strDes;
 
-				XmlNode pNodeMax = XMLManager.getInstance().getElementById( pNode1, "wind");
+				XmlNode pNodeMax = XMLManager.getInstance().getElementById( pNodeSkill, "wind");
 				strDes = pNodeStart.Attributes ["des"].Value + "\n" +  pNodeMax.Attributes ["des"].Value;
 				strDes = GeneralManager.getInstance ().breakLine (strDes, 22);
 				m_goWindDesText.GetComponent<TextMesh> ().text = strDes;
 
-				XmlNode pNodeRange = XMLManager.getInstance().getElementById( pNode1, "earth");
+				XmlNode pNodeRange = XMLManager.getInstance().getElementById( pNodeSkill, "earth");
 				strDes = pNodeStart.Attributes ["des"].Value + "\n" +  pNodeRange.Attributes ["des"].Value;
 				strDes = GeneralManager.getInstance ().breakLine (strDes, 22);
 				m_goEarthDesText.GetComponent<TextMesh> ().text = strDes;
@@ -143,59 +143,59 @@ public class UISkillDetail : MonoBehaviour
 					m_goFire.SetActive (true);
 					// The single shown panel is moved to one fixed slot, whichever element it is.
 					m_goFire.GetComponent<Transform> ().localPosition = new Vector3 (14f, -270f, -1f);
-					XmlNode pNodePower = XMLManager.getInstance ().getElementById (pNode1, "fire");
-					strDes = "SP:" + pNode1.Attributes ["sp"].Value + "\n" + pNodePower.Attributes ["des"].Value;
+					XmlNode pNodePower = XMLManager.getInstance ().getElementById (pNodeSkill, "fire");
+					strDes = "SP:" + pNodeSkill.Attributes ["sp"].Value + "\n" + pNodePower.Attributes ["des"].Value;
 					strDes = GeneralManager.getInstance ().breakLine (strDes, 22);
 					m_goFireDesText.GetComponent<TextMesh> ().text = strDes;
 				} else if (pSkillData.m_charType == EquipData.CharType.Water) {
 					m_goWater.SetActive (true);
 					m_goWater.GetComponent<Transform> ().localPosition = new Vector3 (14f, -270f, -1f);
-					XmlNode pNodeSpeed = XMLManager.getInstance ().getElementById (pNode1, "water");
-					strDes = "TP:" + pNode1.Attributes ["tp"].Value + "\n" + pNodeSpeed.Attributes ["des"].Value;
+					XmlNode pNodeSpeed = XMLManager.getInstance ().getElementById (pNodeSkill, "water");
+					strDes = "TP:" + pNodeSkill.Attributes ["tp"].Value + "\n" + pNodeSpeed.Attributes ["des"].Value;
 					strDes = GeneralManager.getInstance ().breakLine (strDes, 22);
 					m_goWaterDesText.GetComponent<TextMesh> ().text = strDes;
 				} else if (pSkillData.m_charType == EquipData.CharType.Wind) {
 					m_goWind.SetActive (true);
 					m_goWind.GetComponent<Transform> ().localPosition = new Vector3 (14f, -270f, -1f);
-					XmlNode pNodeMax = XMLManager.getInstance ().getElementById (pNode1, "wind");
-					strDes = "MP:" + pNode1.Attributes ["mp"].Value + "\n" + pNodeMax.Attributes ["des"].Value;
+					XmlNode pNodeMax = XMLManager.getInstance ().getElementById (pNodeSkill, "wind");
+					strDes = "MP:" + pNodeSkill.Attributes ["mp"].Value + "\n" + pNodeMax.Attributes ["des"].Value;
 					strDes = GeneralManager.getInstance ().breakLine (strDes, 22);
 					m_goWindDesText.GetComponent<TextMesh> ().text = strDes;
 				} else if (pSkillData.m_charType == EquipData.CharType.Earth) {
 					m_goEarth.SetActive (true);
 					m_goEarth.GetComponent<Transform> ().localPosition = new Vector3 (14f, -270f, -1f);
-					XmlNode pNodeRange = XMLManager.getInstance ().getElementById (pNode1, "earth");
-					strDes = "RP:" + pNode1.Attributes ["rp"].Value + "\n" + pNodeRange.Attributes ["des"].Value;
+					XmlNode pNodeRange = XMLManager.getInstance ().getElementById (pNodeSkill, "earth");
+					strDes = "RP:" + pNodeSkill.Attributes ["rp"].Value + "\n" + pNodeRange.Attributes ["des"].Value;
 					strDes = GeneralManager.getInstance ().breakLine (strDes, 22);
 					m_goEarthDesText.GetComponent<TextMesh> ().text = strDes;
 				}
 			} else {
-				XmlNode pNodeStart  = XMLManager.getInstance().getElementById( pNode1, "start");
+				XmlNode pNodeStart  = XMLManager.getInstance().getElementById( pNodeSkill, "start");
 				if (pSkillData.m_charType == EquipData.CharType.Fire) {
 					m_goFire.SetActive (true);
 					m_goFire.GetComponent<Transform> ().localPosition = new Vector3 (14f, -270f, -1f);
-					XmlNode pNodePower = XMLManager.getInstance ().getElementById (pNode1, "fire");
+					XmlNode pNodePower = XMLManager.getInstance ().getElementById (pNodeSkill, "fire");
 					strDes = pNodeStart.Attributes ["des"].Value + "\n" +  pNodePower.Attributes ["des"].Value;
 					strDes = GeneralManager.getInstance ().breakLine (strDes, 22);
 					m_goFireDesText.GetComponent<TextMesh> ().text = strDes;
 				} else if (pSkillData.m_charType == EquipData.CharType.Water) {
 					m_goWater.SetActive (true);
 					m_goWater.GetComponent<Transform> ().localPosition = new Vector3 (14f, -270f, -1f);
-					XmlNode pNodeSpeed = XMLManager.getInstance ().getElementById (pNode1, "water");
+					XmlNode pNodeSpeed = XMLManager.getInstance ().getElementById (pNodeSkill, "water");
 					strDes = pNodeStart.Attributes ["des"].Value + "\n" +  pNodeSpeed.Attributes ["des"].Value;
 					strDes = GeneralManager.getInstance ().breakLine (strDes, 22);
 					m_goWaterDesText.GetComponent<TextMesh> ().text = strDes;
 				} else if (pSkillData.m_charType == EquipData.CharType.Wind) {
 					m_goWind.SetActive (true);
 					m_goWind.GetComponent<Transform> ().localPosition = new Vector3 (14f, -270f, -1f);
-					XmlNode pNodeMax = XMLManager.getInstance ().getElementById (pNode1, "wind");
+					XmlNode pNodeMax = XMLManager.getInstance ().getElementById (pNodeSkill, "wind");
 					strDes = pNodeStart.Attributes ["des"].Value + "\n" +  pNodeMax.Attributes ["des"].Value;
 					strDes = GeneralManager.getInstance ().breakLine (strDes, 22);
 					m_goWindDesText.GetComponent<TextMesh> ().text = strDes;
 				} else if (pSkillData.m_charType == EquipData.CharType.Earth) {
 					m_goEarth.SetActive (true);
 					m_goEarth.GetComponent<Transform> ().localPosition = new Vector3 (14f, -270f, -1f);
-					XmlNode pNodeRange = XMLManager.getInstance ().getElementById (pNode1, "earth");
+					XmlNode pNodeRange = XMLManager.getInstance ().getElementById (pNodeSkill, "earth");
 					strDes = pNodeStart.Attributes ["des"].Value + "\n" +  pNodeRange.Attributes ["des"].Value;
 					strDes = GeneralManager.getInstance ().breakLine (strDes, 22);
 					m_goEarthDesText.GetComponent<TextMesh> ().text = strDes;
