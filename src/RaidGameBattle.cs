@@ -314,7 +314,7 @@ public class RaidGameBattle : MonoBehaviour
         for (i = 0; i < iCount; ++i)
         {
             goMonster = this.m_listMonster[i];
-            if ((Object)goMonster == (Object)null)
+            if (goMonster == null)
                 continue;
             // Unlike the other loops, this one does not skip inactive entries.
             monsterData = goMonster.GetComponent<WorldRaidMonster>();
