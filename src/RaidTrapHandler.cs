@@ -700,8 +700,8 @@ public class RaidTrapHandler : MonoBehaviour
     protected void doTrapDamage(GameObject goTrapSpr)
     {
         WorldPlayer worldPlayer = m_goPlayerSpr.GetComponent<WorldPlayer>();
-        TeamData teamData1 = worldPlayer.m_baseTeamData;
-        TeamData teamData2 = teamData1.m_curData;
+        TeamData teamData = worldPlayer.m_baseTeamData;
+        TeamData teamCur = teamData.m_curData;
         float fRandNum = 0.0f; 
 
         float fTotalDmg = 0.0f;
@@ -711,7 +711,7 @@ public class RaidTrapHandler : MonoBehaviour
         // other value is a flat amount. float.Parse throws on text that is not a number.
         if(worldTrap.m_strHp.IndexOf("%") != -1)
         {
-            fTotalDmg = teamData2.m_fMaxHp * float.Parse(worldTrap.m_strHp.Replace("%", string.Empty), CultureInfo.InvariantCulture) / 100.0f;
+            fTotalDmg = teamCur.m_fMaxHp * float.Parse(worldTrap.m_strHp.Replace("%", string.Empty), CultureInfo.InvariantCulture) / 100.0f;
         }
         else
         {
@@ -722,10 +722,10 @@ public class RaidTrapHandler : MonoBehaviour
 		// Damage is floored and then raised to at least 1. 0.4 becomes 1, and 12.9 becomes 12.
 		iTotalDmg = Mathf.Max(1, iTotalDmg);
 
-        teamData2.m_fHp -= iTotalDmg;
+        teamCur.m_fHp -= iTotalDmg;
         showDmgText(iTotalDmg);
 
-        if(teamData2.m_fHp <= 0)
+        if(teamCur.m_fHp <= 0)
         {
             // The death effect plays only once. Later hits still lower HP and show numbers but do
             // not replay it.
