@@ -42,9 +42,7 @@ public class  JSONArray : IList<object>
         }
         set
         {
-            // The setter inserts at the index instead of replacing, so every later element shifts
-            // up one place and Count grows by one.
-            _values.Insert(key, value);
+            _values[key] = value;
         }
     }
 

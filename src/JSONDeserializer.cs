@@ -221,7 +221,7 @@ public class JSONDeserializer
     protected object readJsonData()
     {
 		// Dispatches on the token just read. OTHER and END fall through to the raw token text, so
-		// at end of input this returns an empty string.
+		// at end of input this returns an empty string; the bare word null is a null value.
 		readNextToken();
     
 		switch (this.m_tokenType)
@@ -238,7 +238,7 @@ public class JSONDeserializer
 			return bool.Parse(this.m_strToken);
 
 		default:
-            return this.m_strToken;
+            return this.m_strToken.Equals("null") ? null : this.m_strToken;
         }
     }
 	
@@ -308,9 +308,9 @@ public class JSONDeserializer
                 break;
 
             if (this.m_tokenType == TokenType.KEY)
-                jsArr[System.Int32.Parse(this.m_strToken)] = readJsonData();
+                jsArr.Insert(System.Int32.Parse(this.m_strToken), readJsonData());
             else
-                jsArr[idx++] = val;
+                jsArr.Insert(idx++, val);
         }
 
         return jsArr;

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Xml;
 using UnityEngine;
 using Xunit;
@@ -13,6 +14,9 @@ public class CodecTests
         Assert.Equal(3, j.optJSONArray("c").Count);
         Assert.True(j.optJSONArray("c").optJSONObject(2).optBoolean("d"));
         Assert.Equal(2.5, j.optDouble("e"));
+        Assert.Null(j.optString("f"));
+        j.optJSONArray("c")[0] = 7;
+        Assert.Equal(new object[] { 7, 2L }, j.optJSONArray("c").Take(2));
         Assert.Equal(0, j.optInt("missing"));
         Assert.Null(j.optString("missing"));
         JSONObject back = JSONObject.Parse(j.ToString());
