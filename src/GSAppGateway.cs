@@ -117,7 +117,7 @@ public class GSAppGateway : MonoBehaviour{
         while (!www.isDone && string.IsNullOrEmpty(www.error) && fLastTime < this.m_fTimeout)
         {
             fLastTime += Time.deltaTime;
-            yield return www;
+            yield return null;
         }
 
         bool bFail = !string.IsNullOrEmpty(www.error) || fLastTime >= this.m_fTimeout;

@@ -93,8 +93,8 @@ public class JSClient
     {
         Socket client = (Socket)ar.AsyncState;
 
-        // Complete sending the data to the remote device.
-        client.EndSend(ar);
+        // Complete sending the data to the remote device. A dropped connection fails the request.
+        try { client.EndSend(ar); } catch (SocketException e) { Debug.Log(e.Message); doFailCallback("ERROR"); client.Close(); return; }
 
         // Reading starts only after the whole request has been sent.
         Receive(client);
@@ -136,7 +136,8 @@ public class JSClient
         StateObject state = (StateObject)ar.AsyncState;
         Socket client = state.m_client;
 
-        int bytesRead = client.EndReceive(ar);
+        int bytesRead;
+        try { bytesRead = client.EndReceive(ar); } catch (SocketException e) { Debug.Log(e.Message); doFailCallback("ERROR"); client.Close(); return; }
         if (bytesRead > 0)
         {
             state.m_memorySream.Write(state.m_buffer, 0, bytesRead);

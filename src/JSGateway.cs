@@ -61,19 +61,26 @@ public class JSGateway : MonoBehaviour
                 m_request = request;
                 m_requestState = RequestState.Start;
 
-                JSClient jsClient = new JSClient(request, doClientSuccessCallback, doClientFailCallback);
+                sendRequest(request);
             }
         }
         else if (m_requestState == RequestState.Start)
         {
             m_fElapseTime += Time.deltaTime;
 
-            // Ten seconds after sending, the request is treated as timed out.
+            // Ten seconds after sending, the request is treated as timed out, unless its reply has
+            // just come in.
             if (m_fElapseTime >= 10)
             {
-                m_fElapseTime = 0;
-                m_strErrorCode = "TIMEOUT";
-                m_requestState = RequestState.Error;
+                lock (this)
+                {
+                    if (m_requestState == RequestState.Start)
+                    {
+                        m_fElapseTime = 0;
+                        m_strErrorCode = "TIMEOUT";
+                        m_requestState = RequestState.Error;
+                    }
+                }
             }
         }
         else if (m_requestState == RequestState.Error)
@@ -142,12 +149,25 @@ public class JSGateway : MonoBehaviour
         if (m_request != null)
         {
             m_requestState = RequestState.Start;
-            JSClient jsClient = new JSClient(m_request, doClientSuccessCallback, doClientFailCallback);
+            sendRequest(m_request);
         }
         else
         {
             m_requestState = RequestState.Still;
         }
+    }
+
+
+
+    /// <summary>
+    /// A client's answer counts only while its request still waits: one that comes after the
+    /// timeout, or after the request was answered by a resend, is dropped.
+    /// </summary>
+    private void sendRequest(JSRequest request)
+    {
+        new JSClient(request,
+            jResult => { lock (this) if (request == m_request && m_requestState == RequestState.Start) doClientSuccessCallback(jResult); },
+            strErrorCode => { lock (this) if (request == m_request && m_requestState == RequestState.Start) doClientFailCallback(strErrorCode); });
     }
 
 
