@@ -158,10 +158,10 @@ public class RaidMonsterHandler : MonoBehaviour {
         TeamData curData = teamData.m_curData;
         string strBuffType = buffData.m_strBuffType;
         // Damage over time is a flat value or a percentage of the team's base ats. Raid-flagged
-        // buffs skip damage here.
+        // buffs, synced with no effect node, skip damage here.
         if(strBuffType.Equals("POISON") || strBuffType.Equals("BURN")) {
             float fAtk = teamData.m_fAts;
-            string strAtk = buffData.m_xmlEffect.Attributes["ats"].Value;
+            string strAtk = buffData.m_bRaid ? "0" : buffData.m_xmlEffect.Attributes["ats"].Value;
             float fTotalDmg = 0;
             if(strAtk.IndexOf("%") != -1) {
                 fTotalDmg = fAtk * (float.Parse(strAtk.Replace("%", string.Empty))/100);
@@ -2390,11 +2390,11 @@ public class RaidMonsterHandler : MonoBehaviour {
 
     /// <summary>
     /// Buffs match when the ids are equal and every effect attribute outside the identity, type,
-    /// duration and is_harm keys has the same value in both. A match extends the existing buff's
-    /// duration rather than adding a copy.
+    /// duration and is_harm keys has the same value in both; a synced buff, with no effect node,
+    /// matches none. A match extends the existing buff's duration rather than adding a copy.
     /// </summary>
     protected bool isSameBuff(BuffData buffDataA, BuffData buffDataB) {
-        if(buffDataA.m_iBuffId != buffDataB.m_iBuffId) return false;
+        if(buffDataA.m_iBuffId != buffDataB.m_iBuffId || buffDataA.m_xmlEffect == null) return false;
         XmlNode xmlAttr = null;
         string strKey = null;
         string strValue = null;

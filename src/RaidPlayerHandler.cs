@@ -227,7 +227,7 @@ public class RaidPlayerHandler : MonoBehaviour {
 
         if (strType.Equals("POISON") || strType.Equals("BURN")) {
             float fAts = baseMonsterData.m_fAts;
-            string strAts = buffData.m_xmlEffect.Attributes["ats"].Value;
+            string strAts = buffData.m_bRaid ? "0" : buffData.m_xmlEffect.Attributes["ats"].Value;
             float fBuffDmg = 0;
             // A value ending in "%" is a share of the monster's base ats, e.g. "20%" with ats 150
             // deals 30 per tick. Any other value is a flat amount.
@@ -238,8 +238,8 @@ public class RaidPlayerHandler : MonoBehaviour {
                 fBuffDmg = float.Parse(strAts);
             }
 
-            // Buffs rebuilt from other players' sync data carry m_bRaid and deal no local damage
-            // here. The monster's HP for those comes through doMonsterDamage instead.
+            // Buffs rebuilt from other players' sync data carry m_bRaid and no effect node, and deal
+            // no local damage here. The monster's HP for those comes through doMonsterDamage instead.
             if (!buffData.m_bRaid) doBuffAttackDamage(goMonsterSpr, fBuffDmg);
         }
         else if (strType.Equals("DAZE")) worldMonster.m_bDaze = true;
@@ -3438,13 +3438,13 @@ public class RaidPlayerHandler : MonoBehaviour {
 
     //버프 2개가 같은지 확인
     protected bool isSameBuff(BuffData buffDataA, BuffData buffDataB) {
-        if (buffDataA.m_iBuffId != buffDataB.m_iBuffId) return false;
+        if (buffDataA.m_iBuffId != buffDataB.m_iBuffId || buffDataA.m_xmlEffect == null) return false;
         XmlNode node;
         string strKey;
         string strValue;
         int iIndex;
         // Two buffs are the same when the ids match and every non-identity attribute of A appears
-        // with the same value in B.
+        // with the same value in B. A synced buff, with no effect node, matches none.
         int iSize = buffDataA.m_xmlEffect.Attributes.Count;
         for (iIndex = 0; iIndex < iSize; iIndex++) {
             node = buffDataA.m_xmlEffect.Attributes.Item(iIndex);

@@ -96,12 +96,13 @@ public class RaidBattleTests : ScriptLogTest
         Assert.Equal(1, AccData.getInstance().m_iMonsterNum);
         Assert.Equal(new[] { 1, 2 }, listKill.OrderBy(k => k));
 
-        // The second player's hit on the last monster shows on the client, by its raid key; its
-        // next push carries no hit.
+        // The second player's hit on the last monster shows on the client, by its raid key, and
+        // the poison it put on shows without hurting the monster here; its next push carries no hit.
         MonsterData lastMonster = RaidBattleHost.battle.GetComponent<RaidMonsterMap>().m_listMonster.Single().GetComponent<WorldMonster>().m_baseMonsterData.m_curData;
-        JSONArray jHits = new JSONArray { new JSONArray { 3, 50f, new JSONArray { 250 }, new JSONArray() } };
+        JSONArray jHits = new JSONArray { new JSONArray { 3, 50f, new JSONArray { 250 }, new JSONArray { new JSONArray { 4, 4, "POISON", 5f, 1f } } } };
         RaidBattleHost.push(other, RaidBattleHost.blob(10 * 64f, -3 * 64f, 500f, jHits));
         BattleHost.run(() => lastMonster.m_fHp == 50f, 5f);
+        RaidBattleHost.runFor(1.5f);
         Assert.Equal(50f, lastMonster.m_fHp);
         RaidBattleHost.push(other, RaidBattleHost.blob(10 * 64f, -3 * 64f, 500f));
         // 60 exp short of level 2: the raid's 100 exp raises the level as a stage win does.
@@ -147,6 +148,34 @@ public class RaidBattleTests : ScriptLogTest
         GameHost.tap("UIMenu/m_goContinueBtn");
         RaidBattleHost.runFor(1f);
         Assert.Equal(2, monsterMap.m_listMonster.Count);
+        noScriptErrors();
+    }
+
+    [Fact]
+    public void TheClientsSkillBuffGoesOnBesideTheSameBuffAnotherPlayerPutOnTheMonster()
+    {
+        Account other = RaidBattleHost.startRaid("raidbuff1");
+        GameObject goMonster = RaidBattleHost.battle.GetComponent<RaidMonsterMap>().m_listMonster[0];
+        MonsterData monster = goMonster.GetComponent<WorldMonster>().m_baseMonsterData.m_curData;
+        monster.m_fHp = 100000;
+        // The second player's burn on monster 1 comes through the relay.
+        JSONArray jHits = new JSONArray { new JSONArray { 1, 100000f, new JSONArray { 1 }, new JSONArray { new JSONArray { 1, 0, "BURN", 30f, 1f } } } };
+        RaidBattleHost.push(other, RaidBattleHost.blob(4 * 64f, -4 * 64f, 500f, jHits));
+        BattleHost.run(() => monster.m_listBuff.Count == 1, 5f);
+        RaidBattleHost.push(other, RaidBattleHost.blob(4 * 64f, -4 * 64f, 500f));
+        // The client's fire skill (元素衝擊) burns the same monster.
+        TeamData baseTeam = RaidBattleHost.player.GetComponent<WorldPlayer>().m_baseTeamData, team = baseTeam.m_curData;
+        baseTeam.m_activeData = new BagItemData { m_itemData = SkillManager.getInstance().getSkillDataById(1, 1) };
+        Assert.True(RaidBattleHost.walkTo(5, 3) && RaidBattleHost.walkTo(12, 3) && RaidBattleHost.walkTo(12, 2));
+        team.m_fSp = 100;
+        team.m_fCDRemainTime = 0;
+        // A tap right of the stick aims the shot right, at the monster.
+        Vector2 vStick = RaidBattleHost.battle.GetComponentInChildren<RaidUIBattle>().m_goStick.transform.position;
+        int iTouch = Input.beginTouch(GameHost.find("RaidUIBattle"), vStick + new Vector2(100, 0));
+        Engine.step();
+        Input.endTouch(iTouch);
+        BattleHost.run(() => monster.m_listBuff.Any(b => !b.m_bRaid), 5f);
+        Assert.Equal(2, monster.m_listBuff.Count);
         noScriptErrors();
     }
 }
