@@ -135,6 +135,8 @@ public class UIDetail : MonoBehaviour {
                 m_goInfo.SetActive(true);
                 m_goStatus.SetActive(true);
 
+                // The bar is first reset to empty; showMainItem then sets it from the item's experience.
+                GeneralManager.getInstance().scaleBar(m_goExpBar,395,0,100);
                 showMainItem();
                 // Only equipment carries the stats shown here; skill and resource items keep the
                 // default text.
@@ -143,9 +145,6 @@ public class UIDetail : MonoBehaviour {
                     showStatusText(equipData);
                 }
                 m_goNameText.GetComponent<TextMesh>().text = m_bagItemData.m_itemData.m_strName;
-                // Bar is first reset to empty; showMainItem above already set it from the item's
-                // experience, so this call overwrites that.
-                GeneralManager.getInstance().scaleBar(m_goExpBar,395,0,100);
                 m_goCostText.GetComponent<TextMesh>().text = "負重:" + m_bagItemData.m_itemData.m_iCost.ToString();
 
                 // The prefix view is switched on while its bars are built, then hidden again so

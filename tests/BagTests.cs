@@ -48,7 +48,7 @@ public class BagTests : IDisposable
     [Fact]
     public void TheBagListsTheItemsAndALongPressShowsEachKindOfDetail()
     {
-        BagHost.mainPage("bagger03", acc => { while (acc.bagItemNum < acc.m_iBagSize) acc.addBagItem(ItemRecord.create("RES", 1)); });
+        BagHost.mainPage("bagger03", acc => { acc.bagItem(1).m_item.m_iExp = 5; while (acc.bagItemNum < acc.m_iBagSize) acc.addBagItem(ItemRecord.create("RES", 1)); });
         GameHost.openPage("UIMain/m_goBagBtn", "BagPage");
         Assert.Equal(Enumerable.Range(1, 30), BagHost.bagIds());
         Assert.Equal("30/30", GameHost.text("BagPage/m_goNumText"));
@@ -58,6 +58,7 @@ public class BagTests : IDisposable
         GameHost.closeTeach();
         Assert.Equal("新手之劍", GameHost.text("UIDetail/m_goNameText"));
         Assert.Equal("戰鬥力:16", GameHost.text("UIDetail/m_goBPText"));
+        Assert.True(GameHost.find("UIDetail").GetComponent<UIDetail>().m_goExpBar.transform.localScale.x > 0);
         Assert.Null(Engine.find("BagPage"));
         GameHost.tap("UIDetail/m_goEnterBtn");
         Assert.Null(Engine.find("UIDetail"));
